@@ -1,0 +1,8 @@
+namespace CalroMex.Models
+{
+    public class BluetoothFirmwareUpdateResult
+    {
+        public bool Result { get; set; }
+        public string Errors { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace CalroMex.Models
+{
+    public class DisconnectedLogReceivedEventArgs : EventArgs
+    {
+        public DisconnectedLogReceivedEventArgs()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace CalroMex.Controls
+{
+    public class DpLabel : Label
+    {
+        public DpLabel()
+        {
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace CalroMex.Controls
+{
+    public class LongPressedEffect : RoutingEffect
+    {
+        public static readonly BindableProperty CommandProperty = BindableProperty.CreateAttached("Command", typeof(ICommand), typeof(LongPressedEffect), null);
+
+        public static ICommand GetCommand(BindableObject view)
+        {
+            return (ICommand)view.GetValue(CommandProperty);
+        }
+
+        public static void SetCommand(BindableObject view, ICommand value)
+        {
+            view.SetValue(CommandProperty, value);
+        }
+
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.CreateAttached("CommandParameter", typeof(object), typeof(LongPressedEffect), null);
+
+        public static object GetCommandParameter(BindableObject view)
+        {
+            return view.GetValue(CommandParameterProperty);
+        }
+
+        public static void SetCommandParameter(BindableObject view, object value)
+        {
+            view.SetValue(CommandParameterProperty, value);
+        }
+
+        public LongPressedEffect() : base("CalroMex.Controls.LongPressedEffect")
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace CalroMex.Controls
+{
+    public class OAuthWebView : Xamarin.Forms.WebView
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalroMex.ViewModels
+{
+    public class ScriptObject
+    {
+        public string Name { get; set; }
+    }
+}
