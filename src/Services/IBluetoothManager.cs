@@ -1,0 +1,8 @@
+namespace CalroMex.Services
+{
+    public interface IBluetoothManager
+    {
+        bool IsAdapterEnabled { get; }
+        void EnableAdapter();
+    }
+}

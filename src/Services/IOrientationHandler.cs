@@ -1,0 +1,8 @@
+namespace CalroMex.Services
+{
+    public interface IOrientationHandler
+    {
+        void ForcePortrait();
+        void UnlockOrientation();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalroMex.Services
+{
+    public interface IScreenshotManager
+    {
+        byte[] CaptureAsync();
+    }
+}

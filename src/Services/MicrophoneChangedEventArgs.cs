@@ -1,0 +1,9 @@
+using System;
+
+namespace CalroMex.Services
+{
+    public class MicrophoneChangedEventArgs : EventArgs
+    {
+        public bool IsPluggedIn { get; set; }
+    }
+}
