@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CalroMex.Helpers;
 using CalroMex.Services;
 using CalroMex.ViewModels;
 
@@ -61,7 +60,7 @@ namespace CalroMex
         public async void MenuItem_Clicked(object sender, System.EventArgs e)
         {
             var device = (DeviceConnectionViewModel)((Image)sender).BindingContext;
-            if (device != null && device.Settings != null && device.Settings.DeviceType == Models.BluetoothDeviceType.GenericTimer)
+            if (device != null && device.Settings != null && device.Settings.DeviceType == Models.BluetoothDeviceType.Target)
             {
                 await Navigation.PushAsync(new TargetSettingsPage(device));
             }

@@ -27,10 +27,33 @@ namespace CalroMex
         private Switch ParCountDownSwitch;
         private Switch RepeatToggle;
         private NumericEntry RepetitionEntry;
+        private IOrientationHandler Orientation = DependencyService.Get<IOrientationHandler>();
 
         public TimerSettingsPage() : base()
         {
             InitializeComponent();
+            ToolbarItems.Add(new ToolbarItem("", "help.png", () => OpenHelpPage(), ToolbarItemOrder.Default, 0));
+            Orientation.ForcePortrait();
+        }
+
+        private void OpenHelpPage()
+        {
+            bool? isBluetooth = App.ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth;
+            if (isBluetooth == true)
+            {
+                Device.OpenUri(new Uri("http://www.shot-timer-maker.example/manual-bluetooth-shot-timer/#timer-settings"));
+            }
+            else if (isBluetooth == false || !isBluetooth.HasValue)
+            {
+                Device.OpenUri(new Uri("http://www.shot-timer-maker.example/manual-audio-jack-shot-timer/#timer-settings"));
+            }
+        }
+
+        protected override async void OnDisappearing()
+        {
+            Orientation.UnlockOrientation();
+            await Application.Current.SavePropertiesAsync();
+            base.OnDisappearing();
         }
 
         private void InitializeComponent()
@@ -326,127 +349,127 @@ namespace CalroMex
 
         public void CheckLowShot(object sender, FocusEventArgs e)
         {
-            var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            double high;
+            double low;
+            if (double.TryParse(ShotLow.Text, out low) && double.TryParse(ShotHigh.Text, out high))
             {
-                var newValue = Int32.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(ShotHigh.Text))
+                int highShots = Convert.ToInt32(Math.Round(high));
+                int lowShots = Convert.ToInt32(Math.Round(low));
+                ShotLow.Text = lowShots.ToString();
+                ShotHigh.Text = highShots.ToString();
+                if (lowShots > highShots)
                 {
-                    var highValue = Int32.Parse(ShotHigh.Text);
-                    if (newValue > highValue)
-                    {
-                        DisplayAlert("Error", "Minimum shots must be less than or equal to highest number.", "OK");
-                        entry.Text = null;
-                    }
+                    ShotHigh.Text = ShotLow.Text;
                 }
             }
-
+            else
+            {
+                ShotLow.Text = ShotHigh.Text;
+            }
         }
 
         public void CheckHighShot(object sender, FocusEventArgs e)
         {
-            var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            double high;
+            double low;
+            if (double.TryParse(ShotHigh.Text, out high) && double.TryParse(ShotLow.Text, out low))
             {
-                var newValue = Int32.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(ShotLow.Text))
+                int highShots = Convert.ToInt32(Math.Round(high));
+                int lowShots = Convert.ToInt32(Math.Round(low));
+                ShotLow.Text = lowShots.ToString();
+                ShotHigh.Text = highShots.ToString();
+                if (highShots < lowShots)
                 {
-                    var lowValue = Int32.Parse(ShotLow.Text);
-                    if (newValue < lowValue)
-                    {
-                        DisplayAlert("Error", "Maximum shots must be greater than or equal to lowest number.", "OK");
-                        entry.Text = null;
-                    }
+                    ShotLow.Text = ShotHigh.Text;
                 }
             }
-
+            else
+            {
+                ShotHigh.Text = ShotLow.Text;
+            }
         }
 
         public void CheckParLowValue(object sender, FocusEventArgs e)
         {
-            var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            double high;
+            double low;
+            if (double.TryParse(ParLow.Text, out low) && double.TryParse(ParHigh.Text, out high))
             {
-                var newValue = Int32.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(ParHigh.Text))
+                if (low > high)
                 {
-                    var highValue = Int32.Parse(ParHigh.Text);
-                    if (newValue > highValue)
-                    {
-                        DisplayAlert("Error", "Minimum par time must be less than or equal to maximum time.", "OK");
-                        entry.Text = null;
-                    }
+                    ParHigh.Text = ParLow.Text;
+                    App.ViewModelLocator.TimerSettings.ParHigh = low;
                 }
+                App.ViewModelLocator.TimerSettings.ParLow = low;
             }
-
+            else
+            {
+                ParLow.Text = ParHigh.Text;
+            }
         }
 
         public void CheckParHighValue(object sender, FocusEventArgs e)
         {
-            var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            double high;
+            double low;
+            if (double.TryParse(ParHigh.Text, out high) && double.TryParse(ParLow.Text, out low))
             {
-                var newValue = Int32.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(ParLow.Text))
+                if (high < low)
                 {
-                    var lowValue = Int32.Parse(ParLow.Text);
-                    if (newValue < lowValue)
-                    {
-                        DisplayAlert("Error", "Maximum par time must be greater than or equal to minimum time.", "OK");
-                        entry.Text = null;
-                    }
+                    ParLow.Text = ParHigh.Text;
+                    App.ViewModelLocator.TimerSettings.ParLow = high;
                 }
+                App.ViewModelLocator.TimerSettings.ParHigh = high;
             }
-
+            else
+            {
+                ParHigh.Text = ParLow.Text;
+            }
         }
 
         public void StartDelayLow_Unfocused(object sender, FocusEventArgs e)
         {
-            var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            double high;
+            double low;
+            if (double.TryParse(StartDelayLow.Text, out low) && double.TryParse(StartDelayHigh.Text, out high))
             {
-                var newValue = Int32.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(StartDelayHigh.Text))
+                if (low > high)
                 {
-                    var highValue = Int32.Parse(StartDelayHigh.Text);
-                    if (newValue > highValue)
-                    {
-                        DisplayAlert("Error", "Cannot have minimum start signal delay be greater than the maximum start signal delay.", "OK");
-                        entry.Text = null;
-                    }
+                    StartDelayHigh.Text = StartDelayLow.Text;
+                    App.ViewModelLocator.TimerSettings.StartDelayHigh = low;
                 }
+                App.ViewModelLocator.TimerSettings.StartDelayLow = low;
+            }
+            else
+            {
+                StartDelayLow.Text = StartDelayHigh.Text;
             }
         }
 
         public void StartDelayHigh_Unfocused(object sender, FocusEventArgs e)
         {
-            var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            double high;
+            double low;
+            if (double.TryParse(StartDelayLow.Text, out low) && double.TryParse(StartDelayHigh.Text, out high))
             {
-                var newValue = Int32.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(StartDelayLow.Text))
+                if (high < low)
                 {
-                    var lowValue = Int32.Parse(StartDelayLow.Text);
-                    if (newValue < lowValue)
-                    {
-                        DisplayAlert("Error", "Cannot have maximum start signal delay be less than the minimum start signal delay.", "OK");
-                        entry.Text = null;
-                    }
+                    StartDelayLow.Text = StartDelayHigh.Text;
+                    App.ViewModelLocator.TimerSettings.StartDelayLow = high;
                 }
+                App.ViewModelLocator.TimerSettings.StartDelayHigh = high;
+            }
+            else
+            {
+                StartDelayHigh.Text = StartDelayLow.Text;
             }
         }
 
         public void RepetitionEntry_Unfocused(object sender, FocusEventArgs e)
         {
-            var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
-            {
-                var numValue = Int32.Parse(entry.Text);
-                if (numValue < 1)
-                {
-                    entry.Text = "1";
-                }
-            }
+            double repetitions;
+            double.TryParse(RepetitionEntry.Text, out repetitions);
+            RepetitionEntry.Text = Math.Round(repetitions).ToString();
         }
 
     }

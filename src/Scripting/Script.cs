@@ -17,7 +17,7 @@ namespace CalroMex.Scripting
             Parameters = new List<ScriptParameterBase>();
         }
 
-        public async Task Execute(Guid? deviceId, System.Threading.CancellationToken cancellationToken)
+        public async Task Execute(Guid? deviceId = null, System.Threading.CancellationToken cancellationToken = default)
         {
             foreach (var parameter in Parameters)
             {

@@ -24,7 +24,7 @@ namespace CalroMex.Models
         public ICharacteristic TX { get; set; }
 
         public BluetoothDeviceSettings Settings { get; set; }
-        public string BatteryStatus { get; protected set; }
+        public string BatteryPercent { get; protected set; }
 
         protected void OnLowBatteryAlert()
         {

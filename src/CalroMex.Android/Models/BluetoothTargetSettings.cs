@@ -172,7 +172,7 @@ namespace CalroMex.Models
             }
         }
 
-        public override BluetoothDeviceType DeviceType => BluetoothDeviceType.CalroMex;
+        public override BluetoothDeviceType DeviceType => BluetoothDeviceType.Target;
 
         public override string ToString()
         {

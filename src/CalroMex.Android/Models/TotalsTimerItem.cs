@@ -252,6 +252,18 @@ namespace CalroMex.Models
         double _ScoreValue;
         public double ScoreValue
         {
+            set
+            {
+                if (value == _ScoreValue)
+                    return;
+
+                _ScoreValue = value;
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(ScoreValueDisplay));
+                OnPropertyChanged(nameof(TotalScoreDisplay));
+                OnPropertyChanged(nameof(HitFactor));
+                OnPropertyChanged(nameof(TotalWithPenalties));
+            }
             get
             {
                 return _ScoreValue;

@@ -204,6 +204,15 @@ namespace CalroMex.ViewModels
         public double RequiredShotDuration
         {
             get { return _RequiredShotDuration; }
+            set
+            {
+                if (value == _RequiredShotDuration)
+                    return;
+
+                _RequiredShotDuration = value;
+                Application.Current.Properties[nameof(RequiredShotDuration)] = _RequiredShotDuration;
+                OnPropertyChanged(nameof(RequiredShotDuration));
+            }
         }
 
         private bool _DetectShotsDuringStartTone;
@@ -279,7 +288,7 @@ namespace CalroMex.ViewModels
             AdvancedOptionsEnabled = DefaultAdvancedOptionsEnabled;
             DeviceDetectionBuffer = DefaultDeviceDetectionBuffer;
             LoopbackVolume = DefaultLoopbackVolume;
-            _RequiredShotDuration = DefaultRequiredShotDuration;
+            RequiredShotDuration = DefaultRequiredShotDuration;
             DetectShotsDuringStartTone = DefaultDetectShotsDuringStartTone;
             AutoCalibrateBuffer = DefaultAutoCalibrateBuffer;
             TestMic = DefaultTestMic;

@@ -27,10 +27,10 @@ namespace CalroMex
         private void CheckForUpdatesButton_Clicked(object sender, EventArgs e)
         {
 			if(App.ViewModelLocator.ConnectionSettings.LatestBluetoothShotDetectorFirmwareVersion.HasValue
-				&& App.ViewModelLocator.ShotTimer?.BluetoothDetector?.SketchVersion != null)
+				&& App.ViewModelLocator.ShotTimer?.BluetoothDetector?.FirmwareVersion != null)
 			{
 				var latestVersion = App.ViewModelLocator.ConnectionSettings.LatestBluetoothShotDetectorFirmwareVersion;
-				var currentVersion = App.ViewModelLocator.ShotTimer?.BluetoothDetector?.SketchVersion;
+				var currentVersion = App.ViewModelLocator.ShotTimer?.BluetoothDetector?.FirmwareVersion;
 
 				if(latestVersion > currentVersion)
 				{

@@ -55,6 +55,7 @@ namespace CalroMex
 
         protected override void OnDisappearing()
         {
+            _VM.SaveDeviceSettings();
         }
 
         private void TargetName_Unfocused(object sender, FocusEventArgs e) 

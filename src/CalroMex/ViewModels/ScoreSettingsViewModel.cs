@@ -1,8 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using CalroMex.Models;
 using Xamarin.Forms;
-using CalroMex.Interface;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
 
@@ -38,6 +38,13 @@ namespace CalroMex.ViewModels
         public double SimpleScoringDefault
         {
             get { return _SimpleScoringDefault; }
+            set
+            {
+                if (value == _SimpleScoringDefault) return;
+                _SimpleScoringDefault = value;
+                Xamarin.Forms.Application.Current.Properties["SimpleScoringDefault"] = _SimpleScoringDefault;
+                OnPropertyChanged("SimpleScoringDefault");
+            }
         }
         public ObservableCollection<ScoringFactor> CustomFactors
         {
@@ -71,6 +78,7 @@ namespace CalroMex.ViewModels
                 if (value == _SelectedScoringSchema || value == null) return;
                 _SelectedScoringSchema = value;
                 ScoreType = _SelectedScoringSchema.ScoreType;
+                Xamarin.Forms.Application.Current.Properties["SelectedScoringSchema"] = JsonConvert.SerializeObject(_SelectedScoringSchema);
                 OnPropertyChanged("SelectedScoringSchema");
                 OnPropertyChanged("ScoredHitsDisplayText");
             }
@@ -153,6 +161,68 @@ namespace CalroMex.ViewModels
         }
 
         ScoringSchema CustomScoringSchema;
+
+        public Action OpenCustomScorePageFunction { get; set; }
+
+        public void PopulateScoringSchemaElements(ScoringSchema schema, Grid factorsGrid, EventHandler<Views.ValueChangedArgs> valueChanged,
+            EventHandler<Views.ValueChangedArgs> simpleMinus, EventHandler<Views.ValueChangedArgs> simplePlus,
+            EventHandler<Views.ValueChangedArgs> subtract, EventHandler<Views.ValueChangedArgs> add, int count)
+        {
+            factorsGrid.Children.Clear();
+            factorsGrid.RowDefinitions.Clear();
+            for (int r = 0; r < count; r++)
+            {
+                factorsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            }
+            int row = count;
+
+            if (schema.Name == "Hit factor (simple)" || schema.Name == "Time plus penalties (simple)")
+            {
+                var stepper = new Views.EditableStepper { StepperID = "1", MinVal = 0, MaxVal = 9999, Increment = 1, Value = SimpleScoringDefault };
+                stepper.SubtractButtonClicked += simpleMinus;
+                stepper.AdditionButtonClicked += simplePlus;
+                AddFactorRow(factorsGrid, row++, schema.ScoreType == ScoringType.PointsWithHitFactor ? "Points" : "Penalties", string.Empty, stepper);
+            }
+            else
+            {
+                for (int i = 0; i < schema.Factors.Count; i++)
+                {
+                    var factor = schema.Factors[i];
+                    var stepper = new Views.EditableStepper { StepperID = (i + 1).ToString(), MinVal = 0, MaxVal = 9999, Increment = 1, Value = factor.Count };
+                    stepper.ValueChanged += valueChanged;
+                    stepper.SubtractButtonClicked += subtract;
+                    stepper.AdditionButtonClicked += add;
+                    AddFactorRow(factorsGrid, row++, factor.Name, factor.ValueDisplay(), stepper);
+                }
+            }
+
+            if (schema.Name == "Custom")
+            {
+                var editButton = new Button { Text = "Edit Custom Score Schema" };
+                editButton.Clicked += (sender, e) => OpenCustomScorePageFunction?.Invoke();
+                factorsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                Grid.SetRow(editButton, row);
+                Grid.SetColumnSpan(editButton, 3);
+                factorsGrid.Children.Add(editButton);
+            }
+
+            ScoredHits = schema.Factors.Where(f => f.ScoredHit).Sum(f => f.Count);
+        }
+
+        void AddFactorRow(Grid factorsGrid, int row, string name, string value, View stepper)
+        {
+            factorsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            var nameLabel = new Label { Text = name, FontSize = 18, VerticalOptions = LayoutOptions.Center };
+            var valueLabel = new Label { Text = value, FontSize = 18, VerticalOptions = LayoutOptions.Center };
+            Grid.SetRow(nameLabel, row);
+            Grid.SetRow(valueLabel, row);
+            Grid.SetColumn(valueLabel, 1);
+            Grid.SetRow(stepper, row);
+            Grid.SetColumn(stepper, 2);
+            factorsGrid.Children.Add(nameLabel);
+            factorsGrid.Children.Add(valueLabel);
+            factorsGrid.Children.Add(stepper);
+        }
 
         public ScoreSettingsViewModel()
         {
@@ -276,7 +346,7 @@ namespace CalroMex.ViewModels
             {
                 string json = properties["SelectedScoringSchema"] as string;
                 ScoringSchema chosen = JsonConvert.DeserializeObject<ScoringSchema>(json);
-                SelectedScoringSchema = chosen;
+                SelectedScoringSchema = ScoringSchemas.FirstOrDefault(s => s.Name == chosen.Name) ?? chosen;
             }
             else
             {
@@ -303,6 +373,8 @@ namespace CalroMex.ViewModels
                 var scheme = JsonConvert.DeserializeObject<ScoringSchema>(json);
                 CustomScoringSchema = scheme;
                 FillCustomSchemaPage();
+                ScoringSchemas[ScoringSchemas.Count - 1] = CustomScoringSchema;
+                if (_SelectedScoringSchema?.Name == "Custom") _SelectedScoringSchema = CustomScoringSchema;
             }
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CalroMex.Models;
 using CalroMex.Scripting;
-using CalroMex.Shooting;
 
 namespace CalroMex.ViewModels
 {

@@ -124,9 +124,27 @@ namespace CalroMex.ViewModels
 			}
 		}
 
-		public double InitialDelaySeconds => _InitialDelaySeconds;
+		public double InitialDelaySeconds
+		{
+			get { return _InitialDelaySeconds; }
+			set
+			{
+				if (value == _InitialDelaySeconds) return;
+				_InitialDelaySeconds = value;
+				OnPropertyChanged();
+			}
+		}
 		public bool Demo => App.ViewModelLocator.AdvancedSettings.DemoMode;
-		public double DemoModeDelay => _DemoModeDelay;
+		public double DemoModeDelay
+		{
+			get { return _DemoModeDelay; }
+			set
+			{
+				if (value == _DemoModeDelay) return;
+				_DemoModeDelay = value;
+				OnPropertyChanged();
+			}
+		}
 
 		public async void SetupDemoModeScripts()
 		{

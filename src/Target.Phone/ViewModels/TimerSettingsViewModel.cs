@@ -152,6 +152,19 @@ namespace CalroMex.ViewModels
         public double StartDelayLow
         {
             get { return _StartDelayLow; }
+            set
+            {
+                if (value == _StartDelayLow)
+                    return;
+                _StartDelayLow = value;
+                Xamarin.Forms.Application.Current.Properties[nameof(StartDelayLow)] = _StartDelayLow;
+                OnPropertyChanged(nameof(StartDelayLow));
+                OnPropertyChanged(nameof(StartDelayDisplay));
+                if (IsBluetooth)
+                {
+                    SetBluetoothStartDelayLow();
+                }
+            }
         }
 
         double _StartDelayHigh;
@@ -159,6 +172,19 @@ namespace CalroMex.ViewModels
         public double StartDelayHigh
         {
             get { return _StartDelayHigh; }
+            set
+            {
+                if (value == _StartDelayHigh)
+                    return;
+                _StartDelayHigh = value;
+                Xamarin.Forms.Application.Current.Properties[nameof(StartDelayHigh)] = _StartDelayHigh;
+                OnPropertyChanged(nameof(StartDelayHigh));
+                OnPropertyChanged(nameof(StartDelayDisplay));
+                if (IsBluetooth)
+                {
+                    SetBluetoothStartDelayHigh();
+                }
+            }
         }
 
         public string StartDelayDisplay
@@ -263,12 +289,38 @@ namespace CalroMex.ViewModels
         public double ParLow
         {
             get { return _ParLow; }
+            set
+            {
+                if (value == _ParLow)
+                    return;
+                _ParLow = value;
+                Xamarin.Forms.Application.Current.Properties[nameof(ParLow)] = _ParLow;
+                OnPropertyChanged(nameof(ParLow));
+                OnPropertyChanged(nameof(ParTimeDisplay));
+                if (IsBluetooth)
+                {
+                    SetBluetoothParTimeLow();
+                }
+            }
         }
 
         double _ParHigh;
         public double ParHigh
         {
             get { return _ParHigh; }
+            set
+            {
+                if (value == _ParHigh)
+                    return;
+                _ParHigh = value;
+                Xamarin.Forms.Application.Current.Properties[nameof(ParHigh)] = _ParHigh;
+                OnPropertyChanged(nameof(ParHigh));
+                OnPropertyChanged(nameof(ParTimeDisplay));
+                if (IsBluetooth)
+                {
+                    SetBluetoothParTimeHigh();
+                }
+            }
         }
 
         bool _ParCountDownEnabled;
@@ -335,11 +387,33 @@ namespace CalroMex.ViewModels
             }
         }
 
-        public double MicSensitivity => App.ViewModelLocator.ShotDetector.DecibelThreshold;
+        public double MicSensitivity
+        {
+            get { return App.ViewModelLocator.ShotDetector.DecibelThreshold; }
+            set
+            {
+                if (value == MicSensitivity)
+                    return;
+                App.ViewModelLocator.ShotDetector.DecibelThreshold = value;
+                OnPropertyChanged(nameof(MicSensitivity));
+                OnPropertyChanged(nameof(ShowSensitivityWarning));
+            }
+        }
 
         double _UserSetSensitivity;
         const double DefaultUserSetSensitivity = 20;
-        public double UserSetSensitivity => _UserSetSensitivity;
+        public double UserSetSensitivity
+        {
+            get { return _UserSetSensitivity; }
+            set
+            {
+                if (value == _UserSetSensitivity)
+                    return;
+                _UserSetSensitivity = value;
+                Xamarin.Forms.Application.Current.Properties[nameof(UserSetSensitivity)] = _UserSetSensitivity;
+                OnPropertyChanged(nameof(UserSetSensitivity));
+            }
+        }
         double _StartToneSensitivity;
         public double StartToneSensitivity => _StartToneSensitivity;
 
@@ -481,7 +555,23 @@ namespace CalroMex.ViewModels
 
         double _ExpectedTimeBetweenShots;
         const double DefaultExpectedTimeBetweenShots = .11;
-        public double ExpectedTimeBetweenShots => _ExpectedTimeBetweenShots;
+        public double ExpectedTimeBetweenShots
+        {
+            get { return _ExpectedTimeBetweenShots; }
+            set
+            {
+                if (value == _ExpectedTimeBetweenShots)
+                    return;
+                _ExpectedTimeBetweenShots = value;
+                Xamarin.Forms.Application.Current.Properties[nameof(ExpectedTimeBetweenShots)] = _ExpectedTimeBetweenShots;
+                OnPropertyChanged(nameof(ExpectedTimeBetweenShots));
+                if (IsBluetooth)
+                {
+                    BluetoothDetector.AntiEchoTime = TimeSpan.FromSeconds(_ExpectedTimeBetweenShots);
+                    BluetoothDetector.SetAntiEcho((uint)(_ExpectedTimeBetweenShots * 1000));
+                }
+            }
+        }
         #endregion
 
         #region Audible Announcements
@@ -747,7 +837,7 @@ namespace CalroMex.ViewModels
         public async Task AutoCalibrateUserSensitivity()
         {
             var testResult = await MicrophoneTester.GetAutoCalibrateLevel();
-            _UserSetSensitivity = testResult;
+            UserSetSensitivity = testResult;
         }
         /// <summary>
         /// Restores the sensitivity.
@@ -786,6 +876,11 @@ namespace CalroMex.ViewModels
                     _MaxDecibelReading = db;
                 }
                 _AverageReading = _Readings.Average();
+                OnPropertyChanged(nameof(PercentLoud));
+                OnPropertyChanged(nameof(MinDecibelReading));
+                OnPropertyChanged(nameof(MaxDecibelReading));
+                OnPropertyChanged(nameof(AverageReading));
+                OnPropertyChanged(nameof(ShowSensitivityWarning));
             });
         }
 
@@ -1091,15 +1186,15 @@ namespace CalroMex.ViewModels
         {
             // Timer Start Delay
             StartDelayEnabled = DefaultStartDelayEnabled;
-            _StartDelayLow = DefaultStartDelayLow;
-            _StartDelayHigh = DefaultStartDelayHigh;
+            StartDelayLow = DefaultStartDelayLow;
+            StartDelayHigh = DefaultStartDelayHigh;
 
             // Timer Par
             ParEnabled = DefaultParEnabled;
             // Default Par Time - low
-            _ParLow = DefaultParTime;
+            ParLow = DefaultParTime;
             // Default Par Time - high
-            _ParHigh = DefaultParTime;
+            ParHigh = DefaultParTime;
             // Start Tone
             StartTone = StartTones.Skip(1).FirstOrDefault();
 
@@ -1107,7 +1202,7 @@ namespace CalroMex.ViewModels
             ParTone = ParTones.FirstOrDefault();
 
             // User sensitivity
-            _UserSetSensitivity = DefaultUserSetSensitivity;
+            UserSetSensitivity = DefaultUserSetSensitivity;
             // Par Mode
             ParMode = DefaultParMode;
 
@@ -1124,7 +1219,7 @@ namespace CalroMex.ViewModels
             HighExpectedShotCount = DefaultExpectedShotCount;
 
             // Expected Time Between Shots
-            _ExpectedTimeBetweenShots = DefaultExpectedTimeBetweenShots;
+            ExpectedTimeBetweenShots = DefaultExpectedTimeBetweenShots;
 
             // Repeat Enabled
             RepeatEnabled = DefaultRepeatEnabled;

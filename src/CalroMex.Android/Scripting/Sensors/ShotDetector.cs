@@ -59,7 +59,7 @@ namespace CalroMex.Models
 
             if (_ProcessorThread != null && _ProcessorThread.IsAlive)
             {
-                _ProcessorThread.Abort();
+                _ProcessorThread.Join(1000);
             }
 
             if (!_SampleQueue.IsEmpty)
@@ -153,6 +153,7 @@ namespace CalroMex.Models
                         double dB = ConvertToDecibels(maxFrameAmplitude);
                         OnNewDecibelReading(dB, timeOfMaxFrameAmplitude);
                     }
+                    Thread.Sleep(1);
                 }
                 catch (Exception ex)
                 {

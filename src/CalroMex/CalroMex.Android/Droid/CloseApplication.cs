@@ -8,7 +8,7 @@ namespace CalroMex.Droid
     {
         void ICloseApplication.CloseApplication()
         {
-            ((MainActivity)Application.Context).StopTimerService();
+            ((MainActivity)MainActivity.MainContext).StopTimerService();
 
             Process.KillProcess(Process.MyPid());
 

@@ -1,6 +1,5 @@
 using System;
 using Plugin.BLE.Abstractions.Contracts;
-using CalroMex.Extensions.Android;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Text;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CalroMex.Droid;
-using CalroMex.Extensions.Android;
 using CalroMex.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;

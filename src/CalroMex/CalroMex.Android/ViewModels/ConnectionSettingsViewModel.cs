@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using CalroMex.Models;
-using CalroMex.Pages;
 using CalroMex.Services;
 using Xamarin.Forms;
 
@@ -371,7 +370,7 @@ namespace CalroMex.ViewModels
                 else if (device is BluetoothShotDetector)
                 {
                     var shotDetector = (BluetoothShotDetector)device;
-                    shotDetector.Settings = new BluetoothShotDetectorSettings();
+                    shotDetector.Settings = foundDevice.Settings ?? new BluetoothShotDetectorSettings();
 
                     //use default settings if there are no settings stored in our settings
                     if (foundDevice.Settings == null)

@@ -122,7 +122,7 @@ namespace CalroMex.ViewModels
                 System.Threading.Thread.Sleep(2000);
                 BluetoothDetector.SetThreshold((uint)_TimerSettings.BluetoothSensitivity);
                 BluetoothDetector.SetAntiEcho((uint)(_TimerSettings.ExpectedTimeBetweenShots * 1000));
-                if (_TimerSettings.ParMode != TimerParMode.Shots && _TimerSettings.ParMode != TimerParMode.None)
+                if (_TimerSettings.ParMode != TimerParMode.Shots && _TimerSettings.ParMode != TimerParMode.NoPar)
                 {
                     BluetoothDetector.SetParLow((uint)(_TimerSettings.ParLow * 1000));
                     BluetoothDetector.SetParHigh((uint)(_TimerSettings.ParHigh * 1000));
@@ -191,12 +191,12 @@ namespace CalroMex.ViewModels
 
         private void BluetoothDetector_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "SketchVersion" || e.PropertyName == "LatestBluetoothShotDetectorFirmwareVersion")
+            if (e.PropertyName == "FirmwareVersion" || e.PropertyName == "LatestBluetoothShotDetectorFirmwareVersion")
             {
                 //notify user if there's an update
                 if (App.ViewModelLocator.ConnectionSettings.LatestBluetoothShotDetectorFirmwareVersion != null
-                    && BluetoothDetector.SketchVersion != null
-                    && App.ViewModelLocator.ConnectionSettings.LatestBluetoothShotDetectorFirmwareVersion > BluetoothDetector.SketchVersion)
+                    && BluetoothDetector.FirmwareVersion != null
+                    && App.ViewModelLocator.ConnectionSettings.LatestBluetoothShotDetectorFirmwareVersion > BluetoothDetector.FirmwareVersion)
                 {
                     App.PromptForBluetoothFirmwareUpdate();
                 }
@@ -822,7 +822,7 @@ namespace CalroMex.ViewModels
                     newItem.TimeSinceLastShot = TimeSpan.FromSeconds(0);
                 }
                 PreviousShot = newItem;
-                if (_TimerSettings.ParEnabled || (_TimerSettings.ParMode != TimerParMode.None && _TimerSettings.RepeatEnabled))
+                if (_TimerSettings.ParEnabled || (_TimerSettings.ParMode != TimerParMode.NoPar && _TimerSettings.RepeatEnabled))
                 {
                     //are we within the par window
                     var lastParItem = GetLastItemOfType<ParExpiredTimerItem>(i => i is ParExpiredTimerItem && i.StringNumber == ((TotalsTimerItem)Items.Where(a => a is TotalsTimerItem).LastOrDefault()).StringNumber);
@@ -947,7 +947,7 @@ namespace CalroMex.ViewModels
                 PreviousShot = newItem;
 
 
-                if (_TimerSettings.ParEnabled || (_TimerSettings.ParMode != TimerParMode.None && _TimerSettings.RepeatEnabled))
+                if (_TimerSettings.ParEnabled || (_TimerSettings.ParMode != TimerParMode.NoPar && _TimerSettings.RepeatEnabled))
                 {
                     //are we within the par window
                     var lastParItem = GetLastItemOfType<ParExpiredTimerItem>(i => i is ParExpiredTimerItem && i.StringNumber == ((TotalsTimerItem)Items.Where(a => a is TotalsTimerItem).LastOrDefault()).StringNumber);
@@ -1205,7 +1205,7 @@ namespace CalroMex.ViewModels
             }
             // Create a script.
             var script = new Script();
-            if (_TimerSettings.AnnounceMetric == AnnouncementMetric.CurrentStringRawTime)
+            if (_TimerSettings.AnnounceMetric == AnnouncementMetric.CurrentStringTotalRawTime)
             {
                 script.Blocks.Add(new AnnounceTotalTime());
             }
@@ -1310,7 +1310,7 @@ namespace CalroMex.ViewModels
             }
         }
 
-        public async Task ExecuteTimerScript(Script script)
+        public async Task ExecuteTimerScript(Script script = null)
         {
             if (_ScriptCancellation.IsCancellationRequested)
             {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using CalroMex.Annotations;
 using CalroMex.Models;
 
 namespace CalroMex.Scripting

@@ -12,6 +12,12 @@ namespace CalroMex.Scripting
             {
                 return _Value;
             }
+            set
+            {
+                if (!(value is double) || (double)value == this._Value)
+                    return;
+                _Value = (double)value;
+            }
         }
 
         public override string Prompt

@@ -31,7 +31,7 @@ namespace CalroMex {
         private void BluetoothDetector_FirmwareUpdateProgress(object sender, Models.FirmwareUpdateProgressEventArgs e)
         {
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
-                UpdateProgressBar.Progress = e.PercentComplete;
+                UpdateProgressBar.Progress = (double)e.PercentComplete / 100;
                 UpdateStatusLabel.Text = UpdateStatusLabel.Text + e.StatusMessage + System.Environment.NewLine;
             });
             

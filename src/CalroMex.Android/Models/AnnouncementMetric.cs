@@ -1,0 +1,10 @@
+namespace CalroMex.Models
+{
+    public enum AnnouncementMetric
+    {
+        CurrentStringTotalRawTime,
+        CurrentStringFirstShotTime,
+        CurrentStringNumberOfShotBeforePar,
+        AllStringsTotalRawTime
+    }
+}

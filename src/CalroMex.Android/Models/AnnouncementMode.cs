@@ -1,0 +1,9 @@
+namespace CalroMex.Models
+{
+    public enum AnnouncementMode
+    {
+        Never,
+        OnTimerStop,
+        AfterPar
+    }
+}

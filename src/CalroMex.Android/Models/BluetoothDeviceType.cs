@@ -1,0 +1,8 @@
+namespace CalroMex.Models
+{
+    public enum BluetoothDeviceType
+    {
+        ShotDetector,
+        Target
+    }
+}

@@ -1,0 +1,6 @@
+namespace CalroMex.Models
+{
+    public interface IScoringSchema
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace CalroMex.Models
+{
+    public enum ScoreApplication
+    {
+        Points,
+        Seconds
+    }
+}

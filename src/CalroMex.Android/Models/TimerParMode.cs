@@ -1,0 +1,11 @@
+namespace CalroMex.Models
+{
+    public enum TimerParMode
+    {
+        NoPar,
+        Time,
+        Shots,
+        TimeAndShots,
+        TimeOrShots
+    }
+}

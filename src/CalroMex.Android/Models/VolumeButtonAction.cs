@@ -1,0 +1,9 @@
+namespace CalroMex.Models
+{
+    public enum VolumeButtonAction
+    {
+        None,
+        StartTimer,
+        StopTimer
+    }
+}

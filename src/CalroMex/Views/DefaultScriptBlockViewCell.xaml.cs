@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CalroMex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DefaultScriptBlockViewCell : ViewCell
+    {
+        public DefaultScriptBlockViewCell()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace CalroMex.Styles
+{
+}
+
+namespace CalroMex.Extensions
+{
+}
+
+namespace CalroMex.BLE
+{
+}

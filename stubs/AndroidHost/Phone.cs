@@ -1,0 +1,199 @@
+// Stand-in for the phone (the Android OS side): starts CalroMex's main activity the way Android does, runs its
+// lifecycle, and pumps the main-thread queue on a thread of its own. The console program and the tests start the
+// app through it. Not part of the app.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace AndroidHost
+{
+    public sealed class Phone : IDisposable
+    {
+        private readonly Thread _MainThread;
+        private readonly ManualResetEventSlim _Started = new ManualResetEventSlim();
+        private Exception _StartError;
+        private volatile bool _Running = true;
+
+        public CalroMex.Droid.MainActivity Activity { get; private set; }
+        public List<Exception> Errors { get; } = new List<Exception>();
+        public Action<string> PageShown { get; set; }
+
+        private Phone()
+        {
+            _MainThread = new Thread(Loop) { IsBackground = true, Name = "main" };
+            _MainThread.Start();
+        }
+
+        public static Phone Start(Action<string> pageShown = null)
+        {
+            var phone = new Phone { PageShown = pageShown };
+            phone._Started.Wait();
+            if (phone._StartError != null)
+            {
+                throw new InvalidOperationException("The app did not start", phone._StartError);
+            }
+            return phone;
+        }
+
+        public bool Closed
+        {
+            get { return Activity != null && Activity.IsFinishing; }
+        }
+
+        private void Loop()
+        {
+            MainLoop.Attach();
+            string shown = null;
+            try
+            {
+                Activity = new CalroMex.Droid.MainActivity();
+                Activity.PerformCreate(null);
+                Activity.PerformStart();
+                Activity.PerformResume();
+                Pump();
+            }
+            catch (Exception e)
+            {
+                _StartError = e;
+            }
+            _Started.Set();
+            while (_Running && _StartError == null)
+            {
+                try
+                {
+                    MainLoop.RunOne(50);
+                }
+                catch (Exception e)
+                {
+                    lock (Errors)
+                    {
+                        Errors.Add(e);
+                    }
+                    Console.Error.WriteLine("error: " + e);
+                }
+                var name = CurrentPage?.GetType().Name;
+                if (name != shown)
+                {
+                    shown = name;
+                    PageShown?.Invoke(name);
+                }
+            }
+        }
+
+        private static void Pump()
+        {
+            while (MainLoop.RunPending() > 0)
+            {
+            }
+        }
+
+        public Page CurrentPage
+        {
+            get
+            {
+                var app = Application.Current;
+                if (app == null)
+                {
+                    return null;
+                }
+                var page = app.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app.MainPage;
+                while (true)
+                {
+                    if (page is MasterDetailPage md)
+                    {
+                        page = md.Detail;
+                    }
+                    else if (page is NavigationPage nav)
+                    {
+                        page = nav.CurrentPage;
+                    }
+                    else
+                    {
+                        return page;
+                    }
+                }
+            }
+        }
+
+        public T Run<T>(Func<T> action)
+        {
+            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            MainLoop.Post(() =>
+            {
+                try
+                {
+                    done.SetResult(action());
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.GetAwaiter().GetResult();
+        }
+
+        public void Run(Action action)
+        {
+            Run(() =>
+            {
+                action();
+                return true;
+            });
+        }
+
+        public bool WaitFor(Func<bool> condition, int timeoutMs = 5000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            do
+            {
+                if (Run(condition))
+                {
+                    return true;
+                }
+                Thread.Sleep(20);
+            }
+            while (DateTime.UtcNow < end);
+            return false;
+        }
+
+        public AlertRequest WaitForAlert(Func<AlertRequest, bool> match = null, int timeoutMs = 5000)
+        {
+            AlertRequest found = null;
+            WaitFor(() => (found = Dialogs.Pending.ToArray().FirstOrDefault(a => match == null || match(a))) != null, timeoutMs);
+            return found;
+        }
+
+        public void Back()
+        {
+            Run(() => Activity.PerformBackPressed());
+        }
+
+        public void Stop()
+        {
+            if (!_Running)
+            {
+                return;
+            }
+            if (!Closed)
+            {
+                Run(() =>
+                {
+                    Activity.PerformPause();
+                    Activity.PerformStop();
+                    Activity.PerformDestroy();
+                });
+            }
+            _Running = false;
+            _MainThread.Join();
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+    }
+}
