@@ -64,5 +64,11 @@ namespace CalroMex
             App.ViewModelLocator.TimerSettings.BluetoothSensitivity
                 = GetSensitivityLevel(quantisedValue);
         }
+
+        static Models.BluetoothSensitivityLevel GetSensitivityLevel(double sliderValue)
+        {
+            var level = (Models.BluetoothSensitivityLevel)(160 + 40 * ((int)Math.Max(1, Math.Min(20, sliderValue)) - 1));
+            return Enum.IsDefined(typeof(Models.BluetoothSensitivityLevel), level) ? level : Models.BluetoothSensitivityLevel.Sensitivity400;
+        }
     }
 }

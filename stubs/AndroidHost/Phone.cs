@@ -67,6 +67,10 @@ namespace AndroidHost
                 {
                     MainLoop.RunOne(50);
                 }
+                catch (Android.OS.Process.KilledException)
+                {
+                    break;
+                }
                 catch (Exception e)
                 {
                     lock (Errors)
@@ -128,6 +132,11 @@ namespace AndroidHost
                 {
                     done.SetResult(action());
                 }
+                catch (Android.OS.Process.KilledException)
+                {
+                    done.SetResult(default(T));
+                    _Running = false;
+                }
                 catch (Exception e)
                 {
                     done.SetException(e);
@@ -188,7 +197,10 @@ namespace AndroidHost
                 });
             }
             _Running = false;
-            _MainThread.Join();
+            if (Thread.CurrentThread != _MainThread)
+            {
+                _MainThread.Join();
+            }
         }
 
         public void Dispose()

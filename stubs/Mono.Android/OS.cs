@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android (Android.OS, Android.Runtime): Bundle, Build.VERSION (reports Android 10, SDK 29),
-// Process (KillProcess only marks the app closed and raises Process.Killed) and the resource id hook. Not the real package.
+// Process (KillProcess marks the app closed, raises Process.Killed and unwinds the caller with
+// Process.KilledException, as nothing after it runs on a phone) and the resource id hook. Not the real package.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -106,6 +107,14 @@ namespace Android.OS
             }
             Console.WriteLine("process killed");
             Killed?.Invoke(pid);
+            throw new KilledException();
+        }
+
+        public sealed class KilledException : Exception
+        {
+            public KilledException() : base("process killed")
+            {
+            }
         }
     }
 }

@@ -26,11 +26,7 @@ namespace Xamarin.Forms
             Current = this;
         }
 
-        public static Application Current
-        {
-            get { return _current; }
-            set { _current = value; }
-        }
+        public static Application Current { get => _current; set => _current = value; }
 
         public Page MainPage
         {
@@ -86,9 +82,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public event EventHandler<ModalPushedEventArgs> ModalPushed;
-        public event EventHandler<ModalPoppedEventArgs> ModalPopped;
-
         internal Task PushModal(Page page)
         {
             if (page == null)
@@ -103,7 +96,6 @@ namespace Xamarin.Forms
             AddLogicalChild(page);
             if (_started)
                 page.SendAppearing();
-            ModalPushed?.Invoke(this, new ModalPushedEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -123,7 +115,6 @@ namespace Xamarin.Forms
             RemoveLogicalChild(page);
             if (_started)
                 next?.SendAppearing();
-            ModalPopped?.Invoke(this, new ModalPoppedEventArgs(page));
             return Task.FromResult(page);
         }
 
@@ -334,25 +325,5 @@ namespace Xamarin.Forms
             }
             return false;
         }
-    }
-
-    public class ModalPushedEventArgs : EventArgs
-    {
-        public ModalPushedEventArgs(Page modal)
-        {
-            Modal = modal;
-        }
-
-        public Page Modal { get; }
-    }
-
-    public class ModalPoppedEventArgs : EventArgs
-    {
-        public ModalPoppedEventArgs(Page modal)
-        {
-            Modal = modal;
-        }
-
-        public Page Modal { get; }
     }
 }

@@ -151,11 +151,7 @@ namespace Xamarin.Forms
         public event PropertyChangingEventHandler PropertyChanging;
         public event EventHandler BindingContextChanged;
 
-        public object BindingContext
-        {
-            get { return GetValue(BindingContextProperty); }
-            set { SetValue(BindingContextProperty, value); }
-        }
+        public object BindingContext { get => GetValue(BindingContextProperty); set => SetValue(BindingContextProperty, value); }
 
         Slot GetSlot(BindableProperty property, bool create)
         {

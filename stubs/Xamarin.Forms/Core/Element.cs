@@ -66,11 +66,7 @@ namespace Xamarin.Forms
         Element _parent;
         IList<Effect> _effects;
 
-        public string ClassId
-        {
-            get { return (string)GetValue(ClassIdProperty); }
-            set { SetValue(ClassIdProperty, value); }
-        }
+        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
 
         public string AutomationId { get; set; }
         public string StyleId { get; set; }
@@ -92,9 +88,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
-
         internal IReadOnlyList<Element> LogicalChildren => _logicalChildren;
 
         internal void AddLogicalChild(Element child)
@@ -104,7 +97,6 @@ namespace Xamarin.Forms
             if (!_logicalChildren.Contains(child))
                 _logicalChildren.Add(child);
             child.Parent = this;
-            OnChildAdded(child);
         }
 
         internal void RemoveLogicalChild(Element child)
@@ -114,17 +106,6 @@ namespace Xamarin.Forms
             _logicalChildren.Remove(child);
             if (child.Parent == this)
                 child.Parent = null;
-            OnChildRemoved(child);
-        }
-
-        protected virtual void OnChildAdded(Element child)
-        {
-            ChildAdded?.Invoke(this, new ElementEventArgs(child));
-        }
-
-        protected virtual void OnChildRemoved(Element child)
-        {
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
         }
 
         protected virtual void OnParentSet()
@@ -181,16 +162,13 @@ namespace Xamarin.Forms
         public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty RotationXProperty = BindableProperty.Create(nameof(RotationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty RotationYProperty = BindableProperty.Create(nameof(RotationY), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
-        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         static readonly BindablePropertyKey IsFocusedPropertyKey = BindableProperty.CreateReadOnly(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty IsFocusedProperty = IsFocusedPropertyKey.BindableProperty;
         static readonly BindablePropertyKey XPropertyKey = BindableProperty.CreateReadOnly(nameof(X), typeof(double), typeof(VisualElement), 0d);
@@ -205,102 +183,24 @@ namespace Xamarin.Forms
         ResourceDictionary _resources;
         IList<Behavior> _behaviors;
 
-        public bool IsVisible
-        {
-            get { return (bool)GetValue(IsVisibleProperty); }
-            set { SetValue(IsVisibleProperty, value); }
-        }
-
-        public bool IsEnabled
-        {
-            get { return (bool)GetValue(IsEnabledProperty); }
-            set { SetValue(IsEnabledProperty, value); }
-        }
-
-        public double Opacity
-        {
-            get { return (double)GetValue(OpacityProperty); }
-            set { SetValue(OpacityProperty, value); }
-        }
-
-        public double Scale
-        {
-            get { return (double)GetValue(ScaleProperty); }
-            set { SetValue(ScaleProperty, value); }
-        }
-
-        public double Rotation
-        {
-            get { return (double)GetValue(RotationProperty); }
-            set { SetValue(RotationProperty, value); }
-        }
-
-        public double RotationX
-        {
-            get { return (double)GetValue(RotationXProperty); }
-            set { SetValue(RotationXProperty, value); }
-        }
-
-        public double RotationY
-        {
-            get { return (double)GetValue(RotationYProperty); }
-            set { SetValue(RotationYProperty, value); }
-        }
-
-        public double TranslationX
-        {
-            get { return (double)GetValue(TranslationXProperty); }
-            set { SetValue(TranslationXProperty, value); }
-        }
-
-        public double TranslationY
-        {
-            get { return (double)GetValue(TranslationYProperty); }
-            set { SetValue(TranslationYProperty, value); }
-        }
-
-        public double WidthRequest
-        {
-            get { return (double)GetValue(WidthRequestProperty); }
-            set { SetValue(WidthRequestProperty, value); }
-        }
-
-        public double HeightRequest
-        {
-            get { return (double)GetValue(HeightRequestProperty); }
-            set { SetValue(HeightRequestProperty, value); }
-        }
-
-        public double MinimumWidthRequest
-        {
-            get { return (double)GetValue(MinimumWidthRequestProperty); }
-            set { SetValue(MinimumWidthRequestProperty, value); }
-        }
-
-        public double MinimumHeightRequest
-        {
-            get { return (double)GetValue(MinimumHeightRequestProperty); }
-            set { SetValue(MinimumHeightRequestProperty, value); }
-        }
-
-        public Color BackgroundColor
-        {
-            get { return (Color)GetValue(BackgroundColorProperty); }
-            set { SetValue(BackgroundColorProperty, value); }
-        }
-
-        public bool InputTransparent
-        {
-            get { return (bool)GetValue(InputTransparentProperty); }
-            set { SetValue(InputTransparentProperty, value); }
-        }
+        public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
+        public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
+        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
+        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
+        public double RotationY { get => (double)GetValue(RotationYProperty); set => SetValue(RotationYProperty, value); }
+        public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
+        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
+        public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
+        public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
+        public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
+        public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
 
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
         public double X => (double)GetValue(XProperty);
         public double Y => (double)GetValue(YProperty);
         public double Width => (double)GetValue(WidthProperty);
         public double Height => (double)GetValue(HeightProperty);
-        public Rectangle Bounds => new Rectangle(X, Y, Width, Height);
 
         public ResourceDictionary Resources
         {
@@ -381,23 +281,9 @@ namespace Xamarin.Forms
 
         IList<IGestureRecognizer> _gestureRecognizers;
 
-        public Thickness Margin
-        {
-            get { return (Thickness)GetValue(MarginProperty); }
-            set { SetValue(MarginProperty, value); }
-        }
-
-        public LayoutOptions HorizontalOptions
-        {
-            get { return (LayoutOptions)GetValue(HorizontalOptionsProperty); }
-            set { SetValue(HorizontalOptionsProperty, value); }
-        }
-
-        public LayoutOptions VerticalOptions
-        {
-            get { return (LayoutOptions)GetValue(VerticalOptionsProperty); }
-            set { SetValue(VerticalOptionsProperty, value); }
-        }
+        public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
+        public LayoutOptions HorizontalOptions { get => (LayoutOptions)GetValue(HorizontalOptionsProperty); set => SetValue(HorizontalOptionsProperty, value); }
+        public LayoutOptions VerticalOptions { get => (LayoutOptions)GetValue(VerticalOptionsProperty); set => SetValue(VerticalOptionsProperty, value); }
 
         public IList<IGestureRecognizer> GestureRecognizers => _gestureRecognizers ?? (_gestureRecognizers = new ElementCollection<IGestureRecognizer>(
             g => AddLogicalChild(g as Element), g => RemoveLogicalChild(g as Element)));
@@ -493,28 +379,16 @@ namespace Xamarin.Forms
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer), null);
         public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create(nameof(NumberOfTapsRequired), typeof(int), typeof(TapGestureRecognizer), 1);
 
-        public System.Windows.Input.ICommand Command
-        {
-            get { return (System.Windows.Input.ICommand)GetValue(CommandProperty); }
-            set { SetValue(CommandProperty, value); }
-        }
-
-        public object CommandParameter
-        {
-            get { return GetValue(CommandParameterProperty); }
-            set { SetValue(CommandParameterProperty, value); }
-        }
-
-        public int NumberOfTapsRequired
-        {
-            get { return (int)GetValue(NumberOfTapsRequiredProperty); }
-            set { SetValue(NumberOfTapsRequiredProperty, value); }
-        }
+        public System.Windows.Input.ICommand Command { get => (System.Windows.Input.ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty); set => SetValue(NumberOfTapsRequiredProperty, value); }
 
         public event EventHandler Tapped;
 
         public void SendTapped(View sender)
         {
+            if (sender != null && !sender.IsEnabled)
+                return;
             var command = Command;
             if (command != null && command.CanExecute(CommandParameter))
                 command.Execute(CommandParameter);

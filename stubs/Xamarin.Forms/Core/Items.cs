@@ -74,41 +74,12 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(FileImageSource), typeof(MenuItem), null);
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(MenuItem), true);
 
-        public string Text
-        {
-            get { return (string)GetValue(TextProperty); }
-            set { SetValue(TextProperty, value); }
-        }
-
-        public ICommand Command
-        {
-            get { return (ICommand)GetValue(CommandProperty); }
-            set { SetValue(CommandProperty, value); }
-        }
-
-        public object CommandParameter
-        {
-            get { return GetValue(CommandParameterProperty); }
-            set { SetValue(CommandParameterProperty, value); }
-        }
-
-        public bool IsDestructive
-        {
-            get { return (bool)GetValue(IsDestructiveProperty); }
-            set { SetValue(IsDestructiveProperty, value); }
-        }
-
-        public FileImageSource Icon
-        {
-            get { return (FileImageSource)GetValue(IconProperty); }
-            set { SetValue(IconProperty, value); }
-        }
-
-        public bool IsEnabled
-        {
-            get { return (bool)GetValue(IsEnabledProperty); }
-            set { SetValue(IsEnabledProperty, value); }
-        }
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public bool IsDestructive { get => (bool)GetValue(IsDestructiveProperty); set => SetValue(IsDestructiveProperty, value); }
+        public FileImageSource Icon { get => (FileImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
 
         public event EventHandler Clicked;
 
@@ -141,17 +112,8 @@ namespace Xamarin.Forms
             Priority = priority;
         }
 
-        public ToolbarItemOrder Order
-        {
-            get { return (ToolbarItemOrder)GetValue(OrderProperty); }
-            set { SetValue(OrderProperty, value); }
-        }
-
-        public int Priority
-        {
-            get { return (int)GetValue(PriorityProperty); }
-            set { SetValue(PriorityProperty, value); }
-        }
+        public ToolbarItemOrder Order { get => (ToolbarItemOrder)GetValue(OrderProperty); set => SetValue(OrderProperty, value); }
+        public int Priority { get => (int)GetValue(PriorityProperty); set => SetValue(PriorityProperty, value); }
     }
 
     public abstract class Cell : Element
@@ -166,37 +128,14 @@ namespace Xamarin.Forms
         }
 
         public IList<MenuItem> ContextActions => _contextActions;
-        public bool HasContextActions => _contextActions.Count > 0;
-        public double Height { get; set; } = -1;
-        public double RenderHeight => Height;
 
-        public bool IsEnabled
-        {
-            get { return (bool)GetValue(IsEnabledProperty); }
-            set { SetValue(IsEnabledProperty, value); }
-        }
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
 
         public event EventHandler Tapped;
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
-
-        public void ForceUpdateSize()
-        {
-        }
 
         protected internal virtual void OnTapped()
         {
             Tapped?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected virtual void OnAppearing()
-        {
-            Appearing?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected virtual void OnDisappearing()
-        {
-            Disappearing?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -224,48 +163,8 @@ namespace Xamarin.Forms
     public class TextCell : Cell
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCell), null);
-        public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCell), null);
-        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(TextCell), Color.Default);
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TextCell), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TextCell), null);
 
-        public string Text
-        {
-            get { return (string)GetValue(TextProperty); }
-            set { SetValue(TextProperty, value); }
-        }
-
-        public string Detail
-        {
-            get { return (string)GetValue(DetailProperty); }
-            set { SetValue(DetailProperty, value); }
-        }
-
-        public Color TextColor
-        {
-            get { return (Color)GetValue(TextColorProperty); }
-            set { SetValue(TextColorProperty, value); }
-        }
-
-        public ICommand Command
-        {
-            get { return (ICommand)GetValue(CommandProperty); }
-            set { SetValue(CommandProperty, value); }
-        }
-
-        public object CommandParameter
-        {
-            get { return GetValue(CommandParameterProperty); }
-            set { SetValue(CommandParameterProperty, value); }
-        }
-
-        protected internal override void OnTapped()
-        {
-            base.OnTapped();
-            var command = Command;
-            if (command != null && command.CanExecute(CommandParameter))
-                command.Execute(CommandParameter);
-        }
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
     }
 
     internal sealed class TemplatedItems<TVisual> where TVisual : BindableObject
@@ -283,7 +182,6 @@ namespace Xamarin.Forms
         }
 
         public IReadOnlyList<TVisual> Items => _items;
-        public IReadOnlyList<object> SourceItems => _sourceItems;
 
         public int IndexOf(object item) => _sourceItems.IndexOf(item);
 
@@ -387,17 +285,8 @@ namespace Xamarin.Forms
             _templated = new TemplatedItems<TVisual>(this, CreateVisual);
         }
 
-        public IEnumerable ItemsSource
-        {
-            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
-            set { SetValue(ItemsSourceProperty, value); }
-        }
-
-        public DataTemplate ItemTemplate
-        {
-            get { return (DataTemplate)GetValue(ItemTemplateProperty); }
-            set { SetValue(ItemTemplateProperty, value); }
-        }
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
 
         public IReadOnlyList<TVisual> TemplatedItems => _templated.Items;
 
@@ -431,58 +320,17 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
         public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create(nameof(SeparatorVisibility), typeof(SeparatorVisibility), typeof(ListView), SeparatorVisibility.Default);
-        public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false, BindingMode.TwoWay);
         public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView), null);
 
-        public object SelectedItem
-        {
-            get { return GetValue(SelectedItemProperty); }
-            set { SetValue(SelectedItemProperty, value); }
-        }
-
-        public bool HasUnevenRows
-        {
-            get { return (bool)GetValue(HasUnevenRowsProperty); }
-            set { SetValue(HasUnevenRowsProperty, value); }
-        }
-
-        public int RowHeight
-        {
-            get { return (int)GetValue(RowHeightProperty); }
-            set { SetValue(RowHeightProperty, value); }
-        }
-
-        public SeparatorVisibility SeparatorVisibility
-        {
-            get { return (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); }
-            set { SetValue(SeparatorVisibilityProperty, value); }
-        }
-
-        public Color SeparatorColor
-        {
-            get { return (Color)GetValue(SeparatorColorProperty); }
-            set { SetValue(SeparatorColorProperty, value); }
-        }
-
-        public bool IsPullToRefreshEnabled
-        {
-            get { return (bool)GetValue(IsPullToRefreshEnabledProperty); }
-            set { SetValue(IsPullToRefreshEnabledProperty, value); }
-        }
-
-        public bool IsRefreshing
-        {
-            get { return (bool)GetValue(IsRefreshingProperty); }
-            set { SetValue(IsRefreshingProperty, value); }
-        }
-
-        public ICommand RefreshCommand
-        {
-            get { return (ICommand)GetValue(RefreshCommandProperty); }
-            set { SetValue(RefreshCommandProperty, value); }
-        }
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
+        public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
+        public SeparatorVisibility SeparatorVisibility { get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); set => SetValue(SeparatorVisibilityProperty, value); }
+        public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
+        public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
+        public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
@@ -526,7 +374,7 @@ namespace Xamarin.Forms
     public abstract class ItemsView : View
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView), null,
-            propertyChanged: (b, o, n) => ((ItemsView)b).OnItemsSourceChanged((IEnumerable)n));
+            propertyChanged: (b, o, n) => ((ItemsView)b)._templated.Reset((IEnumerable)n));
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsView), null,
             propertyChanged: (b, o, n) => ((ItemsView)b)._templated.Refresh(((ItemsView)b).ItemsSource));
 
@@ -537,26 +385,10 @@ namespace Xamarin.Forms
             _templated = new TemplatedItems<View>(this, CreateVisual);
         }
 
-        public IEnumerable ItemsSource
-        {
-            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
-            set { SetValue(ItemsSourceProperty, value); }
-        }
-
-        public DataTemplate ItemTemplate
-        {
-            get { return (DataTemplate)GetValue(ItemTemplateProperty); }
-            set { SetValue(ItemTemplateProperty, value); }
-        }
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
 
         public IReadOnlyList<View> TemplatedItems => _templated.Items;
-
-        internal IReadOnlyList<object> SourceItems => _templated.SourceItems;
-
-        internal virtual void OnItemsSourceChanged(IEnumerable source)
-        {
-            _templated.Reset(source);
-        }
 
         View CreateVisual(object item)
         {
@@ -571,64 +403,8 @@ namespace Xamarin.Forms
 
     public class CarouselView : ItemsView
     {
-        public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselView), 0, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((CarouselView)b).OnPositionChanged((int)o, (int)n));
-        public static readonly BindableProperty CurrentItemProperty = BindableProperty.Create(nameof(CurrentItem), typeof(object), typeof(CarouselView), null, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((CarouselView)b).OnCurrentItemChanged(n));
-        public static readonly BindableProperty IsSwipeEnabledProperty = BindableProperty.Create(nameof(IsSwipeEnabled), typeof(bool), typeof(CarouselView), true);
+        public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselView), 0, BindingMode.TwoWay);
 
-        public int Position
-        {
-            get { return (int)GetValue(PositionProperty); }
-            set { SetValue(PositionProperty, value); }
-        }
-
-        public object CurrentItem
-        {
-            get { return GetValue(CurrentItemProperty); }
-            set { SetValue(CurrentItemProperty, value); }
-        }
-
-        public bool IsSwipeEnabled
-        {
-            get { return (bool)GetValue(IsSwipeEnabledProperty); }
-            set { SetValue(IsSwipeEnabledProperty, value); }
-        }
-
-        public event EventHandler<PositionChangedEventArgs> PositionChanged;
-
-        internal override void OnItemsSourceChanged(IEnumerable source)
-        {
-            base.OnItemsSourceChanged(source);
-            var items = SourceItems;
-            if (items.Count == 0)
-                CurrentItem = null;
-            else
-                CurrentItem = items[Math.Max(0, Math.Min(Position, items.Count - 1))];
-        }
-
-        void OnPositionChanged(int oldPosition, int newPosition)
-        {
-            var items = SourceItems;
-            if (newPosition >= 0 && newPosition < items.Count)
-                CurrentItem = items[newPosition];
-            PositionChanged?.Invoke(this, new PositionChangedEventArgs(oldPosition, newPosition));
-        }
-
-        void OnCurrentItemChanged(object item)
-        {
-            int index = -1;
-            var items = SourceItems;
-            for (int i = 0; i < items.Count; i++)
-            {
-                if (Equals(items[i], item))
-                {
-                    index = i;
-                    break;
-                }
-            }
-            if (index >= 0)
-                Position = index;
-        }
+        public int Position { get => (int)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
     }
 }

@@ -74,7 +74,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(FileImageSource), typeof(Page), null);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
         public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
-        public static readonly BindableProperty BackgroundImageProperty = BindableProperty.Create(nameof(BackgroundImage), typeof(FileImageSource), typeof(Page), null);
 
         readonly ElementCollection<ToolbarItem> _toolbarItems;
         bool _hasAppeared;
@@ -84,35 +83,10 @@ namespace Xamarin.Forms
             _toolbarItems = new ElementCollection<ToolbarItem>(AddLogicalChild, RemoveLogicalChild);
         }
 
-        public string Title
-        {
-            get { return (string)GetValue(TitleProperty); }
-            set { SetValue(TitleProperty, value); }
-        }
-
-        public FileImageSource Icon
-        {
-            get { return (FileImageSource)GetValue(IconProperty); }
-            set { SetValue(IconProperty, value); }
-        }
-
-        public FileImageSource BackgroundImage
-        {
-            get { return (FileImageSource)GetValue(BackgroundImageProperty); }
-            set { SetValue(BackgroundImageProperty, value); }
-        }
-
-        public Thickness Padding
-        {
-            get { return (Thickness)GetValue(PaddingProperty); }
-            set { SetValue(PaddingProperty, value); }
-        }
-
-        public bool IsBusy
-        {
-            get { return (bool)GetValue(IsBusyProperty); }
-            set { SetValue(IsBusyProperty, value); }
-        }
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public FileImageSource Icon { get => (FileImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
+        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
 
         public IList<ToolbarItem> ToolbarItems => _toolbarItems;
 
@@ -120,7 +94,6 @@ namespace Xamarin.Forms
 
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
-        public event EventHandler LayoutChanged;
 
         protected virtual void OnAppearing()
         {
@@ -183,7 +156,6 @@ namespace Xamarin.Forms
 
         public void ForceLayout()
         {
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public Task DisplayAlert(string title, string message, string cancel)
@@ -216,11 +188,7 @@ namespace Xamarin.Forms
                 self.AddLogicalChild(n as Element);
             });
 
-        public View Content
-        {
-            get { return (View)GetValue(ContentProperty); }
-            set { SetValue(ContentProperty, value); }
-        }
+        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 
     public class NavigationPage : Page
@@ -228,9 +196,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
         public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
         public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage), null);
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage), null);
-        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
-        public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
 
         readonly List<Page> _stack = new List<Page>();
 
@@ -251,30 +216,12 @@ namespace Xamarin.Forms
         public Page CurrentPage => _stack.Count > 0 ? _stack[_stack.Count - 1] : null;
         public Page RootPage => _stack.Count > 0 ? _stack[0] : null;
 
-        public Color BarBackgroundColor
-        {
-            get { return (Color)GetValue(BarBackgroundColorProperty); }
-            set { SetValue(BarBackgroundColorProperty, value); }
-        }
-
-        public Color BarTextColor
-        {
-            get { return (Color)GetValue(BarTextColorProperty); }
-            set { SetValue(BarTextColorProperty, value); }
-        }
-
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
-
         public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
         public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
         public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
         public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
         public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
-        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
 
         internal override IEnumerable<Page> VisibleChildPages()
         {
@@ -298,7 +245,6 @@ namespace Xamarin.Forms
             AddLogicalChild(page);
             if (visible)
                 page.SendAppearing();
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -316,7 +262,6 @@ namespace Xamarin.Forms
             RemoveLogicalChild(page);
             if (visible)
                 CurrentPage.SendAppearing();
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             return Task.FromResult(page);
         }
 
@@ -337,7 +282,6 @@ namespace Xamarin.Forms
             }
             if (visible)
                 CurrentPage.SendAppearing();
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
             return Task.CompletedTask;
         }
 
@@ -382,19 +326,8 @@ namespace Xamarin.Forms
         }
     }
 
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page)
-        {
-            Page = page ?? throw new ArgumentNullException(nameof(page));
-        }
-
-        public Page Page { get; }
-    }
-
     public class MasterDetailPage : Page
     {
-        public static readonly BindableProperty IsGestureEnabledProperty = BindableProperty.Create(nameof(IsGestureEnabled), typeof(bool), typeof(MasterDetailPage), true);
         public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(MasterDetailPage), false,
             propertyChanged: (b, o, n) => ((MasterDetailPage)b).IsPresentedChanged?.Invoke(b, EventArgs.Empty));
         public static readonly BindableProperty MasterBehaviorProperty = BindableProperty.Create(nameof(MasterBehavior), typeof(MasterBehavior), typeof(MasterDetailPage), MasterBehavior.Default);
@@ -413,29 +346,9 @@ namespace Xamarin.Forms
             }
         }
 
-        public Page Detail
-        {
-            get { return _detail; }
-            set { SwapChild(ref _detail, value); }
-        }
-
-        public bool IsGestureEnabled
-        {
-            get { return (bool)GetValue(IsGestureEnabledProperty); }
-            set { SetValue(IsGestureEnabledProperty, value); }
-        }
-
-        public bool IsPresented
-        {
-            get { return (bool)GetValue(IsPresentedProperty); }
-            set { SetValue(IsPresentedProperty, value); }
-        }
-
-        public MasterBehavior MasterBehavior
-        {
-            get { return (MasterBehavior)GetValue(MasterBehaviorProperty); }
-            set { SetValue(MasterBehaviorProperty, value); }
-        }
+        public Page Detail { get => _detail; set => SwapChild(ref _detail, value); }
+        public bool IsPresented { get => (bool)GetValue(IsPresentedProperty); set => SetValue(IsPresentedProperty, value); }
+        public MasterBehavior MasterBehavior { get => (MasterBehavior)GetValue(MasterBehaviorProperty); set => SetValue(MasterBehaviorProperty, value); }
 
         public event EventHandler IsPresentedChanged;
 

@@ -15,10 +15,6 @@ namespace Xamarin.Forms
         public const string iOS = "iOS";
         public const string Android = "Android";
         public const string UWP = "UWP";
-        public const string macOS = "macOS";
-        public const string GTK = "GTK";
-        public const string Tizen = "Tizen";
-        public const string WPF = "WPF";
 
         public static string RuntimePlatform => Android;
         public static TargetIdiom Idiom => TargetIdiom.Phone;
@@ -58,11 +54,6 @@ namespace Xamarin.Forms
 
         public static double GetNamedSize(NamedSize size, Type targetElementType)
         {
-            return GetNamedSize(size, targetElementType, false);
-        }
-
-        public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
-        {
             switch (size)
             {
                 case NamedSize.Micro:
@@ -84,7 +75,7 @@ namespace Xamarin.Forms
                 case NamedSize.Caption:
                     return 12;
                 default:
-                    return typeof(Button).IsAssignableFrom(targetElementType) ? 14 : 14;
+                    return 14;
             }
         }
 
@@ -226,24 +217,25 @@ namespace Xamarin.Forms
     public static class DependencyService
     {
         static readonly object _lock = new object();
-        static readonly List<Type> _types = new List<Type>();
+        static readonly List<Type> _registered = new List<Type>();
+        static readonly List<Type> _attributed = new List<Type>();
         static readonly Dictionary<Type, Type> _mappings = new Dictionary<Type, Type>();
         static readonly Dictionary<Type, object> _instances = new Dictionary<Type, object>();
         static readonly HashSet<Assembly> _scanned = new HashSet<Assembly>();
 
         public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
         {
+            var target = typeof(T);
             Type implementation;
             lock (_lock)
             {
+                if (_instances.TryGetValue(target, out var single) && !_mappings.ContainsKey(target))
+                    return (T)single;
                 Scan();
-                var target = typeof(T);
-                if (_instances.TryGetValue(target, out var registered) && fetchTarget == DependencyFetchTarget.GlobalInstance)
-                    return (T)registered;
                 if (!_mappings.TryGetValue(target, out implementation))
-                    implementation = _types.LastOrDefault(t => target.IsAssignableFrom(t));
+                    implementation = _registered.LastOrDefault(t => target.IsAssignableFrom(t)) ?? _attributed.FirstOrDefault(t => target.IsAssignableFrom(t));
                 if (implementation == null)
-                    return _instances.TryGetValue(target, out registered) ? (T)registered : null;
+                    return null;
                 if (fetchTarget == DependencyFetchTarget.GlobalInstance && _instances.TryGetValue(implementation, out var instance))
                     return (T)instance;
             }
@@ -263,8 +255,8 @@ namespace Xamarin.Forms
         {
             lock (_lock)
             {
-                if (!_types.Contains(typeof(T)))
-                    _types.Add(typeof(T));
+                _registered.Remove(typeof(T));
+                _registered.Add(typeof(T));
             }
         }
 
@@ -272,9 +264,8 @@ namespace Xamarin.Forms
         {
             lock (_lock)
             {
+                _instances.Remove(typeof(T));
                 _mappings[typeof(T)] = typeof(TImpl);
-                if (!_types.Contains(typeof(TImpl)))
-                    _types.Add(typeof(TImpl));
             }
         }
 
@@ -295,8 +286,8 @@ namespace Xamarin.Forms
                     continue;
                 foreach (var attribute in assembly.GetCustomAttributes<DependencyAttribute>())
                 {
-                    if (attribute.Implementor != null && !_types.Contains(attribute.Implementor))
-                        _types.Add(attribute.Implementor);
+                    if (attribute.Implementor != null && !_attributed.Contains(attribute.Implementor))
+                        _attributed.Add(attribute.Implementor);
                 }
             }
         }
@@ -413,11 +404,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public T iOS
-        {
-            get { return _ios; }
-            set { _ios = value; }
-        }
+        public T iOS { get => _ios; set => _ios = value; }
 
         public T Default { get; set; }
         public IList<On> Platforms { get; private set; }
@@ -466,16 +453,6 @@ namespace Xamarin.Forms
             view.Rotation = rotation;
             return Task.FromResult(false);
         }
-
-        public static Task<bool> RotateYTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
-        {
-            view.RotationY = rotation;
-            return Task.FromResult(false);
-        }
-
-        public static void CancelAnimations(VisualElement view)
-        {
-        }
     }
 
     public static class AnimationExtensions
@@ -505,11 +482,6 @@ namespace Xamarin.Forms
         }
 
         public static bool AbortAnimation(this IAnimatable self, string handle)
-        {
-            return false;
-        }
-
-        public static bool AnimationIsRunning(this IAnimatable self, string handle)
         {
             return false;
         }

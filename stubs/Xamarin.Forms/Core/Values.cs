@@ -69,14 +69,6 @@ namespace Xamarin.Forms
             return Default;
         }
 
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
-        public Color WithAlpha(double alpha) => new Color(R, G, B, alpha);
-
-        public string ToHex()
-        {
-            return $"#{(int)(A * 255):X2}{(int)(R * 255):X2}{(int)(G * 255):X2}{(int)(B * 255):X2}";
-        }
-
         public bool Equals(Color other) => _isDefault == other._isDefault && R == other.R && G == other.G && B == other.B && A == other.A;
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(R, G, B, A, _isDefault);
@@ -91,27 +83,18 @@ namespace Xamarin.Forms
         public static readonly Color Default = new Color(true);
         public static readonly Color Accent = FromRgb(51, 153, 255);
         public static readonly Color Transparent = FromRgba(255, 255, 255, 0);
-        public static readonly Color AliceBlue = FromUint(0xFFF0F8FF);
         public static readonly Color Aqua = FromUint(0xFF00FFFF);
-        public static readonly Color Beige = FromUint(0xFFF5F5DC);
         public static readonly Color Black = FromUint(0xFF000000);
         public static readonly Color Blue = FromUint(0xFF0000FF);
         public static readonly Color Brown = FromUint(0xFFA52A2A);
-        public static readonly Color Cyan = FromUint(0xFF00FFFF);
-        public static readonly Color DarkBlue = FromUint(0xFF00008B);
         public static readonly Color DarkGray = FromUint(0xFFA9A9A9);
-        public static readonly Color DarkGreen = FromUint(0xFF006400);
-        public static readonly Color DarkRed = FromUint(0xFF8B0000);
-        public static readonly Color DimGray = FromUint(0xFF696969);
         public static readonly Color Fuchsia = FromUint(0xFFFF00FF);
-        public static readonly Color Gold = FromUint(0xFFFFD700);
         public static readonly Color Gray = FromUint(0xFF808080);
         public static readonly Color Green = FromUint(0xFF008000);
         public static readonly Color LightBlue = FromUint(0xFFADD8E6);
         public static readonly Color LightGray = FromUint(0xFFD3D3D3);
         public static readonly Color LightGreen = FromUint(0xFF90EE90);
         public static readonly Color Lime = FromUint(0xFF00FF00);
-        public static readonly Color Magenta = FromUint(0xFFFF00FF);
         public static readonly Color Maroon = FromUint(0xFF800000);
         public static readonly Color Navy = FromUint(0xFF000080);
         public static readonly Color Olive = FromUint(0xFF808000);
@@ -120,12 +103,9 @@ namespace Xamarin.Forms
         public static readonly Color Purple = FromUint(0xFF800080);
         public static readonly Color Red = FromUint(0xFFFF0000);
         public static readonly Color Silver = FromUint(0xFFC0C0C0);
-        public static readonly Color SkyBlue = FromUint(0xFF87CEEB);
         public static readonly Color Teal = FromUint(0xFF008080);
         public static readonly Color White = FromUint(0xFFFFFFFF);
-        public static readonly Color WhiteSmoke = FromUint(0xFFF5F5F5);
         public static readonly Color Yellow = FromUint(0xFFFFFF00);
-        public static readonly Color YellowGreen = FromUint(0xFF9ACD32);
     }
 
     public struct Thickness : IEquatable<Thickness>
@@ -322,14 +302,6 @@ namespace Xamarin.Forms
         }
 
         public static readonly Easing Linear = new Easing(x => x);
-        public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI * 0.5));
-        public static readonly Easing SinIn = new Easing(x => 1.0 - Math.Cos(x * Math.PI * 0.5));
-        public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2.0 + 0.5);
-        public static readonly Easing CubicIn = new Easing(x => x * x * x);
-        public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1.0, 3.0) + 1.0);
-        public static readonly Easing CubicInOut = new Easing(x => x < 0.5 ? Math.Pow(x * 2.0, 3.0) / 2.0 : (Math.Pow((x - 1) * 2.0, 3.0) + 2.0) / 2.0);
-        public static readonly Easing SpringIn = new Easing(x => x * x * ((1.70158 + 1) * x - 1.70158));
-        public static readonly Easing SpringOut = new Easing(x => (x - 1) * (x - 1) * ((1.70158 + 1) * (x - 1) + 1.70158) + 1);
 
         public double Ease(double v) => _easingFunc(v);
 
@@ -363,16 +335,6 @@ namespace Xamarin.Forms
         Title,
         Subtitle,
         Caption
-    }
-
-    public enum LineBreakMode
-    {
-        NoWrap,
-        WordWrap,
-        CharacterWrap,
-        HeadTruncation,
-        TailTruncation,
-        MiddleTruncation
     }
 
     public enum StackOrientation
@@ -417,13 +379,6 @@ namespace Xamarin.Forms
         Split,
         Popover,
         SplitOnPortrait
-    }
-
-    public enum Aspect
-    {
-        AspectFit,
-        AspectFill,
-        Fill
     }
 
     public enum TargetIdiom
@@ -542,27 +497,5 @@ namespace Xamarin.Forms
         }
 
         public object Parameter { get; }
-    }
-
-    public class PositionChangedEventArgs : EventArgs
-    {
-        public PositionChangedEventArgs(int previousPosition, int currentPosition)
-        {
-            PreviousPosition = previousPosition;
-            CurrentPosition = currentPosition;
-        }
-
-        public int CurrentPosition { get; }
-        public int PreviousPosition { get; }
-    }
-
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element)
-        {
-            Element = element ?? throw new ArgumentNullException(nameof(element));
-        }
-
-        public Element Element { get; }
     }
 }

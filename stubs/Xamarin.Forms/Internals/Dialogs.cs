@@ -14,7 +14,7 @@ namespace Xamarin.Forms.Internals
         public string Accept { get; set; }
         public string Cancel { get; set; }
         public string Destruction { get; set; }
-        public string[] Buttons { get; set; }
+        public string[] Buttons { get; set; } = new string[0];
         public bool IsActionSheet { get; set; }
         public Task<string> Answered => _answer.Task;
 

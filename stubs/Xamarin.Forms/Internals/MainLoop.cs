@@ -18,15 +18,6 @@ namespace Xamarin.Forms.Internals
 
         public static bool IsMainThread => _mainThread == null || _mainThread == Thread.CurrentThread;
 
-        public static int PendingCount
-        {
-            get
-            {
-                lock (_lock)
-                    return _queue.Count;
-            }
-        }
-
         public static void Attach()
         {
             _mainThread = Thread.CurrentThread;

@@ -29,6 +29,7 @@ namespace Xamarin.Forms.Xaml
         sealed class Ctx
         {
             public object Root;
+            public Type Class;
             public Assembly Assembly;
             public string File;
             public INameScope Scope;
@@ -54,7 +55,7 @@ namespace Xamarin.Forms.Xaml
             var map = _Files.GetOrAdd(callingType.Assembly, Scan);
             if (!map.TryGetValue(callingType.FullName, out var file))
                 throw new XamlParseException($"No embedded XAML resource with x:Class=\"{callingType.FullName}\" in assembly {callingType.Assembly.GetName().Name}.", null);
-            var ctx = new Ctx { Root = view, Assembly = callingType.Assembly, File = file.Resource, Scope = new NameScope() };
+            var ctx = new Ctx { Root = view, Class = callingType, Assembly = callingType.Assembly, File = file.Resource, Scope = new NameScope() };
             if (view is BindableObject bindable)
                 NameScope.SetNameScope(bindable, ctx.Scope);
             Fill(ctx, file.Doc.Root, view, new Node(view, null));
@@ -151,6 +152,10 @@ namespace Xamarin.Forms.Xaml
                 try
                 {
                     ctx.Scope.RegisterName(name, obj);
+                    // like XamlC, fill the generated x:Name field at once (handlers may run while the tree is built)
+                    var field = ctx.Outer == null ? ctx.Class.GetField(name, AnyInstance) : null;
+                    if (field != null && field.FieldType.IsInstanceOfType(obj))
+                        field.SetValue(ctx.Root, obj);
                 }
                 catch (Exception e)
                 {

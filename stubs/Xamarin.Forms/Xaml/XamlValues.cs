@@ -72,8 +72,8 @@ namespace Xamarin.Forms.Xaml
             if (ns == XfNs)
             {
                 var forms = typeof(BindableObject).Assembly;
-                return forms.GetType("Xamarin.Forms." + name) ?? AppDomain.CurrentDomain.GetAssemblies()
-                    .Where(a => a != forms && (a.GetName().Name ?? "").StartsWith("Xamarin.Forms", StringComparison.Ordinal))
+                return new[] { forms }.Concat(AppDomain.CurrentDomain.GetAssemblies()
+                    .Where(a => a != forms && (a.GetName().Name ?? "").StartsWith("Xamarin.Forms", StringComparison.Ordinal)))
                     .Select(a => a.GetType("Xamarin.Forms." + name)).FirstOrDefault(t => t != null && t.IsPublic);
             }
             string clr = null, assemblyName = null;

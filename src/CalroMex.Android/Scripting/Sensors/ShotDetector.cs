@@ -197,7 +197,7 @@ namespace CalroMex.Models
             double dB = 20 * Math.Log10(sample / 32768.0);
             if (double.IsInfinity(dB) || double.IsNegativeInfinity(dB))
             {
-                dB = 0;
+                dB = -90;
             }
             return dB;
         }

@@ -7,6 +7,12 @@ namespace CalroMex.Models
     {
         static void Detector_ShotDetected(object sender, ShotDetectedEventArgs e)
         {
+            if (e.DecibelReading <= Math.Pow(10, -e.DecibelThreshold / 20) * 32768)
+            {
+                App.Logger.Debug($"Ignored sound that never rose above the threshold at {e.TimeOfShot:HH:mm:ss.fff}", _TempLog);
+                return;
+            }
+
             var minimumSplit = TimeSpan.FromSeconds(App.ViewModelLocator.TimerSettings.ExpectedTimeBetweenShots);
             if (_LoudTimes.Count > 0 && e.TimeOfShot - _LoudTimes.Last() < minimumSplit)
             {

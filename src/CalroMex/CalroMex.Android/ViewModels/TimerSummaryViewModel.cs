@@ -37,13 +37,19 @@ namespace CalroMex.ViewModels
             }
         }
 
-        public string TotalHitFactor => string.Format("{0:N4}", _Totals.Sum(t => t.HitFactor));
+        public string TotalHitFactor => string.Format("{0:N4}", HitFactors().Sum());
 
-        public string AverageHitFactor => string.Format("{0:N4}", Average(_Totals.Select(t => t.HitFactor)));
+        public string AverageHitFactor => string.Format("{0:N4}", Average(HitFactors()));
+
+        IEnumerable<double> HitFactors()
+        {
+            return _Totals.Where(t => t.ScoreType == ScoringType.PointsWithHitFactor).Select(t => t.HitFactor);
+        }
 
         List<double> PenaltyTimes()
         {
-            var times = _Totals.Select(t => t.TotalWithPenalties.TotalSeconds).OrderBy(t => t).ToList();
+            var times = _Totals.Select(t => (t.ScoreType == ScoringType.TimePlusPenalties ? t.TotalWithPenalties : t.TotalTime).TotalSeconds)
+                .OrderBy(t => t).ToList();
             if (_ExcludeHighestTimeWithPenalties && times.Count > 0)
                 times.RemoveAt(times.Count - 1);
             return times;
