@@ -62,6 +62,7 @@ namespace AndroidHost
                 .Concat(alert.Buttons ?? new string[0])
                 .Concat(new[] { alert.Cancel })
                 .Where(b => !string.IsNullOrEmpty(b))
+                .Distinct()
                 .ToArray();
         }
     }

@@ -374,7 +374,7 @@ namespace CalroMex.ViewModels
                 CustomScoringSchema = scheme;
                 FillCustomSchemaPage();
                 ScoringSchemas[ScoringSchemas.Count - 1] = CustomScoringSchema;
-                if (_SelectedScoringSchema?.Name == "Custom") _SelectedScoringSchema = CustomScoringSchema;
+                if (_SelectedScoringSchema?.Name == "Custom") SelectedScoringSchema = CustomScoringSchema;
             }
         }
 
