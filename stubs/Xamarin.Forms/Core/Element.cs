@@ -88,7 +88,7 @@ namespace Xamarin.Forms
             }
         }
 
-        internal IReadOnlyList<Element> LogicalChildren => _logicalChildren;
+        public IReadOnlyList<Element> LogicalChildren => _logicalChildren;
 
         internal void AddLogicalChild(Element child)
         {

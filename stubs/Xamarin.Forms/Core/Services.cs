@@ -280,7 +280,7 @@ namespace Xamarin.Forms
 
         static void Scan()
         {
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var assembly in System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(DependencyService).Assembly).Assemblies)
             {
                 if (assembly.IsDynamic || !_scanned.Add(assembly))
                     continue;

@@ -57,6 +57,8 @@ namespace Xamarin.Forms.Xaml
             return args.Length == 0 ? type : type.MakeGenericType(args);
         }
 
+        static System.Runtime.Loader.AssemblyLoadContext Context => System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(BindableObject).Assembly);
+
         static Type FindType(Ctx ctx, string ns, string name)
         {
             if (ns == X2009 || ns == X2006)
@@ -72,7 +74,7 @@ namespace Xamarin.Forms.Xaml
             if (ns == XfNs)
             {
                 var forms = typeof(BindableObject).Assembly;
-                return new[] { forms }.Concat(AppDomain.CurrentDomain.GetAssemblies()
+                return new[] { forms }.Concat(Context.Assemblies
                     .Where(a => a != forms && (a.GetName().Name ?? "").StartsWith("Xamarin.Forms", StringComparison.Ordinal)))
                     .Select(a => a.GetType("Xamarin.Forms." + name)).FirstOrDefault(t => t != null && t.IsPublic);
             }
@@ -92,12 +94,12 @@ namespace Xamarin.Forms.Xaml
             }
             else
                 return null;
-            var assembly = assemblyName == null ? ctx.Assembly : AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName);
+            var assembly = assemblyName == null ? ctx.Assembly : Context.Assemblies.FirstOrDefault(a => a.GetName().Name == assemblyName);
             if (assembly == null)
             {
                 try
                 {
-                    assembly = Assembly.Load(new AssemblyName(assemblyName));
+                    assembly = Context.LoadFromAssemblyName(new AssemblyName(assemblyName));
                 }
                 catch (Exception)
                 {

@@ -1,0 +1,136 @@
+using System;
+using System.Linq;
+using AndroidHost;
+using CalroMex.Droid.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace CalroMex.Tests
+{
+    public class StartTests
+    {
+        private const string Question = "Please select which CalteLio shot timer";
+
+        [Fact]
+        public void FirstStartAsksForTheTimerAndTheAnswerSurvivesARestart()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(StartTests), nameof(AnswerJackAttachment));
+                AppProcess.Run(typeof(StartTests), nameof(RestartDoesNotAskAgain));
+            }
+        }
+
+        private static void AnswerJackAttachment()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.Answer(phone, Question, "CalteLio 3.5mm Jack Attachment");
+                Ui.WaitForPage<ShotTimerPage>(phone);
+                Assert.True(phone.WaitFor(() => App.ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth == false));
+                Assert.NotNull(phone.WaitForAlert(a => a.Title.StartsWith("Please plug in", StringComparison.Ordinal)));
+            }
+        }
+
+        private static void RestartDoesNotAskAgain()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.WaitForPage<ShotTimerPage>(phone);
+                Assert.Equal(false, phone.Run(() => App.ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth));
+                Assert.Null(phone.WaitForAlert(a => a.Title.StartsWith(Question, StringComparison.Ordinal), 500));
+            }
+        }
+
+        [Fact]
+        public void BluetoothAnswerAsksForPermissionsThenOpensConnectionSettings()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(StartTests), nameof(AnswerBluetooth));
+            }
+        }
+
+        private static void AnswerBluetooth()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.Answer(phone, Question, "CalteLio Bluetooth");
+                var page = Ui.WaitForPage<PermissionPage>(phone);
+                phone.Run(() => Ui.Tap(Ui.Named<View>(page, "GrantButton")));
+                for (var i = 0; i < 4; i++)
+                {
+                    Ui.Answer(phone, "Permission request", "Allow");
+                }
+                Ui.WaitForPage<ConnectionSettingsPage>(phone);
+                Assert.True(phone.Run(() => App.ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth == true));
+            }
+        }
+
+        [Fact]
+        public void EveryMainMenuItemOpensItsPage()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(StartTests), nameof(OpenEveryMenuItem));
+            }
+        }
+
+        private static void OpenEveryMenuItem()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.Answer(phone, Question, "I don't have either of these.");
+                Ui.Answer(phone, "", "Look around the app");
+                var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
+                var items = new[]
+                {
+                    ("GeneralSettingsNavigationItem", typeof(GeneralSettingsPage)),
+                    ("SensitivityNavigationItem", typeof(TimerSensitivityPage)),
+                    ("TimerSettingsNavigationItem", typeof(TimerSettingsPage)),
+                    ("ScoringNavigationItem", typeof(ScoreSettingsPage)),
+                    ("AnnouncementsAndButtonsNavigationItem", typeof(AnnouncementAndButtonSettings)),
+                    ("ConnectionNavigationItem", typeof(PermissionPage)),
+                    ("ControllerNavigationItem", typeof(ManualControlPage)),
+                    ("SavedResultsNavigationItem", typeof(AccountPage)),
+                    ("AdvancedNavigationItem", typeof(AdvancedSettingsPage)),
+                };
+                foreach (var (name, pageType) in items)
+                {
+                    phone.Run(() => Ui.Tap(Ui.Named<View>(menu, name)));
+                    Assert.True(phone.WaitFor(() => pageType.IsInstanceOfType(phone.CurrentPage)), name + " opened " + phone.Run(() => phone.CurrentPage.GetType().Name));
+                    phone.Back();
+                    Ui.WaitForPage<ShotTimerPage>(phone);
+                }
+                phone.Run(() => Ui.Tap(Ui.Named<View>(menu, "FeedbackNavigationItem")));
+                Assert.True(phone.WaitFor(() => MainLoop.OpenedUris.Any(u => u.Host == "support.example")));
+                Assert.Empty(phone.Errors);
+            }
+        }
+
+        [Fact]
+        public void BackTwiceOnTheTimerPageClosesTheApp()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(StartTests), nameof(BackTwice));
+            }
+        }
+
+        private static void BackTwice()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.Answer(phone, Question, "I don't have either of these.");
+                Ui.Answer(phone, "", "Look around the app");
+                Ui.WaitForPage<ShotTimerPage>(phone);
+                phone.Back();
+                Assert.False(phone.Closed);
+                phone.Back();
+                Assert.True(phone.Closed);
+                Assert.True(Android.OS.Process.WasKilled);
+            }
+        }
+    }
+}

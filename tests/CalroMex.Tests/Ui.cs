@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AndroidHost;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace CalroMex.Tests
+{
+    // Acting as the user on the running app's pages (always on the app's main thread).
+    public static class Ui
+    {
+        public static IEnumerable<Element> Descendants(Element root)
+        {
+            yield return root;
+            foreach (var child in root.LogicalChildren.ToArray())
+            {
+                foreach (var element in Descendants(child))
+                {
+                    yield return element;
+                }
+            }
+        }
+
+        public static void Tap(View view)
+        {
+            if (view is Button button)
+            {
+                button.SendClicked();
+                return;
+            }
+            var target = Descendants(view).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
+        }
+
+        public static T Named<T>(Element root, string name) where T : Element
+        {
+            return root.FindByName<T>(name) ?? throw new InvalidOperationException(name + " not found on " + root.GetType().Name);
+        }
+
+        public static void Answer(Phone phone, string titleStart, string button)
+        {
+            var alert = phone.WaitForAlert(a => (a.Title ?? "").StartsWith(titleStart, StringComparison.Ordinal) || (a.Message ?? "").StartsWith(titleStart, StringComparison.Ordinal));
+            Assert.True(alert != null, "no alert " + titleStart + "; open: " + string.Join(" | ", Dialogs.Pending.Select(a => a.Title + " " + a.Message)));
+            phone.Run(() => alert.Answer(button));
+        }
+
+        public static T WaitForPage<T>(Phone phone) where T : Page
+        {
+            Assert.True(phone.WaitFor(() => phone.CurrentPage is T), typeof(T).Name + " not shown; shown: " + phone.Run(() => phone.CurrentPage?.GetType().Name));
+            return phone.Run(() => (T)phone.CurrentPage);
+        }
+    }
+}
