@@ -45,6 +45,11 @@ namespace CalroMex
             await OpenPage(new AnnouncementAndButtonSettings());
         }
 
+        private async void CallTargetsNavigationItem_Clicked(object sender, EventArgs e)
+        {
+            await OpenPage(new CallTargetsPage());
+        }
+
         private async void ConnectionNavigationItem_Clicked(object sender, EventArgs e)
         {
             await AndroidCheckPermissions();

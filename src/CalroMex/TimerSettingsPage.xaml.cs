@@ -349,6 +349,21 @@ namespace CalroMex
 
         public void CheckLowShot(object sender, FocusEventArgs e)
         {
+            var entry = sender as Entry;
+            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            {
+                var newValue = Double.Parse(entry.Text);
+                if (!string.IsNullOrEmpty(ShotHigh.Text))
+                {
+                    var highValue = Double.Parse(ShotHigh.Text);
+                    if (newValue > highValue)
+                    {
+                        DisplayAlert("Error", "Minimum shots must be less than or equal to highest number.", "OK");
+                        entry.Text = null;
+                    }
+                }
+            }
+
             double high;
             double low;
             if (double.TryParse(ShotLow.Text, out low) && double.TryParse(ShotHigh.Text, out high))
@@ -370,6 +385,21 @@ namespace CalroMex
 
         public void CheckHighShot(object sender, FocusEventArgs e)
         {
+            var entry = sender as Entry;
+            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            {
+                var newValue = Double.Parse(entry.Text);
+                if (!string.IsNullOrEmpty(ShotLow.Text))
+                {
+                    var lowValue = Double.Parse(ShotLow.Text);
+                    if (newValue < lowValue)
+                    {
+                        DisplayAlert("Error", "Maximum shots must be greater than or equal to lowest number.", "OK");
+                        entry.Text = null;
+                    }
+                }
+            }
+
             double high;
             double low;
             if (double.TryParse(ShotHigh.Text, out high) && double.TryParse(ShotLow.Text, out low))
@@ -391,6 +421,21 @@ namespace CalroMex
 
         public void CheckParLowValue(object sender, FocusEventArgs e)
         {
+            var entry = sender as Entry;
+            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            {
+                var newValue = Double.Parse(entry.Text);
+                if (!string.IsNullOrEmpty(ParHigh.Text))
+                {
+                    var highValue = Double.Parse(ParHigh.Text);
+                    if (newValue > highValue)
+                    {
+                        DisplayAlert("Error", "Minimum par time must be less than or equal to maximum time.", "OK");
+                        entry.Text = null;
+                    }
+                }
+            }
+
             double high;
             double low;
             if (double.TryParse(ParLow.Text, out low) && double.TryParse(ParHigh.Text, out high))
@@ -410,6 +455,21 @@ namespace CalroMex
 
         public void CheckParHighValue(object sender, FocusEventArgs e)
         {
+            var entry = sender as Entry;
+            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            {
+                var newValue = Double.Parse(entry.Text);
+                if (!string.IsNullOrEmpty(ParLow.Text))
+                {
+                    var lowValue = Double.Parse(ParLow.Text);
+                    if (newValue < lowValue)
+                    {
+                        DisplayAlert("Error", "Maximum par time must be greater than or equal to minimum time.", "OK");
+                        entry.Text = null;
+                    }
+                }
+            }
+
             double high;
             double low;
             if (double.TryParse(ParHigh.Text, out high) && double.TryParse(ParLow.Text, out low))
@@ -429,6 +489,21 @@ namespace CalroMex
 
         public void StartDelayLow_Unfocused(object sender, FocusEventArgs e)
         {
+            var entry = sender as Entry;
+            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            {
+                var newValue = Double.Parse(entry.Text);
+                if (!string.IsNullOrEmpty(StartDelayHigh.Text))
+                {
+                    var highValue = Double.Parse(StartDelayHigh.Text);
+                    if (newValue > highValue)
+                    {
+                        DisplayAlert("Error", "Cannot have minimum start signal delay be greater than the maximum start signal delay.", "OK");
+                        entry.Text = null;
+                    }
+                }
+            }
+
             double high;
             double low;
             if (double.TryParse(StartDelayLow.Text, out low) && double.TryParse(StartDelayHigh.Text, out high))
@@ -448,6 +523,21 @@ namespace CalroMex
 
         public void StartDelayHigh_Unfocused(object sender, FocusEventArgs e)
         {
+            var entry = sender as Entry;
+            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            {
+                var newValue = Double.Parse(entry.Text);
+                if (!string.IsNullOrEmpty(StartDelayLow.Text))
+                {
+                    var lowValue = Double.Parse(StartDelayLow.Text);
+                    if (newValue < lowValue)
+                    {
+                        DisplayAlert("Error", "Cannot have maximum start signal delay be less than the minimum start signal delay.", "OK");
+                        entry.Text = null;
+                    }
+                }
+            }
+
             double high;
             double low;
             if (double.TryParse(StartDelayLow.Text, out low) && double.TryParse(StartDelayHigh.Text, out high))
@@ -467,6 +557,16 @@ namespace CalroMex
 
         public void RepetitionEntry_Unfocused(object sender, FocusEventArgs e)
         {
+            var entry = sender as Entry;
+            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            {
+                var numValue = Double.Parse(entry.Text);
+                if (numValue < 1)
+                {
+                    entry.Text = "1";
+                }
+            }
+
             double repetitions;
             double.TryParse(RepetitionEntry.Text, out repetitions);
             RepetitionEntry.Text = Math.Round(repetitions).ToString();

@@ -78,6 +78,8 @@ namespace CalroMex.Droid
             try
             {
                 recorder.StartRecording();
+                var recordingStarted = DateTime.Now;
+                long position = 0;
                 while (_Running)
                 {
                     int read = recorder.Read(buffer, 0, buffer.Length);
@@ -91,10 +93,11 @@ namespace CalroMex.Droid
                     NewMicrophoneFrame?.Invoke(this, new NewMicrophoneFrameEventArgs
                     {
                         MillisecondsPerSample = millisecondsPerSample,
-                        StartTime = DateTime.Now.AddMilliseconds(-read * millisecondsPerSample),
+                        StartTime = recordingStarted.AddMilliseconds(position * millisecondsPerSample),
                         SampleCount = read,
                         Samples = samples
                     });
+                    position += read;
                 }
             }
             catch (Exception ex)

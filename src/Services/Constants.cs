@@ -11,7 +11,7 @@ namespace CalroMex.Services
                 var address = Environment.GetEnvironmentVariable("CALROMEX_API");
                 if (string.IsNullOrEmpty(address))
                 {
-                    address = "http://127.0.0.1:5080/";
+                    address = "http://localhost:5080/";
                 }
                 return address.EndsWith("/") ? address : address + "/";
             }

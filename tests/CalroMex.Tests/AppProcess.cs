@@ -14,7 +14,7 @@ namespace CalroMex.Tests
     // process of the phone would: no static state is carried from one run to the next, only the data folder.
     public static class AppProcess
     {
-        private static readonly string[] Fresh = { "CalroMex", "AndroidHost", "Xamarin.", "Mono.Android", "Plugin.", "Acr.", "Microsoft.AppCenter", "FFImageLoading", "DLToolkit" };
+        private static readonly string[] Fresh = { "CalroMex", "AndroidHost", "Xamarin.", "Mono.Android", "Plugin.", "Acr.", "Microsoft.AppCenter", "FFImageLoading", "DLToolkit", "Newtonsoft.Json" };
 
         public static object Run(Type type, string method, params object[] args)
         {
@@ -22,6 +22,7 @@ namespace CalroMex.Tests
             var copy = context.LoadFromAssemblyPath(type.Assembly.Location).GetType(type.FullName);
             try
             {
+                using var reflection = context.EnterContextualReflection();
                 return copy.GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args);
             }
             catch (TargetInvocationException e)

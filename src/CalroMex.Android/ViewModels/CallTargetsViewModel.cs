@@ -33,6 +33,7 @@ namespace CalroMex.ViewModels
         {
             LoadLists();
             LoadProperties();
+            LoadSavedTargets();
             _LastSoundIndex = 999;
         }
 

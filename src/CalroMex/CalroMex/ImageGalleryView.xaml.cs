@@ -59,6 +59,12 @@ namespace CalroMex
             base.OnDisappearing();
         }
 
+        protected override bool OnBackButtonPressed()
+        {
+            BackImage_Tapped(this, EventArgs.Empty);
+            return true;
+        }
+
         async void TakePhotoButton_Clicked(object sender, EventArgs e)
         {
             TotalsTimerItem total = (TotalsTimerItem)BindingContext;
@@ -102,7 +108,7 @@ namespace CalroMex
                 MessagingCenter.Send<object, ObservableCollection<Attachment>>(this, "ADD_PICTURES", total.Attachments);
             }
 
-            await Navigation.PopModalAsync();
+            await Navigation.PopAsync();
         }
 
         async void FlowItemTapped(object sender, ItemTappedEventArgs e)

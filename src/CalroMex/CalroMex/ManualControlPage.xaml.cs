@@ -143,5 +143,13 @@ namespace CalroMex
             var menuitem = (MenuItem)sender;
             _VM.RemoveControlScript.Execute((ScriptViewModel)menuitem.CommandParameter);
         }
+
+        async void EditMenuItem_Clicked(System.Object sender, System.EventArgs e)
+        {
+            var vm = new EditScriptViewModel(((ScriptViewModel)((MenuItem)sender).CommandParameter).Script);
+            var page = new EditScriptPage(vm);
+            page.Disappearing += (s, a) => vm.GetResult();
+            await this.Navigation.PushAsync(page);
+        }
     }
 }

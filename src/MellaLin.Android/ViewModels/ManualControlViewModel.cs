@@ -324,6 +324,10 @@ namespace CalroMex.ViewModels
                     {
 						SingleScriptCommands.Add(new SingleScriptBlock { Script = new ShowCenter() });
                     }
+					else if(script == "Random.png")
+                    {
+						SingleScriptCommands.Add(new SingleScriptBlock { Script = new ShowRandom() });
+                    }
 					else if(script == "StartTimer.png")
                     {
 						SingleScriptCommands.Add(new SingleScriptBlock { Script = new StartTimer() });

@@ -264,7 +264,7 @@ namespace Xamarin.Forms
         bool TryConvert(ref object value, Type convertTo, bool toTarget)
         {
             if (value == null)
-                return !toTarget || !convertTo.IsValueType || Nullable.GetUnderlyingType(convertTo) != null;
+                return !convertTo.IsValueType || Nullable.GetUnderlyingType(convertTo) != null;
             if (convertTo.IsInstanceOfType(value))
                 return true;
             var original = value;

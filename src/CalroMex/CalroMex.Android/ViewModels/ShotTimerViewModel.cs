@@ -104,6 +104,7 @@ namespace CalroMex.ViewModels
             }
             BluetoothDetector = detector;
             BluetoothDetector.AntiEchoTime = TimeSpan.FromSeconds(_TimerSettings.ExpectedTimeBetweenShots);
+            BluetoothDetector.StartTime = LastStartTime;
             _TimerSettings.BluetoothDetector = detector;
             BluetoothDetector.ShotDetected += Detector_ShotDetected;
             BluetoothDetector.LastShotAfterReconnect += BluetoothDetector_LastShotAfterReconnect;

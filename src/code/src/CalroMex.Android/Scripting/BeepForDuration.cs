@@ -22,6 +22,21 @@ namespace CalroMex.Scripting
             }
         }
 
+        public override string IconFile
+        {
+            get
+            {
+                if (TimeInSeconds == 0.1) return "beep_point1.png";
+                if (TimeInSeconds == 0.2) return "beep_point2.png";
+                if (TimeInSeconds == 0.3) return "beep_point3.png";
+                if (TimeInSeconds == 0.4) return "beep_point4.png";
+                if (TimeInSeconds == 0.5) return "beep_point5.png";
+                if (TimeInSeconds == 1) return "beep_1sec.png";
+                if (TimeInSeconds == 2) return "beep_2sec.png";
+                return "Beep.png";
+            }
+        }
+
         public override string Name
         {
             get
