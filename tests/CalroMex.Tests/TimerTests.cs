@@ -1,0 +1,370 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.Content;
+using Android.Media;
+using AndroidHost;
+using CalroMex.Models;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace CalroMex.Tests
+{
+    public class TimerTests
+    {
+        private const string Question = "Please select which CalteLio shot timer";
+        private const string PlugIn = "Please plug in your CalteLio Shot Timer.";
+        private const int Rate = 44100;
+
+        [Fact]
+        public void ThreeShotsListThreeRowsWithTheirSplits()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(ThreeShots));
+            }
+        }
+
+        private static void ThreeShots()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03, 1.5, 0.03, 2.25, 0.03));
+                Press(phone, page, "StartTimerButton");
+                var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 3);
+                var shots = rows.OfType<ShotTimerItem>().ToList();
+                Assert.IsType<TotalsTimerItem>(rows[0]);
+                Assert.Equal(new[] { 1, 2, 3 }, shots.Select(s => s.ShotNumber));
+                AssertNear(new[] { 1.0, 1.5, 2.25 }, shots.Select(s => s.TimeSinceStart.TotalSeconds));
+                AssertNear(new[] { 0.0, 0.5, 0.75 }, shots.Select(s => s.TimeSinceLastShot.TotalSeconds));
+                Assert.DoesNotContain(shots, s => s.TimeSinceStartDisplayText.StartsWith("~", StringComparison.Ordinal));
+                Assert.Empty(phone.Errors);
+            }
+        }
+
+        [Fact]
+        public void UnheardStartToneGivesApproximateTimes()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(StartToneNotHeard));
+            }
+        }
+
+        private static void StartToneNotHeard()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone, Wav("string", 1.0, 0.03, 1.5, 0.03));
+                Press(phone, page, "StartTimerButton");
+                var shots = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2).OfType<ShotTimerItem>().ToList();
+                Assert.StartsWith("~", shots[0].TimeSinceStartDisplayText);
+                AssertNear(new[] { 1.0, 1.5 }, shots.Select(s => s.TimeSinceStart.TotalSeconds), 0.1);
+            }
+        }
+
+        [Fact]
+        public void ShotParOfTwoExpiresAfterTheSecondShot()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(ShotPar));
+            }
+        }
+
+        private static void ShotPar()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03, 1.5, 0.03, 2.0, 0.03));
+                phone.Run(() =>
+                {
+                    App.ViewModelLocator.TimerSettings.ParMode = TimerParMode.Shots;
+                    App.ViewModelLocator.TimerSettings.LowExpectedShotCount = 2;
+                    App.ViewModelLocator.TimerSettings.HighExpectedShotCount = 2;
+                });
+                Press(phone, page, "StartTimerButton");
+                var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 3);
+                Assert.Equal(new[] { "TotalsTimerItem", "ShotTimerItem", "ShotTimerItem", "ShotParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
+                Assert.Equal("2 shots", ((ShotParExpiredTimerItem)rows[3]).ParShotCountDisplayText);
+            }
+        }
+
+        [Fact]
+        public void TimeParExpiresAndIsListed()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(TimePar));
+            }
+        }
+
+        private static void TimePar()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone, Wav("string", 0, 0.2, 0.6, 0.03, 1.5, 0.03));
+                phone.Run(() =>
+                {
+                    App.ViewModelLocator.TimerSettings.ParMode = TimerParMode.Time;
+                    App.ViewModelLocator.TimerSettings.ParLow = 1;
+                    App.ViewModelLocator.TimerSettings.ParHigh = 1;
+                });
+                Press(phone, page, "StartTimerButton");
+                var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
+                Assert.Equal(new[] { "TotalsTimerItem", "ShotTimerItem", "ParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
+                Assert.Equal(1.0, ((ParExpiredTimerItem)rows[2]).TimeSinceStart.TotalSeconds, 3);
+            }
+        }
+
+        [Fact]
+        public void TwoRepetitionsGiveTwoStrings()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(Repetitions));
+            }
+        }
+
+        private static void Repetitions()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone, Wav("string", 0, 0.2, 0.5, 0.03));
+                phone.Run(() =>
+                {
+                    App.ViewModelLocator.TimerSettings.ParMode = TimerParMode.Time;
+                    App.ViewModelLocator.TimerSettings.ParLow = 1;
+                    App.ViewModelLocator.TimerSettings.ParHigh = 1;
+                    App.ViewModelLocator.TimerSettings.RepeatEnabled = true;
+                    App.ViewModelLocator.TimerSettings.Repetitions = 2;
+                });
+                Press(phone, page, "StartTimerButton");
+                var rows = WaitForRows(phone, page, r => r.OfType<ParExpiredTimerItem>().Count() == 2);
+                var headers = rows.OfType<TotalsTimerItem>().ToList();
+                Assert.Equal(new[] { 1, 2 }, headers.Select(h => h.StringNumber));
+                Assert.Equal(new[] { 1, 2 }, rows.OfType<ShotTimerItem>().Select(s => s.StringNumber));
+                Assert.All(rows.OfType<ShotTimerItem>(), s => Assert.Equal(0.5, s.TimeSinceStart.TotalSeconds, 1));
+            }
+        }
+
+        [Fact]
+        public void EchoInsideTheAntiEchoTimeIsNotCounted()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(Echo));
+            }
+        }
+
+        private static void Echo()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03, 1.06, 0.03, 1.6, 0.03));
+                Press(phone, page, "StartTimerButton");
+                WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
+                phone.WaitFor(() => false, 500);
+                var shots = Rows(phone, page).OfType<ShotTimerItem>().ToList();
+                Assert.Equal(new[] { 1, 2 }, shots.Select(s => s.ShotNumber));
+                AssertNear(new[] { 1.0, 1.6 }, shots.Select(s => s.TimeSinceStart.TotalSeconds));
+            }
+        }
+
+        [Fact]
+        public void StopAnnouncesTheTimeAndClearEmptiesTheListAfterTheConfirm()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(StopAndClear));
+            }
+        }
+
+        private static void StopAndClear()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03));
+                phone.Run(() => App.ViewModelLocator.TimerSettings.AnnounceMode = AnnouncementMode.OnTimerStop);
+                Press(phone, page, "StartTimerButton");
+                WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 1);
+                Press(phone, page, "StopTimerButton");
+                Assert.True(phone.WaitFor(() => !App.ViewModelLocator.ShotTimer.IsTimerStarted && Xamarin.Essentials.TextToSpeech.Spoken.Count == 1));
+                Assert.Equal(1.0, double.Parse(Xamarin.Essentials.TextToSpeech.Spoken[0], System.Globalization.CultureInfo.InvariantCulture), 1);
+                Press(phone, page, "ClearTimerButton");
+                Ui.Answer(phone, "Are you sure you want to clear?", "Clear");
+                Assert.True(phone.WaitFor(() => ListedRows(page).Count == 0 && App.ViewModelLocator.ShotTimer.Items.Count == 0));
+            }
+        }
+
+        [Fact]
+        public void TappingAHeaderFoldsItsShotsAndADoubleTapMarksABadShot()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(FoldAndBadShot));
+            }
+        }
+
+        private static void FoldAndBadShot()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03, 1.5, 0.03));
+                Press(phone, page, "StartTimerButton");
+                var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
+                var header = (TotalsTimerItem)rows[0];
+                phone.Run(() => Ui.Tap(((ViewCell)Ui.Named<ListView>(page, "ShotsListView").TemplatedItems[2]).View));
+                Assert.True(phone.WaitFor(() => ((ShotTimerItem)rows[2]).BadShot && header.ShotCount == 1));
+                Assert.Equal(1.0, header.TotalTime.TotalSeconds, 1);
+                phone.Run(() => Ui.Named<ListView>(page, "ShotsListView").SelectedItem = header);
+                Assert.Equal(new TimerItem[] { header }, Rows(phone, page));
+                phone.Run(() => Ui.Named<ListView>(page, "ShotsListView").SelectedItem = header);
+                Assert.Equal(3, Rows(phone, page).Count);
+            }
+        }
+
+        [Fact]
+        public void MicrophoneCheckPassesOnTheTestToneBeeps()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(MicCheckPasses));
+            }
+        }
+
+        private static void MicCheckPasses()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ready(phone, null);
+                Assert.True(phone.Run(() => (DateTime.Now - App.ViewModelLocator.GeneralSettings.LastMicCheckSuccess).TotalMinutes < 1));
+                Assert.Null(phone.WaitForAlert(a => a.Title == PlugIn, 500));
+            }
+        }
+
+        [Fact]
+        public void MicrophoneCheckFailsOnSilence()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(MicCheckFails));
+            }
+        }
+
+        private static void MicCheckFails()
+        {
+            Environment.SetEnvironmentVariable("CALROMEX_MIC_WAV", Wav("silence", 0, 0));
+            using (var phone = Phone.Start())
+            {
+                Ui.Answer(phone, Question, "CalteLio 3.5mm Jack Attachment");
+                Assert.NotNull(phone.WaitForAlert(a => a.Title == PlugIn));
+                PlugInAttachment(phone);
+                Assert.True(phone.WaitFor(() => !Dialogs.Pending.Any(a => a.Title == PlugIn), 2000));
+                var alert = phone.WaitForAlert(a => a.Title == PlugIn, 30000);
+                Assert.NotNull(alert);
+                Assert.Contains("Re-Test", alert.Buttons);
+                Assert.False(phone.Run(() => App.ViewModelLocator.ShotTimer.IsStartEnabled));
+            }
+        }
+
+        // Up to the point where START is enabled: timer chosen, attachment plugged in, microphone check passed on the
+        // test tone looped back into the microphone. The start tone is looped back as startWav (not at all when null).
+        private static ShotTimerPage Ready(Phone phone, string startWav)
+        {
+            var testTone = Wav("testtone", 0.1, 0.1, 0.4, 0.1, 0.7, 0.1);
+            SoundPool.SoundPlayed += played =>
+            {
+                if (played.RightVolume > 0 && played.Name.StartsWith("testtone", StringComparison.Ordinal))
+                {
+                    AudioRecord.Hear(testTone);
+                }
+                else if (played.RightVolume > 0 && startWav != null && played.Name == App.ViewModelLocator.TimerSettings.StartTone.FileName)
+                {
+                    AudioRecord.Hear(startWav);
+                }
+            };
+            Ui.Answer(phone, Question, "CalteLio 3.5mm Jack Attachment");
+            Assert.NotNull(phone.WaitForAlert(a => a.Title == PlugIn));
+            var page = Ui.WaitForPage<ShotTimerPage>(phone);
+            PlugInAttachment(phone);
+            Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.IsStartEnabled && !App.ViewModelLocator.ShotTimer.IsMicrophoneChanging, 20000), "START not enabled");
+            Assert.True(phone.WaitFor(() => App.ViewModelLocator.TimerSettings.StartToneSensitivity != 0, 12000), "start tone sensitivity not set");
+            return page;
+        }
+
+        private static void PlugInAttachment(Phone phone)
+        {
+            phone.Run(() => global::Android.App.Application.Context.SendBroadcast(new Intent(Intent.ActionHeadsetPlug).PutExtra("state", 1).PutExtra("microphone", 1)));
+        }
+
+        private static void Press(Phone phone, ShotTimerPage page, string name)
+        {
+            phone.Run(() => Ui.Tap(Ui.Named<View>(page, name)));
+        }
+
+        private static List<TimerItem> Rows(Phone phone, ShotTimerPage page)
+        {
+            return phone.Run(() => ListedRows(page));
+        }
+
+        private static List<TimerItem> ListedRows(ShotTimerPage page)
+        {
+            return Ui.Named<ListView>(page, "ShotsListView").TemplatedItems.Select(c => c.BindingContext).OfType<TimerItem>().ToList();
+        }
+
+        private static List<TimerItem> WaitForRows(Phone phone, ShotTimerPage page, Func<List<TimerItem>, bool> done)
+        {
+            Assert.True(phone.WaitFor(() => done(ListedRows(page)), 10000), "rows: " + string.Join(", ", Rows(phone, page).Select(r => r.GetType().Name + " " + (r as ShotTimerItem)?.TimeSinceStartDisplayText)));
+            return Rows(phone, page);
+        }
+
+        private static void AssertNear(IEnumerable<double> expected, IEnumerable<double> actual, double within = 0.03)
+        {
+            var a = actual.ToList();
+            Assert.Equal(expected.Count(), a.Count);
+            Assert.All(expected.Zip(a), p => Assert.True(Math.Abs(p.First - p.Second) <= within, p.Second + " is not " + p.First));
+        }
+
+        // A mono 16-bit WAV in the data folder: silence with loud bursts given as (start, length) pairs in seconds.
+        private static string Wav(string name, params double[] bursts)
+        {
+            var length = 0.0;
+            for (var i = 0; i < bursts.Length; i += 2)
+            {
+                length = Math.Max(length, bursts[i] + bursts[i + 1]);
+            }
+            var samples = new short[(int)((length + 0.1) * Rate)];
+            for (var i = 0; i < bursts.Length; i += 2)
+            {
+                for (var s = (int)(bursts[i] * Rate); s < (int)((bursts[i] + bursts[i + 1]) * Rate); s++)
+                {
+                    samples[s] = (short)(s / 20 % 2 == 0 ? 12000 : -12000);
+                }
+            }
+            var path = Path.Combine(Environment.GetEnvironmentVariable("CALROMEX_DATA"), name + ".wav");
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write("RIFF".ToCharArray());
+                writer.Write(36 + samples.Length * 2);
+                writer.Write("WAVEfmt ".ToCharArray());
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)1);
+                writer.Write(Rate);
+                writer.Write(Rate * 2);
+                writer.Write((short)2);
+                writer.Write((short)16);
+                writer.Write("data".ToCharArray());
+                writer.Write(samples.Length * 2);
+                foreach (var sample in samples)
+                {
+                    writer.Write(sample);
+                }
+            }
+            return path;
+        }
+    }
+}
