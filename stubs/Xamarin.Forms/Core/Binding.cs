@@ -341,7 +341,7 @@ namespace Xamarin.Forms
             var type = value.GetType();
             if (target.IsAssignableFrom(type))
                 return true;
-            var op = FindImplicit(type, type, target) ?? FindImplicit(target, type, target);
+            var op = FindImplicit(type, target);
             if (op != null)
             {
                 value = op.Invoke(null, new[] { value });
@@ -397,6 +397,11 @@ namespace Xamarin.Forms
                 value = original;
                 return false;
             }
+        }
+
+        internal static MethodInfo FindImplicit(Type from, Type to)
+        {
+            return FindImplicit(from, from, to) ?? FindImplicit(to, from, to);
         }
 
         static MethodInfo FindImplicit(Type onType, Type from, Type to)

@@ -314,7 +314,7 @@ namespace Xamarin.Forms.Xaml
         static bool CanAssign(object value, Type type)
         {
             return value == null || type.IsInstanceOfType(value) || value is BindingBase || value is string
-                || FindImplicit(value.GetType(), type) != null;
+                || ValueConversion.FindImplicit(value.GetType(), type) != null;
         }
 
         static bool IsCollection(object obj)

@@ -363,22 +363,6 @@ namespace Xamarin.Forms.Xaml
             throw Error(ctx, li, $"x:Static: no static member {name} on {type.FullName}.");
         }
 
-        static MethodInfo FindImplicit(Type from, Type to)
-        {
-            foreach (var t in new[] { from, to })
-            {
-                foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public))
-                {
-                    if (m.Name != "op_Implicit" || !to.IsAssignableFrom(m.ReturnType))
-                        continue;
-                    var ps = m.GetParameters();
-                    if (ps.Length == 1 && ps[0].ParameterType.IsAssignableFrom(from))
-                        return m;
-                }
-            }
-            return null;
-        }
-
         static object ConvertValue(Ctx ctx, IXmlLineInfo li, object value, Type type, Type elementType)
         {
             if (value == null || type == typeof(object) || type.IsInstanceOfType(value))
@@ -388,7 +372,7 @@ namespace Xamarin.Forms.Xaml
             var underlying = Nullable.GetUnderlyingType(type) ?? type;
             if (underlying.IsInstanceOfType(value))
                 return value;
-            var op = FindImplicit(value.GetType(), underlying);
+            var op = ValueConversion.FindImplicit(value.GetType(), underlying);
             if (op != null)
                 return op.Invoke(null, new[] { value });
             if (underlying == typeof(string))
@@ -446,7 +430,7 @@ namespace Xamarin.Forms.Xaml
                 throw Error(ctx, li, $"Cannot convert \"{s}\" to {type.FullName}: {e.Message}", e);
             }
 
-            var op = FindImplicit(typeof(string), type);
+            var op = ValueConversion.FindImplicit(typeof(string), type);
             if (op != null)
                 return op.Invoke(null, new object[] { s });
             const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.IgnoreCase | BindingFlags.FlattenHierarchy;
