@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using AndroidHost;
-using CalroMex.Droid.Views;
 using CalroMex.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -12,7 +11,6 @@ namespace CalroMex.Tests
 {
     public class AccountTests
     {
-        private const string Question = "Please select which CalteLio shot timer";
         private const string Email = "shooter@range.example";
 
         private static void WithServer(Action<CalteLioServer.Server> test)
@@ -159,7 +157,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                LookAround(phone);
+                Ui.LookAround(phone);
                 AddStrings(phone, 3, 8);
                 var photo = System.IO.Path.Combine(Environment.GetEnvironmentVariable("CALROMEX_DATA"), "photo.jpg");
                 System.IO.File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
@@ -200,7 +198,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                LookAround(phone);
+                Ui.LookAround(phone);
                 AddStrings(phone, 1, 2);
                 var timerPage = Ui.WaitForPage<ShotTimerPage>(phone);
                 phone.Run(() => Ui.Tap(Ui.Named<View>(timerPage, "saveButtonLabel")));
@@ -215,7 +213,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                LookAround(phone);
+                Ui.LookAround(phone);
                 var timerPage = Ui.WaitForPage<ShotTimerPage>(phone);
                 phone.Run(() => timerPage.ToolbarItems.First(t => t.Text == "Share Link").Activate());
                 Ui.Answer(phone, "No strings found", "OK");
@@ -234,7 +232,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                LookAround(phone);
+                Ui.LookAround(phone);
                 var timerPage = Ui.WaitForPage<ShotTimerPage>(phone);
                 var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
                 foreach (var bluetooth in new bool?[] { null, true, false })
@@ -272,26 +270,12 @@ namespace CalroMex.Tests
             }
         }
 
-        private static void LookAround(Phone phone)
-        {
-            Ui.Answer(phone, Question, "I don't have either of these.");
-            Ui.Answer(phone, "", "Look around the app");
-            Ui.WaitForPage<ShotTimerPage>(phone);
-        }
-
-        private static AccountPage OpenAccountPage(Phone phone)
-        {
-            var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
-            phone.Run(() => Ui.Tap(Ui.Named<View>(menu, "SavedResultsNavigationItem")));
-            return Ui.WaitForPage<AccountPage>(phone);
-        }
-
         private static string Register(string email, string password, string confirm)
         {
             using (var phone = Phone.Start())
             {
-                LookAround(phone);
-                var page = OpenAccountPage(phone);
+                Ui.LookAround(phone);
+                var page = Ui.OpenFromMenu<AccountPage>(phone, "SavedResultsNavigationItem");
                 phone.Run(() =>
                 {
                     Ui.Tap(Ui.Named<View>(page, "SignUpButton"));
@@ -316,7 +300,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                LookAround(phone);
+                Ui.LookAround(phone);
                 var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
                 Assert.True(phone.WaitFor(() => App.ViewModelLocator.Account.LoggedIn && App.ViewModelLocator.Account.SignedInuser != null));
                 var signedIn = phone.Run(() => Ui.Descendants(menu).OfType<Label>().First(l => l.Text == App.ViewModelLocator.Account.SignedInText).Text);
@@ -343,8 +327,8 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                LookAround(phone);
-                var page = OpenAccountPage(phone);
+                Ui.LookAround(phone);
+                var page = Ui.OpenFromMenu<AccountPage>(phone, "SavedResultsNavigationItem");
                 var entries = phone.Run(() => Ui.Descendants(Ui.Named<StackLayout>(page, "LoginStack")).OfType<Entry>().ToArray());
                 phone.Run(() =>
                 {
@@ -356,7 +340,7 @@ namespace CalroMex.Tests
                 Assert.True(phone.WaitFor(() => !string.IsNullOrEmpty(App.ViewModelLocator.Account.ErrorMessage) || App.ViewModelLocator.Account.LoggedIn));
                 var message = phone.Run(() => Ui.Named<Label>(page, "ErrorMessage").Text);
                 phone.Back();
-                page = OpenAccountPage(phone);
+                page = Ui.OpenFromMenu<AccountPage>(phone, "SavedResultsNavigationItem");
                 phone.Run(() =>
                 {
                     Ui.Tap(Ui.Named<View>(page, "LoginButton"));

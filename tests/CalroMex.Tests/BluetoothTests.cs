@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AndroidHost;
-using CalroMex.Droid.Views;
 using CalroMex.Models;
 using CalroMex.ViewModels;
 using Plugin.BLE.Abstractions;
@@ -15,7 +14,6 @@ namespace CalroMex.Tests
 {
     public class BluetoothTests
     {
-        private const string Question = "Please select which CalteLio shot timer";
         private const string TimerName = "CalteLio Pro 7";
         private const string TargetName = "CalroMex Target 1";
 
@@ -32,7 +30,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var page = StartWithBluetooth(phone);
+                var page = Ui.StartWithBluetooth(phone);
                 Assert.True(phone.WaitFor(() => NoDevicesLabel(page).IsVisible));
                 SimulatedPeripheral.Register(new SimulatedPeripheral(TimerName));
                 SimulatedPeripheral.Register(new SimulatedPeripheral(TargetName));
@@ -57,7 +55,7 @@ namespace CalroMex.Tests
             using (var phone = Phone.Start())
             {
                 var timer = Timer(battery: 15, version: 2);
-                var page = StartWithBluetooth(phone);
+                var page = Ui.StartWithBluetooth(phone);
                 phone.Run(() =>
                 {
                     var settings = App.ViewModelLocator.TimerSettings;
@@ -198,7 +196,7 @@ namespace CalroMex.Tests
             using (var phone = Phone.Start())
             {
                 var target = SimulatedPeripheral.Register(new SimulatedPeripheral(TargetName));
-                var page = StartWithBluetooth(phone);
+                var page = Ui.StartWithBluetooth(phone);
                 Toggle(phone, page, TargetName, true);
                 Assert.True(phone.WaitFor(() => Row(page, TargetName).BindingContext is DeviceConnectionViewModel vm && vm.Device is BluetoothTarget));
                 phone.Run(() => Ui.Tap(Ui.Descendants(Row(page, TargetName)).OfType<Image>().First(i => i.IsVisible)));
@@ -308,22 +306,10 @@ namespace CalroMex.Tests
             }
         }
 
-        private static ConnectionSettingsPage StartWithBluetooth(Phone phone)
-        {
-            Ui.Answer(phone, Question, "CalteLio Bluetooth");
-            var permissions = Ui.WaitForPage<PermissionPage>(phone);
-            phone.Run(() => Ui.Tap(Ui.Named<View>(permissions, "GrantButton")));
-            for (var i = 0; i < 4; i++)
-            {
-                Ui.Answer(phone, "Permission request", "Allow");
-            }
-            return Ui.WaitForPage<ConnectionSettingsPage>(phone);
-        }
-
         private static SimulatedPeripheral ConnectedTimer(Phone phone, byte version = 3)
         {
             var timer = Timer(100, version);
-            var page = StartWithBluetooth(phone);
+            var page = Ui.StartWithBluetooth(phone);
             Toggle(phone, page, TimerName, true);
             Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.BluetoothDetector?.FirmwareVersion == version));
             return timer;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using AndroidHost;
-using CalroMex.Droid.Views;
 using CalroMex.Models;
 using CalroMex.Scripting;
 using CalroMex.ViewModels;
@@ -16,7 +15,6 @@ namespace CalroMex.Tests
 {
     public class ControllerTests
     {
-        private const string Question = "Please select which CalteLio shot timer";
         private const string TargetName = "Target One";
 
         [Fact]
@@ -69,7 +67,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                LookAround(phone);
+                Ui.LookAround(phone);
                 var page = OpenController(phone);
                 AddCombo(phone, page, "Show Random", "Random", "0.5");
                 phone.Run(() => Ui.Tap(Ui.Named<View>(page, "AddSingleButtonLabel")));
@@ -121,9 +119,9 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                Ui.Answer(phone, Question, "CalteLio 3.5mm Jack Attachment");
+                Ui.Answer(phone, Ui.Question, "CalteLio 3.5mm Jack Attachment");
                 Assert.NotNull(phone.WaitForAlert(a => a.Title.StartsWith("Please plug in", StringComparison.Ordinal)));
-                PlugHeadset(phone);
+                Ui.PlugHeadset(phone);
                 var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
                 phone.Run(() => Ui.Tap(Ui.Named<View>(menu, "AdvancedNavigationItem")));
                 var advanced = Ui.WaitForPage<AdvancedSettingsPage>(phone);
@@ -157,7 +155,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                PlugHeadset(phone);
+                Ui.PlugHeadset(phone);
                 var page = Ui.WaitForPage<ShotTimerPage>(phone);
                 Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.IsStartEnabled, 10000));
                 Android.Media.SoundPool.ClearPlayed();
@@ -266,38 +264,9 @@ namespace CalroMex.Tests
             }
         }
 
-        private static void PlugHeadset(Phone phone)
-        {
-            Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionHeadsetPlug).PutExtra("state", 1).PutExtra("microphone", 1));
-        }
-
-        private static void LookAround(Phone phone)
-        {
-            Ui.Answer(phone, Question, "I don't have either of these.");
-            Ui.Answer(phone, "", "Look around the app");
-            Ui.WaitForPage<ShotTimerPage>(phone);
-        }
-
-        private static ConnectionSettingsPage ChooseBluetooth(Phone phone)
-        {
-            Ui.Answer(phone, Question, "CalteLio Bluetooth");
-            return GrantPermissions(phone);
-        }
-
-        private static ConnectionSettingsPage GrantPermissions(Phone phone)
-        {
-            var permissions = Ui.WaitForPage<PermissionPage>(phone);
-            phone.Run(() => Ui.Tap(Ui.Named<View>(permissions, "GrantButton")));
-            for (var i = 0; i < 4; i++)
-            {
-                Ui.Answer(phone, "Permission request", "Allow");
-            }
-            return Ui.WaitForPage<ConnectionSettingsPage>(phone);
-        }
-
         private static SimulatedPeripheral ConnectTarget(Phone phone)
         {
-            var page = ChooseBluetooth(phone);
+            var page = Ui.StartWithBluetooth(phone);
             var list = phone.Run(() => Ui.Named<ListView>(page, "deviceListView"));
             Assert.True(phone.WaitFor(() => list.TemplatedItems.Any(c => c.BindingContext is DeviceConnectionViewModel d && d.Name == TargetName)));
             phone.Run(() =>

@@ -305,8 +305,7 @@ namespace CalroMex.Tests
 
         private static ShotTimerPage Begin(Phone phone)
         {
-            Ui.Answer(phone, "Please select which CalteLio shot timer", "I don't have either of these.");
-            Ui.Answer(phone, "", "Look around the app");
+            Ui.LookAround(phone);
             var page = Ui.WaitForPage<ShotTimerPage>(phone);
             // The timer's own readiness (microphone check) belongs to the timer issue; here the timer is simply ready.
             phone.Run(() => App.ViewModelLocator.ShotTimer.IsStartEnabled = true);

@@ -12,22 +12,11 @@ namespace CalroMex.Tests
 {
     public class SettingsTests
     {
-        private const string Question = "Please select which CalteLio shot timer";
-
         private static Phone StartWithoutTimer()
         {
             var phone = Phone.Start();
-            Ui.Answer(phone, Question, "I don't have either of these.");
-            Ui.Answer(phone, "", "Look around the app");
-            Ui.WaitForPage<ShotTimerPage>(phone);
+            Ui.LookAround(phone);
             return phone;
-        }
-
-        private static T OpenFromMenu<T>(Phone phone, string item) where T : Page
-        {
-            var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
-            phone.Run(() => Ui.Tap(Ui.Named<View>(menu, item)));
-            return Ui.WaitForPage<T>(phone);
         }
 
         private static T Field<T>(Page page, string name)
@@ -49,7 +38,7 @@ namespace CalroMex.Tests
 
         private static void TapVersionEightTimes(Phone phone, string alertStart)
         {
-            var page = OpenFromMenu<GeneralSettingsPage>(phone, "GeneralSettingsNavigationItem");
+            var page = Ui.OpenFromMenu<GeneralSettingsPage>(phone, "GeneralSettingsNavigationItem");
             for (var i = 0; i < 8; i++)
             {
                 phone.Run(() => Ui.Tap((View)page.Content));
@@ -61,7 +50,7 @@ namespace CalroMex.Tests
         private static void TurnOffMicTest(Phone phone)
         {
             TapVersionEightTimes(phone, "Advanced Settings are now available.");
-            var page = OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
+            var page = Ui.OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
             phone.Run(() => Ui.Named<Switch>(page, "TestMicSwitch").IsToggled = false);
             LeavePage(phone);
         }
@@ -98,7 +87,7 @@ namespace CalroMex.Tests
             using (var phone = StartWithoutTimer())
             {
                 TurnOffMicTest(phone);
-                var page = OpenFromMenu<TimerSettingsPage>(phone, "TimerSettingsNavigationItem");
+                var page = Ui.OpenFromMenu<TimerSettingsPage>(phone, "TimerSettingsNavigationItem");
                 phone.Run(() =>
                 {
                     Ui.Descendants(page).OfType<Switch>().First().IsToggled = true;
@@ -140,7 +129,7 @@ namespace CalroMex.Tests
         {
             using (var phone = StartWithoutTimer())
             {
-                var page = OpenFromMenu<TimerSettingsPage>(phone, "TimerSettingsNavigationItem");
+                var page = Ui.OpenFromMenu<TimerSettingsPage>(phone, "TimerSettingsNavigationItem");
                 var settings = phone.Run(() => App.ViewModelLocator.TimerSettings);
                 var low = phone.Run(() => Field<Entry>(page, "StartDelayLow"));
                 var high = phone.Run(() => Field<Entry>(page, "StartDelayHigh"));
@@ -198,7 +187,7 @@ namespace CalroMex.Tests
                 TurnOffMicTest(phone);
                 var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
                 Assert.False(phone.Run(() => Ui.Named<View>(menu, "ParQuickAccess").IsVisible));
-                var page = OpenFromMenu<TimerSettingsPage>(phone, "TimerSettingsNavigationItem");
+                var page = Ui.OpenFromMenu<TimerSettingsPage>(phone, "TimerSettingsNavigationItem");
                 phone.Run(() => Choose(Field<Picker>(page, "ParModePicker"), "Time"));
                 LeavePage(phone);
                 Assert.True(phone.Run(() => Ui.Named<View>(menu, "ParQuickAccess").IsVisible));
@@ -241,7 +230,7 @@ namespace CalroMex.Tests
         {
             using (var phone = StartWithoutTimer())
             {
-                var page = OpenFromMenu<TimerSensitivityPage>(phone, "SensitivityNavigationItem");
+                var page = Ui.OpenFromMenu<TimerSensitivityPage>(phone, "SensitivityNavigationItem");
                 var settings = phone.Run(() => App.ViewModelLocator.TimerSettings);
                 phone.Run(() => Ui.Tap(Ui.Named<View>(page, "AutoCalibrateButton")));
                 Assert.True(phone.WaitFor(() => settings.UserSetSensitivity != 20.0, 3000));
@@ -264,7 +253,7 @@ namespace CalroMex.Tests
         {
             using (var phone = StartWithoutTimer())
             {
-                var page = OpenFromMenu<TimerSensitivityPage>(phone, "SensitivityNavigationItem");
+                var page = Ui.OpenFromMenu<TimerSensitivityPage>(phone, "SensitivityNavigationItem");
                 Assert.Equal(35.0, phone.Run(() => Ui.Named<Slider>(page, "SensitivitySlider").Value));
                 Assert.Equal(0.3, phone.Run(() => Ui.Descendants(page).OfType<Slider>().Last().Value));
                 Assert.Equal(BluetoothSensitivityLevel.Sensitivity520, phone.Run(() => App.ViewModelLocator.TimerSettings.BluetoothSensitivity));
@@ -286,7 +275,7 @@ namespace CalroMex.Tests
             using (var phone = StartWithoutTimer())
             {
                 TurnOffMicTest(phone);
-                var page = OpenFromMenu<AnnouncementAndButtonSettings>(phone, "AnnouncementsAndButtonsNavigationItem");
+                var page = Ui.OpenFromMenu<AnnouncementAndButtonSettings>(phone, "AnnouncementsAndButtonsNavigationItem");
                 phone.Run(() =>
                 {
                     Choose(Ui.Named<Picker>(page, "VolumeUpButtonActionPicker"), "Start Timer");
@@ -330,7 +319,7 @@ namespace CalroMex.Tests
             using (var phone = StartWithoutTimer())
             {
                 TurnOffMicTest(phone);
-                var page = OpenFromMenu<GeneralSettingsPage>(phone, "GeneralSettingsNavigationItem");
+                var page = Ui.OpenFromMenu<GeneralSettingsPage>(phone, "GeneralSettingsNavigationItem");
                 phone.Run(() =>
                 {
                     Choose(Ui.Named<Picker>(page, "SoundDevicePicker"), "Just Headphones");
@@ -350,7 +339,7 @@ namespace CalroMex.Tests
             using (var phone = Phone.Start())
             {
                 Ui.WaitForPage<ShotTimerPage>(phone);
-                Assert.Null(phone.WaitForAlert(a => (a.Title ?? "").StartsWith(Question, StringComparison.Ordinal), 500));
+                Assert.Null(phone.WaitForAlert(a => (a.Title ?? "").StartsWith(Ui.Question, StringComparison.Ordinal), 500));
                 var general = phone.Run(() => App.ViewModelLocator.GeneralSettings);
                 Assert.Equal(AudioDevice.JustHeadphones, phone.Run(() => general.AudioDevice));
                 Assert.False(phone.Run(() => general.ConfirmDialogOn));
@@ -375,12 +364,12 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                Ui.Answer(phone, Question, "CalteLio 3.5mm Jack Attachment");
+                Ui.Answer(phone, Ui.Question, "CalteLio 3.5mm Jack Attachment");
                 TapVersionEightTimes(phone, "Advanced Settings are now available.");
-                var timerPage = OpenFromMenu<TimerSettingsPage>(phone, "TimerSettingsNavigationItem");
+                var timerPage = Ui.OpenFromMenu<TimerSettingsPage>(phone, "TimerSettingsNavigationItem");
                 phone.Run(() => Ui.Descendants(timerPage).OfType<Switch>().First().IsToggled = true);
                 LeavePage(phone);
-                var page = OpenFromMenu<GeneralSettingsPage>(phone, "GeneralSettingsNavigationItem");
+                var page = Ui.OpenFromMenu<GeneralSettingsPage>(phone, "GeneralSettingsNavigationItem");
                 phone.Run(() => Ui.Named<Slider>(page, "HeadphoneVolumeSlider").Value = 40);
                 phone.Run(() => Ui.Tap(Ui.Named<View>(page, "RestoreDefaultsButton")));
                 Ui.Answer(phone, "Restore Defaults?", "No");
@@ -400,7 +389,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                Assert.NotNull(phone.WaitForAlert(a => (a.Title ?? "").StartsWith(Question, StringComparison.Ordinal)));
+                Assert.NotNull(phone.WaitForAlert(a => (a.Title ?? "").StartsWith(Ui.Question, StringComparison.Ordinal)));
                 Assert.False(phone.Run(() => App.ViewModelLocator.TimerSettings.StartDelayEnabled));
             }
         }
@@ -443,7 +432,7 @@ namespace CalroMex.Tests
             using (var phone = StartWithoutTimer())
             {
                 TapVersionEightTimes(phone, "Advanced Settings are now available.");
-                var page = OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
+                var page = Ui.OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
                 phone.Run(() =>
                 {
                     Ui.Named<Slider>(page, "DeviceDetectionThresholdSlider").Value = 4;
@@ -505,19 +494,12 @@ namespace CalroMex.Tests
                             p.Notify(SimulatedPeripheral.UartRxId, unchecked(new byte[] { (byte)'p', 100, (byte)~('p' + 100), (byte)'v', 3, 0, (byte)~('v' + 3) }));
                         }
                     };
-                    Ui.Answer(phone, Question, "CalteLio Bluetooth");
-                    var permissions = Ui.WaitForPage<CalroMex.Droid.Views.PermissionPage>(phone);
-                    phone.Run(() => Ui.Tap(Ui.Named<View>(permissions, "GrantButton")));
-                    for (var i = 0; i < 4; i++)
-                    {
-                        Ui.Answer(phone, "Permission request", "Allow");
-                    }
-                    var connection = Ui.WaitForPage<ConnectionSettingsPage>(phone);
+                    var connection = Ui.StartWithBluetooth(phone);
                     Assert.True(phone.WaitFor(() => Ui.Descendants(connection).OfType<Switch>().Any()));
                     phone.Run(() => Ui.Descendants(connection).OfType<Switch>().Single().IsToggled = true);
                     Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.BluetoothDetector != null));
                     LeavePage(phone);
-                    var page = OpenFromMenu<TimerSensitivityPage>(phone, "SensitivityNavigationItem");
+                    var page = Ui.OpenFromMenu<TimerSensitivityPage>(phone, "SensitivityNavigationItem");
                     phone.Run(() =>
                     {
                         Ui.Named<Slider>(page, "BluetoothSlider").Value = 10;

@@ -10,8 +10,6 @@ namespace CalroMex.Tests
 {
     public class StartTests
     {
-        private const string Question = "Please select which CalteLio shot timer";
-
         [Fact]
         public void FirstStartAsksForTheTimerAndTheAnswerSurvivesARestart()
         {
@@ -26,7 +24,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                Ui.Answer(phone, Question, "CalteLio 3.5mm Jack Attachment");
+                Ui.Answer(phone, Ui.Question, "CalteLio 3.5mm Jack Attachment");
                 Ui.WaitForPage<ShotTimerPage>(phone);
                 Assert.True(phone.WaitFor(() => App.ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth == false));
                 Assert.NotNull(phone.WaitForAlert(a => a.Title.StartsWith("Please plug in", StringComparison.Ordinal)));
@@ -39,7 +37,7 @@ namespace CalroMex.Tests
             {
                 Ui.WaitForPage<ShotTimerPage>(phone);
                 Assert.Equal(false, phone.Run(() => App.ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth));
-                Assert.Null(phone.WaitForAlert(a => a.Title.StartsWith(Question, StringComparison.Ordinal), 500));
+                Assert.Null(phone.WaitForAlert(a => a.Title.StartsWith(Ui.Question, StringComparison.Ordinal), 500));
             }
         }
 
@@ -56,14 +54,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                Ui.Answer(phone, Question, "CalteLio Bluetooth");
-                var page = Ui.WaitForPage<PermissionPage>(phone);
-                phone.Run(() => Ui.Tap(Ui.Named<View>(page, "GrantButton")));
-                for (var i = 0; i < 4; i++)
-                {
-                    Ui.Answer(phone, "Permission request", "Allow");
-                }
-                Ui.WaitForPage<ConnectionSettingsPage>(phone);
+                Ui.StartWithBluetooth(phone);
                 Assert.True(phone.Run(() => App.ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth == true));
             }
         }
@@ -81,8 +72,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                Ui.Answer(phone, Question, "I don't have either of these.");
-                Ui.Answer(phone, "", "Look around the app");
+                Ui.LookAround(phone);
                 var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
                 var items = new[]
                 {
@@ -122,9 +112,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                Ui.Answer(phone, Question, "I don't have either of these.");
-                Ui.Answer(phone, "", "Look around the app");
-                Ui.WaitForPage<ShotTimerPage>(phone);
+                Ui.LookAround(phone);
                 phone.Back();
                 Assert.False(phone.Closed);
                 phone.Back();

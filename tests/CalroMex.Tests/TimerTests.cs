@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Android.Content;
 using Android.Media;
 using AndroidHost;
 using CalroMex.Models;
@@ -14,7 +13,6 @@ namespace CalroMex.Tests
 {
     public class TimerTests
     {
-        private const string Question = "Please select which CalteLio shot timer";
         private const string PlugIn = "Please plug in your CalteLio Shot Timer.";
         private const int Rate = 44100;
 
@@ -259,9 +257,9 @@ namespace CalroMex.Tests
             Environment.SetEnvironmentVariable("CALROMEX_MIC_WAV", Wav("silence", 0, 0));
             using (var phone = Phone.Start())
             {
-                Ui.Answer(phone, Question, "CalteLio 3.5mm Jack Attachment");
+                Ui.Answer(phone, Ui.Question, "CalteLio 3.5mm Jack Attachment");
                 Assert.NotNull(phone.WaitForAlert(a => a.Title == PlugIn));
-                PlugInAttachment(phone);
+                Ui.PlugHeadset(phone);
                 Assert.True(phone.WaitFor(() => !Dialogs.Pending.Any(a => a.Title == PlugIn), 2000));
                 var alert = phone.WaitForAlert(a => a.Title == PlugIn, 30000);
                 Assert.NotNull(alert);
@@ -286,18 +284,13 @@ namespace CalroMex.Tests
                     AudioRecord.Hear(startWav);
                 }
             };
-            Ui.Answer(phone, Question, "CalteLio 3.5mm Jack Attachment");
+            Ui.Answer(phone, Ui.Question, "CalteLio 3.5mm Jack Attachment");
             Assert.NotNull(phone.WaitForAlert(a => a.Title == PlugIn));
             var page = Ui.WaitForPage<ShotTimerPage>(phone);
-            PlugInAttachment(phone);
+            Ui.PlugHeadset(phone);
             Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.IsStartEnabled && !App.ViewModelLocator.ShotTimer.IsMicrophoneChanging, 20000), "START not enabled");
             Assert.True(phone.WaitFor(() => App.ViewModelLocator.TimerSettings.StartToneSensitivity != 0, 12000), "start tone sensitivity not set");
             return page;
-        }
-
-        private static void PlugInAttachment(Phone phone)
-        {
-            phone.Run(() => global::Android.App.Application.Context.SendBroadcast(new Intent(Intent.ActionHeadsetPlug).PutExtra("state", 1).PutExtra("microphone", 1)));
         }
 
         private static void Press(Phone phone, ShotTimerPage page, string name)

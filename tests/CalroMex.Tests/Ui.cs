@@ -11,6 +11,39 @@ namespace CalroMex.Tests
     // Acting as the user on the running app's pages (always on the app's main thread).
     public static class Ui
     {
+        public const string Question = "Please select which CalteLio shot timer";
+
+        public static void LookAround(Phone phone)
+        {
+            Answer(phone, Question, "I don't have either of these.");
+            Answer(phone, "", "Look around the app");
+            WaitForPage<ShotTimerPage>(phone);
+        }
+
+        public static ConnectionSettingsPage StartWithBluetooth(Phone phone)
+        {
+            Answer(phone, Question, "CalteLio Bluetooth");
+            var permissions = WaitForPage<Droid.Views.PermissionPage>(phone);
+            phone.Run(() => Tap(Named<View>(permissions, "GrantButton")));
+            for (var i = 0; i < 4; i++)
+            {
+                Answer(phone, "Permission request", "Allow");
+            }
+            return WaitForPage<ConnectionSettingsPage>(phone);
+        }
+
+        public static T OpenFromMenu<T>(Phone phone, string item) where T : Page
+        {
+            var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
+            phone.Run(() => Tap(Named<View>(menu, item)));
+            return WaitForPage<T>(phone);
+        }
+
+        public static void PlugHeadset(Phone phone)
+        {
+            phone.Run(() => global::Android.App.Application.Context.SendBroadcast(new global::Android.Content.Intent(global::Android.Content.Intent.ActionHeadsetPlug).PutExtra("state", 1).PutExtra("microphone", 1)));
+        }
+
         public static IEnumerable<Element> Descendants(Element root)
         {
             yield return root;
