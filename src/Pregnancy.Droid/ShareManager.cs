@@ -9,8 +9,6 @@ namespace CalroMex.Droid
 {
     public class ShareManager : IShareManager
     {
-        private const string ExtraStream = "android.intent.extra.STREAM";
-
         public Task ShareUrlAsync(string title, string url)
         {
             var intent = new Intent(Intent.ActionSend).SetType("text/plain");
@@ -31,7 +29,7 @@ namespace CalroMex.Droid
                 {
                     await source.CopyToAsync(file);
                 }
-                intent.SetType("image/png").PutExtra(ExtraStream, "file://" + path);
+                intent.SetType("image/png").PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse("file://" + path));
             }
 
             intent.PutExtra(Intent.ExtraSubject, title);

@@ -22,6 +22,7 @@ namespace Android.App
         private bool _Stopped;
         private Thread _UiThread;
         private SynchronizationContext _UiContext;
+        private Window _Window;
 
         public static event Action<Activity> Finished;
 
@@ -29,6 +30,11 @@ namespace Android.App
         public bool IsDestroyed { get; private set; }
         public Intent Intent { get; set; }
         public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
+
+        public Window Window
+        {
+            get { return _Window ??= new Window(this); }
+        }
 
         internal static Activity[] Live
         {

@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android (Android.Content, .PM, .Res): Context (system services, assets, services, activities,
-// broadcasts), Intent, receivers, the package manager and the asset folder beside the program. Not the real package.
+// broadcasts), Intent, receivers, the package manager, the asset folder beside the program and Android.Net.Uri. Not the real package.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -232,6 +232,7 @@ namespace Android.Content
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
         public const string ExtraIntent = "android.intent.extra.INTENT";
+        public const string ExtraStream = "android.intent.extra.STREAM";
 
         private Bundle _Extras;
 
@@ -314,6 +315,11 @@ namespace Android.Content
             return Put(name, value);
         }
 
+        public Intent PutExtra(string name, IParcelable value)
+        {
+            return Put(name, value);
+        }
+
         public Intent PutExtras(Bundle extras)
         {
             foreach (var pair in extras.Values)
@@ -331,6 +337,11 @@ namespace Android.Content
         public string GetStringExtra(string name)
         {
             return GetExtra(name) as string;
+        }
+
+        public object GetParcelableExtra(string name)
+        {
+            return GetExtra(name) as IParcelable;
         }
 
         public int GetIntExtra(string name, int defaultValue)
@@ -472,6 +483,29 @@ namespace Android.Content.Res
         {
             var dir = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", path);
             return Directory.Exists(dir) ? Directory.GetFileSystemEntries(dir).Select(System.IO.Path.GetFileName).ToArray() : new string[0];
+        }
+    }
+}
+
+namespace Android.Net
+{
+    public class Uri : IParcelable
+    {
+        private readonly string _Text;
+
+        private Uri(string text)
+        {
+            _Text = text;
+        }
+
+        public string Path
+        {
+            get { return new System.Uri(_Text).LocalPath; }
+        }
+
+        public static Uri Parse(string uriString)
+        {
+            return new Uri(uriString);
         }
     }
 }

@@ -11,6 +11,10 @@ namespace Android.OS
     {
     }
 
+    public interface IParcelable
+    {
+    }
+
     public class Bundle
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();

@@ -15,6 +15,18 @@ namespace Android.Views
         }
 
         public Context Context { get; }
+        public int Width { get; private set; }
+        public int Height { get; private set; }
+
+        public void Layout(int l, int t, int r, int b)
+        {
+            Width = r - l;
+            Height = b - t;
+        }
+
+        public virtual void Draw(Android.Graphics.Canvas canvas)
+        {
+        }
     }
 
     public enum Keycode

@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Linq;
 using System.Threading;
 using AndroidHost;
@@ -224,6 +225,11 @@ namespace CalroMex.Tests
                 var link = Android.Content.Context.StartedActivities.Last(i => i.Action == Android.Content.Intent.ActionSend).GetStringExtra(Android.Content.Intent.ExtraText);
                 phone.Run(() => timerPage.ToolbarItems.First(t => t.Text == "Share Screenshot").Activate());
                 Assert.True(phone.WaitFor(() => Android.Content.Context.StartedActivities.Any(i => i.Type == "image/png")));
+                var picture = (Android.Net.Uri)Android.Content.Context.StartedActivities.Last(i => i.Type == "image/png").GetParcelableExtra(Android.Content.Intent.ExtraStream);
+                var png = System.IO.File.ReadAllBytes(picture.Path);
+                var window = phone.Run(() => new Size(Application.Current.MainPage.Width, Application.Current.MainPage.Height));
+                Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, png.Take(4));
+                Assert.Equal(window, new Size(BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20))));
                 return link;
             }
         }
