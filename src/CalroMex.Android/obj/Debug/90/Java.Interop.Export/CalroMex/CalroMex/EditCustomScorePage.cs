@@ -3,7 +3,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.CodeDom.Compiler;
-using Xamarin.Forms.Internals;
 
 namespace CalroMex
 {
