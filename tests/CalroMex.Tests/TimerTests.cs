@@ -145,6 +145,7 @@ namespace CalroMex.Tests
                 Assert.Equal(new[] { 1, 2 }, headers.Select(h => h.StringNumber));
                 Assert.Equal(new[] { 1, 2 }, rows.OfType<ShotTimerItem>().Select(s => s.StringNumber));
                 Assert.All(rows.OfType<ShotTimerItem>(), s => Assert.Equal(0.5, s.TimeSinceStart.TotalSeconds, 1));
+                Assert.All(rows.OfType<ShotTimerItem>(), s => Assert.Equal(0, s.TimeSinceLastShot.TotalSeconds));
             }
         }
 

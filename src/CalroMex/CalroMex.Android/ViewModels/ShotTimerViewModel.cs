@@ -1099,6 +1099,7 @@ namespace CalroMex.ViewModels
             _TimerSettings.MicSensitivity = _TimerSettings.StartToneSensitivity;
 
             LastShotNumber = 0;
+            PreviousShot = null;
             IsTimerStarted = true;
             LastStartTime = DateTime.Now;
             App.Logger.Debug("Timer start time: " + LastStartTime.ToString("MM/dd/yyyy hh:mm:ss.fff tt"));
