@@ -87,6 +87,9 @@ namespace CalroMex.Tests
                 var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 3);
                 Assert.Equal(new[] { "TotalsTimerItem", "ShotTimerItem", "ShotTimerItem", "ShotParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
                 Assert.Equal("2 shots", ((ShotParExpiredTimerItem)rows[3]).ParShotCountDisplayText);
+                phone.Run(() => Ui.Named<ListView>(page, "ShotsListView").SelectedItem = rows[0]);
+                phone.Run(() => Ui.Named<ListView>(page, "ShotsListView").SelectedItem = rows[0]);
+                Assert.Equal(rows, Rows(phone, page));
             }
         }
 

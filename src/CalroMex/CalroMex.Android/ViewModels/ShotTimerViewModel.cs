@@ -1397,7 +1397,7 @@ namespace CalroMex.ViewModels
             var parItem = new ShotParExpiredTimerItem
             {
                 Sequence = GetItemCount() + 1,
-                Time = LastStartTime.AddSeconds(_ParTime),
+                Time = PreviousShot.Time,
                 StringNumber = CurrentString,
                 shotType = "shotPar",
                 StringID = _StringID,
