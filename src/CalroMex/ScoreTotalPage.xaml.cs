@@ -138,6 +138,7 @@ namespace CalroMex
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     vm.PopulateScoringSchemaElements(schema, FactorsStack, Stepper_ValueChanged, Stepper_SimpleMinusButtonClicked, Stepper_SimplePlusButtonClicked, Stepper_SubtractionButtonClicked, Stepper_AdditionButtonClicked, count);
+                    FillValues();
                     vm.OtherText = total.OtherText;
                     if (count >= 0)
                     {

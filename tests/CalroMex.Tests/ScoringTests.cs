@@ -62,6 +62,30 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void AScoredStringReopensWithItsCountsAndKeepsItsPoints()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ScoringTests), nameof(ReopenScore));
+            }
+        }
+
+        private static void ReopenScore()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Begin(phone);
+                var total = RunString(phone, page, 0.5);
+                Count(phone, OpenScore(phone, page, total), 3, 0, 1, 0, 1);
+                LeaveTo<ShotTimerPage>(phone);
+                var score = OpenScore(phone, page, total);
+                Assert.True(phone.WaitFor(() => Ui.Named<Grid>(score, "FactorsStack").Children.OfType<EditableStepper>().Select(s => s.Value).SequenceEqual(new double[] { 3, 0, 1, 0, 1, 0, 0 })));
+                LeaveTo<ShotTimerPage>(phone);
+                Assert.Equal(8, total.ScoreValue);
+            }
+        }
+
+        [Fact]
         public void TimePlusPenaltiesPlacesTheFasterStringWithPenaltiesFirst()
         {
             using (new DataFolder())
