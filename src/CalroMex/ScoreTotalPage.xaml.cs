@@ -153,22 +153,8 @@ namespace CalroMex
         private void Stepper_ValueChanged(object sender, ValueChangedArgs e)
         {
             Views.EditableStepper ed = (Views.EditableStepper)sender;
-            int total = 0;
-            int prevScoredHits = vm.ScoredHits;
-
-            foreach (var f in FactorsStack.Children)
-            {
-                if (f.GetType() == typeof(Views.EditableStepper))
-                {
-                    Views.EditableStepper stepper = (Views.EditableStepper)f;
-                    total += (int)stepper.Value;
-                }
-            }
-
-            int difference = total - prevScoredHits;
-
-            vm.ScoredHits = total;
-            schema.Factors[int.Parse(ed.StepperID) - 1].Count += difference;
+            schema.Factors[int.Parse(ed.StepperID) - 1].Count = (int)ed.Value;
+            CountScoredHits();
         }
 
         private void Stepper_SimpleMinusButtonClicked(object sender, ValueChangedArgs e)

@@ -86,6 +86,30 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void ATypedCountIsAddedToTheScoredHitsOnlyWhenItIsAScoredHit()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ScoringTests), nameof(TypeACount));
+            }
+        }
+
+        private static void TypeACount()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Begin(phone);
+                var total = RunString(phone, page, 0.5);
+                var score = OpenScore(phone, page, total);
+                Count(phone, score, 4, 0, 0, 0, 0, 1);
+                phone.Run(() => SettingsTests.Type(Ui.Named<Entry>(Ui.Named<Grid>(score, "FactorsStack").Children.OfType<EditableStepper>().ElementAt(1), "Entry"), "2"));
+                Assert.Equal(" Hits: 6 ", phone.Run(() => ((ScoreSettingsViewModel)score.BindingContext).ScoredHitsDisplayText));
+                LeaveTo<ShotTimerPage>(phone);
+                Assert.Equal(16, total.ScoreValue);
+            }
+        }
+
+        [Fact]
         public void TimePlusPenaltiesPlacesTheFasterStringWithPenaltiesFirst()
         {
             using (new DataFolder())
