@@ -24,7 +24,7 @@ namespace CalroMex.Tests
             return (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
         }
 
-        private static void Type(Entry entry, string text)
+        internal static void Type(Entry entry, string text)
         {
             entry.Focus();
             entry.Text = text;
