@@ -45,8 +45,16 @@ namespace CalroMex.Droid
         {
             if (keyCode == Keycode.VolumeUp || keyCode == Keycode.VolumeDown)
             {
-                App.ViewModelLocator.ShotTimer.HandleVolumeButtonPress(keyCode == Keycode.VolumeUp ? VolumeButton.VolumeUp : VolumeButton.VolumeDown);
-                return true;
+                if (App.ViewModelLocator.AdvancedSettings.ManualShotMode && App.ViewModelLocator.ShotTimer.IsTimerStarted)
+                {
+                    App.ViewModelLocator.ShotDetector.TriggerDemoShot();
+                    return true;
+                }
+                if ((keyCode == Keycode.VolumeUp ? App.ViewModelLocator.TimerSettings.VolumeUpAction : App.ViewModelLocator.TimerSettings.VolumeDownAction) != VolumeButtonAction.None)
+                {
+                    App.ViewModelLocator.ShotTimer.HandleVolumeButtonPress(keyCode == Keycode.VolumeUp ? VolumeButton.VolumeUp : VolumeButton.VolumeDown);
+                    return true;
+                }
             }
 
             return base.OnKeyDown(keyCode, e);

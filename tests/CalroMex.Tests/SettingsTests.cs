@@ -305,6 +305,32 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void UnusedVolumeKeysGoBackToThePhoneAndAreShotsWhenTheAdvancedSwitchIsOn()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(SettingsTests), nameof(VolumeKeyShots));
+            }
+        }
+
+        private static void VolumeKeyShots()
+        {
+            using (var phone = StartWithoutTimer())
+            {
+                Assert.False(phone.Run(() => phone.Activity.PerformKeyDown(Android.Views.Keycode.VolumeUp, null)));
+                TapVersionEightTimes(phone, "Advanced Settings are now available.");
+                var page = Ui.OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
+                phone.Run(() => Ui.Named<Switch>(page, "ManulaShotSwitch").IsToggled = true);
+                LeavePage(phone);
+                phone.Run(() => App.ViewModelLocator.ShotTimer.IsStartEnabled = true);
+                TapStart(phone, 1);
+                phone.WaitFor(() => false, 1000);
+                Assert.True(phone.Run(() => phone.Activity.PerformKeyDown(Android.Views.Keycode.VolumeDown, null)));
+                Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.Items.OfType<ShotTimerItem>().Count() == 1));
+            }
+        }
+
+        [Fact]
         public void GeneralSettingsAreKeptAndTheStartToneUsesTheHeadphoneVolume()
         {
             using (new DataFolder())
