@@ -257,6 +257,7 @@ namespace CalroMex.Tests
                 Assert.Equal(35.0, phone.Run(() => Ui.Named<Slider>(page, "SensitivitySlider").Value));
                 Assert.Equal(0.3, phone.Run(() => Ui.Descendants(page).OfType<Slider>().Last().Value));
                 Assert.Equal(BluetoothSensitivityLevel.Sensitivity520, phone.Run(() => App.ViewModelLocator.TimerSettings.BluetoothSensitivity));
+                Assert.Equal(10.0, phone.Run(() => Ui.Named<Slider>(page, "BluetoothSlider").Value));
             }
         }
 
