@@ -24,7 +24,7 @@ namespace CalroMex.Tests
             return (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
         }
 
-        private static void Type(Entry entry, string text)
+        internal static void Type(Entry entry, string text)
         {
             entry.Focus();
             entry.Text = text;
@@ -257,6 +257,7 @@ namespace CalroMex.Tests
                 Assert.Equal(35.0, phone.Run(() => Ui.Named<Slider>(page, "SensitivitySlider").Value));
                 Assert.Equal(0.3, phone.Run(() => Ui.Descendants(page).OfType<Slider>().Last().Value));
                 Assert.Equal(BluetoothSensitivityLevel.Sensitivity520, phone.Run(() => App.ViewModelLocator.TimerSettings.BluetoothSensitivity));
+                Assert.Equal(10.0, phone.Run(() => Ui.Named<Slider>(page, "BluetoothSlider").Value));
             }
         }
 
@@ -301,6 +302,32 @@ namespace CalroMex.Tests
                 phone.Run(() => phone.Activity.PerformKeyDown(Android.Views.Keycode.VolumeDown, null));
                 Assert.True(phone.WaitFor(() => !App.ViewModelLocator.ShotTimer.IsTimerStarted));
                 Assert.True(phone.WaitFor(() => Xamarin.Essentials.TextToSpeech.Spoken.Contains("0")));
+            }
+        }
+
+        [Fact]
+        public void UnusedVolumeKeysGoBackToThePhoneAndAreShotsWhenTheAdvancedSwitchIsOn()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(SettingsTests), nameof(VolumeKeyShots));
+            }
+        }
+
+        private static void VolumeKeyShots()
+        {
+            using (var phone = StartWithoutTimer())
+            {
+                Assert.False(phone.Run(() => phone.Activity.PerformKeyDown(Android.Views.Keycode.VolumeUp, null)));
+                TapVersionEightTimes(phone, "Advanced Settings are now available.");
+                var page = Ui.OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
+                phone.Run(() => Ui.Named<Switch>(page, "ManulaShotSwitch").IsToggled = true);
+                LeavePage(phone);
+                phone.Run(() => App.ViewModelLocator.ShotTimer.IsStartEnabled = true);
+                TapStart(phone, 1);
+                phone.WaitFor(() => false, 1000);
+                Assert.True(phone.Run(() => phone.Activity.PerformKeyDown(Android.Views.Keycode.VolumeDown, null)));
+                Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.Items.OfType<ShotTimerItem>().Count() == 1));
             }
         }
 

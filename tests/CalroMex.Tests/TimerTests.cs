@@ -87,6 +87,9 @@ namespace CalroMex.Tests
                 var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 3);
                 Assert.Equal(new[] { "TotalsTimerItem", "ShotTimerItem", "ShotTimerItem", "ShotParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
                 Assert.Equal("2 shots", ((ShotParExpiredTimerItem)rows[3]).ParShotCountDisplayText);
+                phone.Run(() => Ui.Named<ListView>(page, "ShotsListView").SelectedItem = rows[0]);
+                phone.Run(() => Ui.Named<ListView>(page, "ShotsListView").SelectedItem = rows[0]);
+                Assert.Equal(rows, Rows(phone, page));
             }
         }
 
@@ -145,6 +148,7 @@ namespace CalroMex.Tests
                 Assert.Equal(new[] { 1, 2 }, headers.Select(h => h.StringNumber));
                 Assert.Equal(new[] { 1, 2 }, rows.OfType<ShotTimerItem>().Select(s => s.StringNumber));
                 Assert.All(rows.OfType<ShotTimerItem>(), s => Assert.Equal(0.5, s.TimeSinceStart.TotalSeconds, 1));
+                Assert.All(rows.OfType<ShotTimerItem>(), s => Assert.Equal(0, s.TimeSinceLastShot.TotalSeconds));
             }
         }
 
