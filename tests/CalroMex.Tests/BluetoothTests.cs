@@ -182,6 +182,37 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void ATargetSwitchedOffOrOutOfRangeLeavesTheShotTimerOnTheTimerPage()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(BluetoothTests), nameof(LoseTarget));
+            }
+        }
+
+        private static void LoseTarget()
+        {
+            using (Server())
+            using (var phone = Phone.Start())
+            {
+                var target = SimulatedPeripheral.Register(new SimulatedPeripheral(TargetName));
+                ConnectedTimer(phone);
+                var page = Ui.WaitForPage<ConnectionSettingsPage>(phone);
+                var row = phone.Run(() => (DeviceConnectionViewModel)Row(page, TargetName).BindingContext);
+                Toggle(phone, page, TargetName, true);
+                Assert.True(phone.WaitFor(() => row.Device is BluetoothTarget));
+                Toggle(phone, page, TargetName, false);
+                Assert.True(phone.WaitFor(() => !target.IsConnected && row.Device == null));
+                Assert.NotNull(phone.Run(() => App.ViewModelLocator.ShotTimer.BluetoothDetector));
+                Toggle(phone, page, TargetName, true);
+                Assert.True(phone.WaitFor(() => row.Device is BluetoothTarget));
+                target.InRange = false;
+                Assert.True(phone.WaitFor(() => row.IsWaitingOnConnection));
+                Assert.False(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.BluetoothDetector == null || App.ViewModelLocator.ShotTimer.Items.OfType<RecoverShotTimerItem>().Any(), 500));
+            }
+        }
+
+        [Fact]
         public void ATargetsAngleChangeWritesTheFrameAndItsSettingsComeBackOnTheNextStart()
         {
             using (new DataFolder())

@@ -221,8 +221,11 @@ namespace CalroMex.ViewModels
             var deviceVM = DeviceList.FirstOrDefault(d => d.DeviceId == e);
             if (deviceVM != null)
             {
-                App.ViewModelLocator.ShotTimer.RemoveBluetoothShotDetector();
-                App.ViewModelLocator.ShotTimer.AddRecoverShotToList();
+                if (App.ViewModelLocator.ShotTimer.BluetoothDetector?.DeviceId == e)
+                {
+                    App.ViewModelLocator.ShotTimer.RemoveBluetoothShotDetector();
+                    App.ViewModelLocator.ShotTimer.AddRecoverShotToList();
+                }
                 deviceVM.IsWaitingOnConnection = true;
                 await _Bluetooth.AttemptReconnect(e, _ReconnectTokens.Token);
             }
@@ -309,7 +312,8 @@ namespace CalroMex.ViewModels
                 device.IsWaitingOnConnection = false;
 
                 //remove the shot detector from the timer, if it is the shot detector
-                App.ViewModelLocator.ShotTimer.RemoveBluetoothShotDetector();
+                if (App.ViewModelLocator.ShotTimer.BluetoothDetector?.DeviceId == e)
+                    App.ViewModelLocator.ShotTimer.RemoveBluetoothShotDetector();
             }
         }
 
