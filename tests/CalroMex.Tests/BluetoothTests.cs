@@ -146,11 +146,12 @@ namespace CalroMex.Tests
             {
                 var timer = ConnectedTimer(phone);
                 var log = Frame('e', 0, 0);
+                var lastShot = Frame('l', 1, 0, 2, 0, 0xC4, 0x09, 0, 0);
                 timer.WriteReceived += (p, c, data) =>
                 {
                     if (data[0] == 'L')
                     {
-                        p.Notify(SimulatedPeripheral.UartRxId, Frame('l', 1, 0, 2, 0, 0xC4, 0x09, 0, 0));
+                        p.Notify(SimulatedPeripheral.UartRxId, lastShot);
                     }
                     else if (data[0] == 'R')
                     {
@@ -172,12 +173,17 @@ namespace CalroMex.Tests
                 Assert.Equal(TimeSpan.FromMilliseconds(1500), last.TimeSinceLastShot);
                 Assert.True(phone.WaitFor(() => !Dialogs.Pending.Any(a => a.Title == "Connection Lost")));
 
-                log = Frame('g', 1, 0, 2, 0, 0xC4, 0x09, 0, 0).Concat(Frame('g', 1, 0, 3, 0, 0x80, 0x0C, 0, 0)).Concat(Frame('e', 2, 0)).ToArray();
+                log = Frame('g', 1, 0, 3, 0, 0x80, 0x0C, 0, 0).Concat(Frame('g', 1, 0, 4, 0, 0x04, 0x10, 0, 0)).Concat(Frame('e', 2, 0)).ToArray();
+                lastShot = Frame('l', 1, 0, 4, 0, 0x04, 0x10, 0, 0);
                 timer.InRange = false;
                 Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.Items.OfType<RecoverShotTimerItem>().Any()));
                 timer.InRange = true;
-                Assert.True(phone.WaitFor(() => Shots().Count == 3, 8000));
-                Assert.Equal(TimeSpan.FromMilliseconds(3200), phone.Run(() => Shots().Last().TimeSinceStart));
+                Assert.True(phone.WaitFor(() => Shots().Count == 4, 8000));
+                Assert.True(phone.WaitFor(() => !App.ViewModelLocator.ShotTimer.Items.OfType<RecoverShotTimerItem>().Any(), 1000));
+                Notify(timer, Frame('s', 1, 0, 5, 0, 0x94, 0x11, 0, 0));
+                Assert.True(phone.WaitFor(() => Shots().Count == 5));
+                Assert.Equal(new[] { "1 1000 0", "2 2500 1500", "3 3200 700", "4 4100 900", "5 4500 400" },
+                    phone.Run(() => Shots().Select(s => s.ShotNumber + " " + Math.Round(s.TimeSinceStart.TotalMilliseconds) + " " + Math.Round(s.TimeSinceLastShot.TotalMilliseconds)).ToArray()));
             }
         }
 

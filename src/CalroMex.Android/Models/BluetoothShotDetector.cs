@@ -120,8 +120,8 @@ namespace CalroMex.Models
             if (!reconnected)
                 return;
             _LastShotReported = null;
-            Send('L');
             GetDisconnectedLog();
+            Send('L');
         }
 
         public async Task<BluetoothFirmwareUpdateResult> PerformFirmwareUpdate(string firmwareUrl)

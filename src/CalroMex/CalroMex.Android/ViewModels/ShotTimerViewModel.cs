@@ -664,6 +664,12 @@ namespace CalroMex.ViewModels
                 {
                     return;
                 }
+                if (Items.Any(i => i is RecoverShotTimerItem))
+                {
+                    var waitingItem = Items.Where(i => i is RecoverShotTimerItem).FirstOrDefault();
+                    Items.Remove(waitingItem);
+                    DisplayItems.Remove(waitingItem);
+                }
                 if (Items.Any(i => i is ShotTimerItem)
                     && ((ShotTimerItem)Items.Where(i => i is ShotTimerItem && ((ShotTimerItem)i).ShotNumber == e.ShotNumber
                         && ((ShotTimerItem)i).TimeSinceStart == TimeSpan.FromSeconds(e.ShotTime)).FirstOrDefault()) != null)
@@ -709,14 +715,10 @@ namespace CalroMex.ViewModels
                     Uploaded = false,
                     TimeSinceLastShot = t
                 };
-                if (Items.Any(i => i is RecoverShotTimerItem))
-                {
-                    var waitingItem = Items.Where(i => i is RecoverShotTimerItem).FirstOrDefault();
-                    Items.Remove(waitingItem);
-                    DisplayItems.Remove(waitingItem);
-                }
                 AddItem(newItem);
                 AddToTotals(newItem);
+                PreviousShot = newItem;
+                LastShotNumber = e.ShotNumber;
             });
         }
 
