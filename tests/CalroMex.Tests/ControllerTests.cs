@@ -106,6 +106,46 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void AComboForOneTargetStillReachesItAfterARestart()
+        {
+            using (new DataFolder())
+            {
+                Environment.SetEnvironmentVariable("CALROMEX_BLE_DEVICES", TargetName);
+                AppProcess.Run(typeof(ControllerTests), nameof(SaveTargetCombo));
+                AppProcess.Run(typeof(ControllerTests), nameof(RunSavedTargetCombo));
+            }
+        }
+
+        private static void SaveTargetCombo()
+        {
+            using (var phone = Phone.Start())
+            {
+                ConnectTarget(phone);
+                var connection = Ui.OpenFromMenu<ConnectionSettingsPage>(phone, "ConnectionNavigationItem");
+                phone.Run(() => Ui.Tap(Ui.Descendants(Ui.Named<ListView>(connection, "deviceListView")).OfType<Image>().First(i => i.IsVisible)));
+                var settings = Ui.WaitForPage<TargetSettingsPage>(phone);
+                phone.Run(() => Ui.Descendants(settings).OfType<Switch>().Single().IsToggled = true);
+                phone.Back();
+                var page = OpenController(phone);
+                AddCombo(phone, page, "Show Center", "Aqua", "0", TargetName);
+                phone.Run(() => Ui.Tap(Ui.Named<View>(page, "SaveScriptButton")));
+            }
+        }
+
+        private static void RunSavedTargetCombo()
+        {
+            using (var phone = Phone.Start())
+            {
+                var target = ReconnectedTarget(phone);
+                var page = OpenController(phone);
+                target.ClearWritten();
+                phone.Run(() => Ui.Named<ListView>(page, "ScriptButtonsListView").SendItemTapped(App.ViewModelLocator.ManualControl.Scripts.Last()));
+                Assert.True(phone.WaitFor(() => target.Written(SimulatedPeripheral.UartTxId).Any()));
+                Assert.Equal(Chunk(Frame("!B00").Concat(Frame("C", 0, 255, 255)).Concat(Frame("S", 70))), target.Written(SimulatedPeripheral.UartTxId).Single());
+            }
+        }
+
+        [Fact]
         public void CallTargetsWithTwoNamesPlayOneOfThemAtStartAfterARestart()
         {
             using (new DataFolder())
@@ -280,6 +320,12 @@ namespace CalroMex.Tests
             return SimulatedPeripheral.Find(TargetName);
         }
 
+        private static SimulatedPeripheral ReconnectedTarget(Phone phone)
+        {
+            Assert.True(phone.WaitFor(() => BluetoothRepository.Instance.ConnectedDevices.OfType<BluetoothTarget>().Any()));
+            return SimulatedPeripheral.Find(TargetName);
+        }
+
         private static ManualControlPage OpenController(Phone phone)
         {
             var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
@@ -289,7 +335,7 @@ namespace CalroMex.Tests
             return page;
         }
 
-        private static void AddCombo(Phone phone, ManualControlPage page, string direction, string color, string beepSeconds)
+        private static void AddCombo(Phone phone, ManualControlPage page, string direction, string color, string beepSeconds, string target = "All", string sound = "None")
         {
             phone.Run(() => Ui.Tap(Ui.Named<View>(page, "AddComboButtonLabel")));
             var edit = Ui.WaitForPage<EditManualButtonPage>(phone);
@@ -298,6 +344,9 @@ namespace CalroMex.Tests
                 Ui.Named<Picker>(edit, "TargetDirectionPicker").SelectedItem = direction;
                 Ui.Named<Picker>(edit, "LightColorPicker").SelectedItem = color;
                 Ui.Named<Entry>(edit, "BeepForSecondsEntry").Text = beepSeconds;
+                var targets = Ui.Named<Picker>(edit, "SelectedTargetPicker");
+                targets.SelectedItem = targets.ItemsSource.OfType<DeviceConnectionViewModel>().Single(t => t.Name == target);
+                Ui.Named<Picker>(edit, "LocalSoundPicker").SelectedItem = sound;
                 Ui.Tap(Ui.Named<View>(edit, "DoneButtonLabel"));
             });
             Ui.WaitForPage<ManualControlPage>(phone);

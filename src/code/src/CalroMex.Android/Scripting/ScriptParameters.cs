@@ -46,6 +46,8 @@ namespace CalroMex.Scripting
             }
             set
             {
+                if (value is string)
+                    value = Guid.Parse((string)value);
                 if (!(value is Guid) || (Guid)value == this._Value)
                     return;
                 _Value = (Guid)value;
