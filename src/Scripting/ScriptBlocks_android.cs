@@ -18,7 +18,7 @@ namespace CalroMex.Scripting
 
         public ShowColor()
         {
-            this.Color = LEDColor.Black;
+            this.Color = new LEDColor { Name = LEDColor.Black.Name };
         }
 
         public override string IconFile

@@ -207,11 +207,12 @@ namespace CalroMex.Tests
         }
 
         [Fact]
-        public void DemoModeLoopsThroughTheCombosWithTheDemoDelayAndStopsWithTheLightOffAndCentred()
+        public void DemoModeLoopsThroughTheSavedCombosAfterARestartWithTheDemoDelayAndStopsWithTheLightOffAndCentred()
         {
             using (new DataFolder())
             {
                 Environment.SetEnvironmentVariable("CALROMEX_BLE_DEVICES", TargetName);
+                AppProcess.Run(typeof(ControllerTests), nameof(SaveTargetCombo));
                 AppProcess.Run(typeof(ControllerTests), nameof(RunDemo));
             }
         }
@@ -220,7 +221,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var target = ConnectTarget(phone);
+                var target = ReconnectedTarget(phone);
                 var menu = phone.Run(() => (MainMenuPage)App.MasterDetail.Master);
                 phone.Run(() => Ui.Tap(Ui.Named<View>(menu, "AdvancedNavigationItem")));
                 var advanced = Ui.WaitForPage<AdvancedSettingsPage>(phone);
