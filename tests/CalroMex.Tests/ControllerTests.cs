@@ -54,6 +54,29 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void AComboWithALocalSoundPlaysItWithoutATimerStringFirst()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ControllerTests), nameof(RunSoundCombo));
+            }
+        }
+
+        private static void RunSoundCombo()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.LookAround(phone);
+                var page = OpenController(phone);
+                AddCombo(phone, page, "None", "None", "0", sound: LocalSound.Buzzer.Name);
+                Android.Media.SoundPool.ClearPlayed();
+                phone.Run(() => Ui.Named<ListView>(page, "ScriptButtonsListView").SendItemTapped(App.ViewModelLocator.ManualControl.Scripts.Last()));
+                Assert.True(phone.WaitFor(() => Android.Media.SoundPool.Played.Any(p => p.Name == LocalSound.Buzzer.FileName)),
+                    "played: " + string.Join(", ", Android.Media.SoundPool.Played.Select(p => p.Name)));
+            }
+        }
+
+        [Fact]
         public void SavedCombosAndCommandsComeBackAfterARestartBeepAndRandomIncluded()
         {
             using (new DataFolder())

@@ -181,6 +181,7 @@ namespace CalroMex.ViewModels
 		{
 			try
 			{
+				App.AudioPlayer.LoadSounds(script.Blocks.OfType<PlayLocalSound>().Select(b => b.Sound).ToList());
 				if (script.Parameters.Any(p => p is InitialDelayScriptParameter))
 				{
 					script.Parameters.First(p => p is InitialDelayScriptParameter).Value = InitialDelaySeconds;
