@@ -5,11 +5,19 @@ namespace CalroMex
 {
     public class OrientationContentPage : ContentPage
     {
+        private PageOrientationEventArgs.PageOrientation? _Orientation;
+
         public static event EventHandler<PageOrientationEventArgs> OnOrientationChanged;
 
-        public static void RaiseOrientationChanged(PageOrientationEventArgs.PageOrientation orientation)
+        protected override void OnSizeAllocated(double width, double height)
         {
-            OnOrientationChanged?.Invoke(null, new PageOrientationEventArgs { Orientation = orientation });
+            base.OnSizeAllocated(width, height);
+            var orientation = width > height ? PageOrientationEventArgs.PageOrientation.Horizontal : PageOrientationEventArgs.PageOrientation.Vertical;
+            if (_Orientation != null && orientation != _Orientation)
+            {
+                OnOrientationChanged?.Invoke(this, new PageOrientationEventArgs { Orientation = orientation });
+            }
+            _Orientation = orientation;
         }
     }
 

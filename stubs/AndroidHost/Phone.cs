@@ -1,11 +1,14 @@
 // Stand-in for the phone (the Android OS side): starts CalroMex's main activity the way Android does, runs its
-// lifecycle, and pumps the main-thread queue on a thread of its own. The console program and the tests start the
-// app through it. Not part of the app.
+// lifecycle, and pumps the main-thread queue on a thread of its own; the user's finger, the phone's keys, its turns,
+// the headset jack and a shot at the microphone. The console program and the tests start the app through it.
+// Not part of the app.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.Content;
+using Android.Media;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -179,6 +182,79 @@ namespace AndroidHost
         public void Back()
         {
             Run(() => Activity.PerformBackPressed());
+        }
+
+        public void Turn()
+        {
+            Run(() => Activity.PerformTurn());
+        }
+
+        public void PressVolume(bool up)
+        {
+            Run(() => Activity.PerformKeyDown(up ? Android.Views.Keycode.VolumeUp : Android.Views.Keycode.VolumeDown));
+        }
+
+        public void PlugHeadset(bool plugged, bool microphone = true)
+        {
+            Run(() => Android.App.Application.Context.SendBroadcast(new Intent(Intent.ActionHeadsetPlug).PutExtra("state", plugged ? 1 : 0).PutExtra("microphone", microphone ? 1 : 0)));
+        }
+
+        // A shot as the microphone hears it: a short loud burst starting at the given time.
+        public void Shot(DateTime at)
+        {
+            var samples = new short[44100 * 3 / 100];
+            for (var i = 0; i < samples.Length; i++)
+            {
+                samples[i] = (short)(i / 20 % 2 == 0 ? 12000 : -12000);
+            }
+            AudioRecord.Hear(samples, 44100, at);
+        }
+
+        public static IEnumerable<Element> Descendants(Element root)
+        {
+            yield return root;
+            foreach (var child in root.LogicalChildren.ToArray())
+            {
+                foreach (var element in Descendants(child))
+                {
+                    yield return element;
+                }
+            }
+        }
+
+        // A finger on the element: a button or menu item, else the nearest tap gesture under it or around it (up to its
+        // list row), else the list row it sits in.
+        public static void Tap(Element element)
+        {
+            if (element is Button button)
+            {
+                button.SendClicked();
+                return;
+            }
+            if (element is MenuItem item)
+            {
+                item.Activate();
+                return;
+            }
+            var around = new List<Element> { element };
+            for (var e = element.Parent; e != null && !(e is Page) && !(e is ListView); e = e.Parent)
+            {
+                around.Add(e);
+            }
+            var target = Descendants(element).Concat(around).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            var row = around.OfType<Cell>().FirstOrDefault();
+            if (target != null)
+            {
+                target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
+            }
+            else if (row?.Parent is ListView list)
+            {
+                list.SendItemTapped(row.BindingContext);
+            }
+            else
+            {
+                throw new InvalidOperationException("nothing to tap on " + element.GetType().Name);
+            }
         }
 
         public void Stop()

@@ -1,11 +1,13 @@
 // Stand-in for Mono.Android (Android.App): activities, services, the application context, notifications and the
-// manifest attributes. The host drives the activity lifecycle through the public Perform* methods. Not the real package.
+// manifest attributes. The host drives the activity lifecycle and the phone's turns through the public Perform*
+// methods; a turn reaches the activity as a configuration change unless it asks for portrait. Not the real package.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Android.Content;
 using Android.Content.PM;
+using Android.Content.Res;
 using Android.OS;
 using Android.Views;
 
@@ -19,7 +21,10 @@ namespace Android.App
     public class Activity : Context
     {
         private static readonly List<Activity> _Live = new List<Activity>();
+        private static bool _Sideways;
         private bool _Stopped;
+        private bool _Landscape;
+        private ScreenOrientation _RequestedOrientation = ScreenOrientation.Unspecified;
         private Thread _UiThread;
         private SynchronizationContext _UiContext;
 
@@ -28,7 +33,16 @@ namespace Android.App
         public bool IsFinishing { get; private set; }
         public bool IsDestroyed { get; private set; }
         public Intent Intent { get; set; }
-        public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
+
+        public ScreenOrientation RequestedOrientation
+        {
+            get { return _RequestedOrientation; }
+            set
+            {
+                _RequestedOrientation = value;
+                _UiContext?.Post(_ => Configure(), null);
+            }
+        }
 
         internal static Activity[] Live
         {
@@ -76,6 +90,10 @@ namespace Android.App
                 return true;
             }
             return false;
+        }
+
+        public virtual void OnConfigurationChanged(Configuration newConfig)
+        {
         }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
@@ -169,6 +187,23 @@ namespace Android.App
         public void PerformBackPressed()
         {
             OnBackPressed();
+        }
+
+        // The phone turns a quarter, from upright to sideways or back.
+        public void PerformTurn()
+        {
+            _Sideways = !_Sideways;
+            Configure();
+        }
+
+        private void Configure()
+        {
+            var landscape = _Sideways && RequestedOrientation != ScreenOrientation.Portrait;
+            if (landscape != _Landscape)
+            {
+                _Landscape = landscape;
+                OnConfigurationChanged(new Configuration { Orientation = landscape ? Orientation.Landscape : Orientation.Portrait });
+            }
         }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android (Android.Content, .PM, .Res): Context (system services, assets, services, activities,
-// broadcasts), Intent, receivers, the package manager and the asset folder beside the program. Not the real package.
+// broadcasts), Intent, receivers, the package manager, the asset folder beside the program and the configuration. Not the real package.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -418,6 +418,18 @@ namespace Android.Content.PM
 
 namespace Android.Content.Res
 {
+    public enum Orientation
+    {
+        Undefined = 0,
+        Portrait = 1,
+        Landscape = 2
+    }
+
+    public class Configuration
+    {
+        public Orientation Orientation { get; set; }
+    }
+
     public class AssetFileDescriptor : IDisposable
     {
         internal AssetFileDescriptor(string name, string path)

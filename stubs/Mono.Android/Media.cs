@@ -1,6 +1,7 @@
-// Stand-in for Mono.Android (Android.Media): AudioManager keeps modes and volumes, SoundPool plays nothing but logs
-// each play in SoundPool.Played, AudioRecord hears the WAV named by CALROMEX_MIC_WAV (and sounds given to
-// AudioRecord.Hear) in real time. Not the real package.
+// Stand-in for Mono.Android (Android.Media): AudioManager keeps modes and volumes, SoundPool logs each play in
+// SoundPool.Played and, while a headset with microphone is plugged in, loops what it plays on the right channel back
+// into the microphone (the 3.5 mm attachment), AudioRecord hears the WAV named by CALROMEX_MIC_WAV together with
+// those sounds (and with sounds given to AudioRecord.Hear) in real time. Not the real package.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -129,11 +130,10 @@ namespace Android.Media
 
         private static readonly List<PlayedSound> _Played = new List<PlayedSound>();
         private static int _NextStream;
-        private readonly Dictionary<int, string> _Sounds = new Dictionary<int, string>();
+        private readonly Dictionary<int, AssetFileDescriptor> _Sounds = new Dictionary<int, AssetFileDescriptor>();
         private Task _Loading = Task.CompletedTask;
         private bool _Released;
 
-        public static event Action<PlayedSound> SoundPlayed;
         public event EventHandler<LoadCompleteEventArgs> LoadComplete;
 
         public static IReadOnlyList<PlayedSound> Played
@@ -162,7 +162,7 @@ namespace Android.Media
             lock (_Sounds)
             {
                 var id = _Sounds.Count + 1;
-                _Sounds[id] = afd.Name;
+                _Sounds[id] = afd;
                 _Loading = _Loading.ContinueWith(_ =>
                 {
                     if (!_Released)
@@ -176,20 +176,24 @@ namespace Android.Media
 
         public int Play(int soundID, float leftVolume, float rightVolume, int priority, int loop, float rate)
         {
-            string name;
+            AssetFileDescriptor sound;
             lock (_Sounds)
             {
-                if (_Released || !_Sounds.TryGetValue(soundID, out name))
+                if (_Released || !_Sounds.TryGetValue(soundID, out sound))
                 {
                     return 0;
                 }
             }
-            var played = new PlayedSound(name, DateTime.Now, leftVolume, rightVolume);
+            var played = new PlayedSound(sound.Name, DateTime.Now, leftVolume, rightVolume);
             lock (_Played)
             {
                 _Played.Add(played);
             }
-            SoundPlayed?.Invoke(played);
+            var headset = Context.StickyFor(Intent.ActionHeadsetPlug);
+            if (rightVolume > 0 && headset?.GetIntExtra("state", 0) == 1 && headset.GetIntExtra("microphone", 0) == 1)
+            {
+                AudioRecord.Hear(sound.Path, rightVolume, played.Time);
+            }
             return Interlocked.Increment(ref _NextStream);
         }
 
@@ -322,10 +326,10 @@ namespace Android.Media
             }
         }
 
-        public static void Hear(string wavPath)
+        internal static void Hear(string wavPath, float volume, DateTime startsAt)
         {
             var sound = ReadWav(wavPath);
-            Hear(sound.Samples, sound.Rate, DateTime.Now);
+            Hear(sound.Samples.Select(s => (short)(s * volume)).ToArray(), sound.Rate, startsAt);
         }
 
         public void StartRecording()

@@ -1,7 +1,10 @@
-// Stand-in for Xamarin.Essentials: Permissions (asked as Xamarin.Forms alerts "Allow"/"Deny", grants kept in
-// memory), PermissionStatus, AppInfo and TextToSpeech (written to the console). Not the real package.
+// Stand-in for Xamarin.Essentials: Permissions (asked as Xamarin.Forms alerts "Allow"/"Deny", answers kept in the
+// data folder, env CALROMEX_DATA, default ~/.calromex), PermissionStatus, AppInfo and TextToSpeech (written to the
+// console). Not the real package.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
@@ -19,7 +22,23 @@ namespace Xamarin.Essentials
 
     public static class Permissions
     {
-        private static readonly Dictionary<Type, PermissionStatus> _Statuses = new Dictionary<Type, PermissionStatus>();
+        private static readonly Dictionary<string, PermissionStatus> _Statuses = Load();
+
+        private static string StatusFile
+        {
+            get
+            {
+                var data = Environment.GetEnvironmentVariable("CALROMEX_DATA");
+                return Path.Combine(string.IsNullOrEmpty(data) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".calromex") : data, "permissions.txt");
+            }
+        }
+
+        private static Dictionary<string, PermissionStatus> Load()
+        {
+            return File.Exists(StatusFile)
+                ? File.ReadAllLines(StatusFile).Select(l => l.Split('=')).ToDictionary(p => p[0], p => Enum.Parse<PermissionStatus>(p[1]))
+                : new Dictionary<string, PermissionStatus>();
+        }
 
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
         {
@@ -39,7 +58,7 @@ namespace Xamarin.Essentials
             {
                 lock (_Statuses)
                 {
-                    return Task.FromResult(_Statuses.TryGetValue(GetType(), out var s) ? s : PermissionStatus.Denied);
+                    return Task.FromResult(_Statuses.TryGetValue(GetType().Name, out var s) ? s : PermissionStatus.Denied);
                 }
             }
 
@@ -53,7 +72,9 @@ namespace Xamarin.Essentials
                 var status = answer == "Allow" ? PermissionStatus.Granted : PermissionStatus.Denied;
                 lock (_Statuses)
                 {
-                    _Statuses[GetType()] = status;
+                    _Statuses[GetType().Name] = status;
+                    Directory.CreateDirectory(Path.GetDirectoryName(StatusFile));
+                    File.WriteAllLines(StatusFile, _Statuses.Select(p => p.Key + "=" + p.Value));
                 }
                 return status;
             }

@@ -230,7 +230,7 @@ namespace CalroMex.Tests
                 phone.Run(() => page.ToolbarItems.First(t => t.Text == "Timer Summary").Command.Execute(null));
                 Ui.WaitForPage<TimerSummaryPage>(phone);
                 LeaveTo<ShotTimerPage>(phone);
-                phone.Run(() => CalroMex.Droid.OrientationHandler.DeviceRotated(true));
+                phone.Turn();
                 var board = Ui.WaitForPage<BillboardViewPage>(phone);
                 Assert.Equal(total.TotalSecondsDisplay, phone.Run(() => Ui.Named<Label>(board, "TotalTimeLabel").Text));
                 Assert.InRange(total.TotalTime.TotalSeconds, 0.7, 1.5);
@@ -245,7 +245,7 @@ namespace CalroMex.Tests
                 phone.Run(() => Ui.Tap(Ui.Named<View>(board, "ClearButton")));
                 Ui.Answer(phone, "Are you sure you want to clear?", "Clear");
                 Assert.True(phone.WaitFor(() => stvm.Items.Count == 0 && Ui.Named<Label>(board, "StringNumberText").Text == "0"));
-                phone.Run(() => CalroMex.Droid.OrientationHandler.DeviceRotated(false));
+                phone.Turn();
                 Ui.WaitForPage<ShotTimerPage>(phone);
                 Assert.False(phone.Run(() => stvm.BillBoardViewShowing));
             }

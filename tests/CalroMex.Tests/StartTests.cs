@@ -42,11 +42,12 @@ namespace CalroMex.Tests
         }
 
         [Fact]
-        public void BluetoothAnswerAsksForPermissionsThenOpensConnectionSettings()
+        public void BluetoothAnswerAsksForPermissionsThenOpensConnectionSettingsAlsoAfterARestart()
         {
             using (new DataFolder())
             {
                 AppProcess.Run(typeof(StartTests), nameof(AnswerBluetooth));
+                AppProcess.Run(typeof(StartTests), nameof(RestartKeepsPermissions));
             }
         }
 
@@ -56,6 +57,14 @@ namespace CalroMex.Tests
             {
                 Ui.StartWithBluetooth(phone);
                 Assert.True(phone.Run(() => App.ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth == true));
+            }
+        }
+
+        private static void RestartKeepsPermissions()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.WaitForPage<ConnectionSettingsPage>(phone);
             }
         }
 

@@ -29,8 +29,9 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03, 1.5, 0.03, 2.25, 0.03));
+                var page = Ready(phone);
                 Press(phone, page, "StartTimerButton");
+                Shots(phone, 1.0, 1.5, 2.25);
                 var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 3);
                 var shots = rows.OfType<ShotTimerItem>().ToList();
                 Assert.IsType<TotalsTimerItem>(rows[0]);
@@ -55,8 +56,10 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var page = Ready(phone, Wav("string", 1.0, 0.03, 1.5, 0.03));
+                var page = Ready(phone);
+                phone.Run(() => App.ViewModelLocator.AdvancedSettings.LoopbackVolume = 0);
                 Press(phone, page, "StartTimerButton");
+                Shots(phone, 1.0, 1.5);
                 var shots = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2).OfType<ShotTimerItem>().ToList();
                 Assert.StartsWith("~", shots[0].TimeSinceStartDisplayText);
                 AssertNear(new[] { 1.0, 1.5 }, shots.Select(s => s.TimeSinceStart.TotalSeconds), 0.1);
@@ -76,7 +79,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03, 1.5, 0.03, 2.0, 0.03));
+                var page = Ready(phone);
                 phone.Run(() =>
                 {
                     App.ViewModelLocator.TimerSettings.ParMode = TimerParMode.Shots;
@@ -84,6 +87,7 @@ namespace CalroMex.Tests
                     App.ViewModelLocator.TimerSettings.HighExpectedShotCount = 2;
                 });
                 Press(phone, page, "StartTimerButton");
+                Shots(phone, 1.0, 1.5, 2.0);
                 var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 3);
                 Assert.Equal(new[] { "TotalsTimerItem", "ShotTimerItem", "ShotTimerItem", "ShotParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
                 Assert.Equal("2 shots", ((ShotParExpiredTimerItem)rows[3]).ParShotCountDisplayText);
@@ -103,7 +107,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var page = Ready(phone, Wav("string", 0, 0.2, 0.6, 0.03, 1.5, 0.03));
+                var page = Ready(phone);
                 phone.Run(() =>
                 {
                     App.ViewModelLocator.TimerSettings.ParMode = TimerParMode.Time;
@@ -111,6 +115,7 @@ namespace CalroMex.Tests
                     App.ViewModelLocator.TimerSettings.ParHigh = 1;
                 });
                 Press(phone, page, "StartTimerButton");
+                Shots(phone, 0.6, 1.5);
                 var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
                 Assert.Equal(new[] { "TotalsTimerItem", "ShotTimerItem", "ParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
                 Assert.Equal(1.0, ((ParExpiredTimerItem)rows[2]).TimeSinceStart.TotalSeconds, 3);
@@ -130,7 +135,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var page = Ready(phone, Wav("string", 0, 0.2, 0.5, 0.03));
+                var page = Ready(phone);
                 phone.Run(() =>
                 {
                     App.ViewModelLocator.TimerSettings.ParMode = TimerParMode.Time;
@@ -140,6 +145,8 @@ namespace CalroMex.Tests
                     App.ViewModelLocator.TimerSettings.Repetitions = 2;
                 });
                 Press(phone, page, "StartTimerButton");
+                Shots(phone, 0.5);
+                Shots(phone, 0.5);
                 var rows = WaitForRows(phone, page, r => r.OfType<ParExpiredTimerItem>().Count() == 2);
                 var headers = rows.OfType<TotalsTimerItem>().ToList();
                 Assert.Equal(new[] { 1, 2 }, headers.Select(h => h.StringNumber));
@@ -161,8 +168,9 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03, 1.06, 0.03, 1.6, 0.03));
+                var page = Ready(phone);
                 Press(phone, page, "StartTimerButton");
+                Shots(phone, 1.0, 1.06, 1.6);
                 WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
                 phone.WaitFor(() => false, 500);
                 var shots = Rows(phone, page).OfType<ShotTimerItem>().ToList();
@@ -184,9 +192,10 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03));
+                var page = Ready(phone);
                 phone.Run(() => App.ViewModelLocator.TimerSettings.AnnounceMode = AnnouncementMode.OnTimerStop);
                 Press(phone, page, "StartTimerButton");
+                Shots(phone, 1.0);
                 WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 1);
                 Press(phone, page, "StopTimerButton");
                 Assert.True(phone.WaitFor(() => !App.ViewModelLocator.ShotTimer.IsTimerStarted && Xamarin.Essentials.TextToSpeech.Spoken.Count == 1));
@@ -210,8 +219,9 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                var page = Ready(phone, Wav("string", 0, 0.2, 1.0, 0.03, 1.5, 0.03));
+                var page = Ready(phone);
                 Press(phone, page, "StartTimerButton");
+                Shots(phone, 1.0, 1.5);
                 var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
                 var header = (TotalsTimerItem)rows[0];
                 phone.Run(() => Ui.Tap(((ViewCell)Ui.Named<ListView>(page, "ShotsListView").TemplatedItems[2]).View));
@@ -235,16 +245,17 @@ namespace CalroMex.Tests
 
         private static void MicCheckPasses()
         {
+            Environment.SetEnvironmentVariable("CALROMEX_MIC_WAV", Wav("silence", 0, 0));
             using (var phone = Phone.Start())
             {
-                Ready(phone, null);
+                Ready(phone);
                 Assert.True(phone.Run(() => (DateTime.Now - App.ViewModelLocator.GeneralSettings.LastMicCheckSuccess).TotalMinutes < 1));
                 Assert.Null(phone.WaitForAlert(a => a.Title == PlugIn, 500));
             }
         }
 
         [Fact]
-        public void MicrophoneCheckFailsOnSilence()
+        public void MicrophoneCheckFailsWithoutAMicrophone()
         {
             using (new DataFolder())
             {
@@ -254,14 +265,13 @@ namespace CalroMex.Tests
 
         private static void MicCheckFails()
         {
-            Environment.SetEnvironmentVariable("CALROMEX_MIC_WAV", Wav("silence", 0, 0));
             using (var phone = Phone.Start())
             {
                 Ui.Answer(phone, Ui.Question, "CalteLio 3.5mm Jack Attachment");
-                Assert.NotNull(phone.WaitForAlert(a => a.Title == PlugIn));
-                Ui.PlugHeadset(phone);
-                Assert.True(phone.WaitFor(() => !Dialogs.Pending.Any(a => a.Title == PlugIn), 2000));
-                var alert = phone.WaitForAlert(a => a.Title == PlugIn, 30000);
+                var first = phone.WaitForAlert(a => a.Title == PlugIn);
+                Assert.NotNull(first);
+                phone.PlugHeadset(true, false);
+                var alert = phone.WaitForAlert(a => a.Title == PlugIn && a != first, 30000);
                 Assert.NotNull(alert);
                 Assert.Contains("Re-Test", alert.Buttons);
                 Assert.False(phone.Run(() => App.ViewModelLocator.ShotTimer.IsStartEnabled));
@@ -269,21 +279,9 @@ namespace CalroMex.Tests
         }
 
         // Up to the point where START is enabled: timer chosen, attachment plugged in, microphone check passed on the
-        // test tone looped back into the microphone. The start tone is looped back as startWav (not at all when null).
-        private static ShotTimerPage Ready(Phone phone, string startWav)
+        // test tone that the attachment loops back into the microphone.
+        private static ShotTimerPage Ready(Phone phone)
         {
-            var testTone = Wav("testtone", 0.1, 0.1, 0.4, 0.1, 0.7, 0.1);
-            SoundPool.SoundPlayed += played =>
-            {
-                if (played.RightVolume > 0 && played.Name.StartsWith("testtone", StringComparison.Ordinal))
-                {
-                    AudioRecord.Hear(testTone);
-                }
-                else if (played.RightVolume > 0 && startWav != null && played.Name == App.ViewModelLocator.TimerSettings.StartTone.FileName)
-                {
-                    AudioRecord.Hear(startWav);
-                }
-            };
             Ui.Answer(phone, Ui.Question, "CalteLio 3.5mm Jack Attachment");
             Assert.NotNull(phone.WaitForAlert(a => a.Title == PlugIn));
             var page = Ui.WaitForPage<ShotTimerPage>(phone);
@@ -291,6 +289,20 @@ namespace CalroMex.Tests
             Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.IsStartEnabled && !App.ViewModelLocator.ShotTimer.IsMicrophoneChanging, 20000), "START not enabled");
             Assert.True(phone.WaitFor(() => App.ViewModelLocator.TimerSettings.StartToneSensitivity != 0, 12000), "start tone sensitivity not set");
             return page;
+        }
+
+        private static DateTime _LastTone;
+
+        // Shots heard the given seconds after the next start tone that the phone plays.
+        private static void Shots(Phone phone, params double[] seconds)
+        {
+            SoundPool.PlayedSound tone = null;
+            Assert.True(phone.WaitFor(() => (tone = SoundPool.Played.FirstOrDefault(p => p.Time > _LastTone && p.Name == App.ViewModelLocator.TimerSettings.StartTone.FileName && p.RightVolume == App.AudioPlayer.LoopbackVolume / 100.0f)) != null, 10000), "no start tone");
+            _LastTone = tone.Time;
+            foreach (var s in seconds)
+            {
+                phone.Shot(tone.Time.AddSeconds(s));
+            }
         }
 
         private static void Press(Phone phone, ShotTimerPage page, string name)

@@ -41,30 +41,17 @@ namespace CalroMex.Tests
 
         public static void PlugHeadset(Phone phone)
         {
-            phone.Run(() => global::Android.App.Application.Context.SendBroadcast(new global::Android.Content.Intent(global::Android.Content.Intent.ActionHeadsetPlug).PutExtra("state", 1).PutExtra("microphone", 1)));
+            phone.PlugHeadset(true);
         }
 
         public static IEnumerable<Element> Descendants(Element root)
         {
-            yield return root;
-            foreach (var child in root.LogicalChildren.ToArray())
-            {
-                foreach (var element in Descendants(child))
-                {
-                    yield return element;
-                }
-            }
+            return Phone.Descendants(root);
         }
 
         public static void Tap(View view)
         {
-            if (view is Button button)
-            {
-                button.SendClicked();
-                return;
-            }
-            var target = Descendants(view).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-            target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
+            Phone.Tap(view);
         }
 
         public static T Named<T>(Element root, string name) where T : Element
