@@ -125,9 +125,19 @@ namespace AndroidHost
         private static Element Find(Phone phone, string key)
         {
             var roots = new[] { phone.CurrentPage, (Application.Current.MainPage as MasterDetailPage)?.Master }.Where(r => r != null).ToArray();
-            return roots.Select(r => r.FindByName(key) as Element).FirstOrDefault(e => e != null)
+            var found = roots.SelectMany(Named).Where(p => p.Name == key).Select(p => p.Element).FirstOrDefault()
                 ?? roots.SelectMany(Phone.Descendants).FirstOrDefault(e => Shown(e) && string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
                 ?? throw new InvalidOperationException("no " + key + " here");
+            return Shown(found) && Enabled(found) ? found : throw new InvalidOperationException(key + " is hidden or disabled");
+        }
+
+        // The page's named controls: the fields of its class (x:Name, or written in its code) that hold its elements.
+        private static IEnumerable<(string Name, View Element)> Named(Page page)
+        {
+            var shown = new HashSet<Element>(Phone.Descendants(page));
+            return page.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                .Select(f => (f.Name, Element: f.GetValue(page) as View))
+                .Where(p => p.Element != null && shown.Contains(p.Element));
         }
 
         private static string Text(Element element)
@@ -175,13 +185,9 @@ namespace AndroidHost
         private static string Look(Page page)
         {
             var lines = new List<string> { "page: " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : " \"" + page.Title + "\"") };
-            foreach (var field in page.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+            foreach (var (name, view) in Named(page).Where(p => Shown(p.Element) && !(p.Element is Layout)))
             {
-                if (!(field.GetValue(page) is View view) || page.FindByName(field.Name) != view || !Shown(view) || view is Layout)
-                {
-                    continue;
-                }
-                lines.Add("  " + field.Name + ": " + Value(view) + (Enabled(view) ? "" : " (disabled)"));
+                lines.Add("  " + name + ": " + Value(view) + (Enabled(view) ? "" : " (disabled)"));
                 if (view is ListView list)
                 {
                     lines.AddRange(list.TemplatedItems.Select(cell => "    | " + Value(cell)));
