@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android (Android.Content, .PM, .Res): Context (system services, assets, services, activities,
-// broadcasts), Intent, receivers, the package manager, the asset folder beside the program and the configuration. Not the real package.
+// broadcasts), Intent, receivers, the package manager, the asset folder beside the program and the configuration.
+// Not the real package.
 using System;
 using System.Collections.Generic;
 using System.IO;
