@@ -24,14 +24,7 @@ namespace Xamarin.Essentials
     {
         private static readonly Dictionary<string, PermissionStatus> _Statuses = Load();
 
-        private static string StatusFile
-        {
-            get
-            {
-                var data = Environment.GetEnvironmentVariable("CALROMEX_DATA");
-                return Path.Combine(string.IsNullOrEmpty(data) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".calromex") : data, "permissions.txt");
-            }
-        }
+        private static string StatusFile => Path.Combine(Xamarin.Forms.Application.DataDirectory, "permissions.txt");
 
         private static Dictionary<string, PermissionStatus> Load()
         {

@@ -8,6 +8,8 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Xamarin.Essentials")]
+
 namespace Xamarin.Forms
 {
     public class Application : Element
