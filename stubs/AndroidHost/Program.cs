@@ -157,28 +157,19 @@ namespace AndroidHost
             }
         }
 
-        private static bool Shown(Element element)
-        {
-            for (var e = element; e != null; e = e.Parent)
-            {
-                if (e is VisualElement v && !v.IsVisible)
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
+        private static bool Shown(Element element) => SelfAndParents(element).All(v => v.IsVisible);
 
-        private static bool Enabled(Element element)
+        private static bool Enabled(Element element) => SelfAndParents(element).All(v => v.IsEnabled);
+
+        private static IEnumerable<VisualElement> SelfAndParents(Element element)
         {
             for (var e = element; e != null; e = e.Parent)
             {
-                if (e is VisualElement v && !v.IsEnabled)
+                if (e is VisualElement v)
                 {
-                    return false;
+                    yield return v;
                 }
             }
-            return true;
         }
 
         // What the page shows: its named controls with their texts or values, and the rows of its lists.
