@@ -308,6 +308,9 @@ namespace CalroMex.Droid
 
             AssetManager assets = Android.App.Application.Context.Assets;
 
+            // The sounds loaded so far are loaded again into the new pool, after the test tone.
+            var loadedFileNames = (_SoundIds == null) ? new List<string>() : new List<string>(_SoundIds.Keys);
+
             _SoundIds = new Dictionary<string, int>();
 
             // Test tones are only shipped for 48k and 44.1k
@@ -317,21 +320,27 @@ namespace CalroMex.Droid
                 assets.OpenFd("testtone48.wav") : assets.OpenFd("testtone.wav");
 
             int sound1 = _AudiblePool.Load(fd, 1);
+            fd.Close();
 
             _SoundIds.Add("testtone.wav", sound1);
+
+            foreach (string fileName in loadedFileNames)
+            {
+                if (!_SoundIds.ContainsKey(fileName))
+                {
+                    fd = assets.OpenFd(fileName);
+                    _SoundIds.Add(fileName, _AudiblePool.Load(fd, 1));
+                    fd.Close();
+                }
+            }
+
+            _SoundCount = _SoundIds.Count;
         }
 
         public void LoadSound(LocalSound sound)
         {
-            if (_AudiblePool != null)
-            {
-                _AudiblePool.Release();
-                _AudiblePool.LoadComplete -= AudiblePool_LoadComplete;
-            }
-
-            SetupAudiblePool();
-
-            _AudiblePool.LoadComplete += AudiblePool_LoadComplete;
+            // A new pool, holding the test tone and the sounds loaded so far.
+            LoadTestTone();
 
             AssetManager assets = Android.App.Application.Context.Assets;
 
@@ -339,12 +348,13 @@ namespace CalroMex.Droid
 
             App.Logger.Debug("AudioManager says playback sample rate is: " + sampleRate);
 
-            if (!_SoundIds.ContainsKey("FileName"))
+            if (!_SoundIds.ContainsKey(sound.FileName))
             {
                 var fd = (sampleRate == SampleRate48k) ?
                     assets.OpenFd(sound.FileName) : assets.OpenFd(sound.FileName);
 
                 int sound1 = _AudiblePool.Load(fd, 1);
+                fd.Close();
 
                 _SoundIds.Add(sound.FileName, sound1);
 
@@ -419,6 +429,7 @@ namespace CalroMex.Droid
                                 assets.OpenFd(sound.FileName) : assets.OpenFd(sound.FileName);
 
                             int sound1 = _AudiblePool.Load(fd, 1);
+                            fd.Close();
 
                             _SoundIds.Add(sound.FileName, sound1);
                         }
