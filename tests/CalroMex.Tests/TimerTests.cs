@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.Media;
 using AndroidHost;
 using CalroMex.Models;
+using CalroMex.Scripting;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
@@ -40,6 +43,28 @@ namespace CalroMex.Tests
                 AssertNear(new[] { 0.0, 0.5, 0.75 }, shots.Select(s => s.TimeSinceLastShot.TotalSeconds));
                 Assert.DoesNotContain(shots, s => s.TimeSinceStartDisplayText.StartsWith("~", StringComparison.Ordinal));
                 Assert.Empty(phone.Errors);
+            }
+        }
+
+        [Fact]
+        public void ShotClippedAtTheLowestSampleIsListed()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(ClippedShot));
+            }
+        }
+
+        private static void ClippedShot()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone);
+                Press(phone, page, "StartTimerButton");
+                Shots(phone, 1.5);
+                AudioRecord.Hear(Enumerable.Repeat(short.MinValue, Rate * 3 / 100).ToArray(), Rate, _LastTone.AddSeconds(1.0));
+                var shots = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2).OfType<ShotTimerItem>().ToList();
+                AssertNear(new[] { 1.0, 1.5 }, shots.Select(s => s.TimeSinceStart.TotalSeconds));
             }
         }
 
@@ -280,6 +305,43 @@ namespace CalroMex.Tests
                 Assert.Contains("Re-Test", alert.Buttons);
                 Assert.False(phone.Run(() => App.ViewModelLocator.ShotTimer.IsStartEnabled));
             }
+        }
+
+        [Fact]
+        public void LoadedSoundsStillPlayAfterTheTestToneAndADeviceChange()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(SoundsKept));
+            }
+        }
+
+        private static void SoundsKept()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ready(phone);
+                var start = phone.Run(() => App.ViewModelLocator.TimerSettings.StartTone);
+                var par = phone.Run(() => App.ViewModelLocator.TimerSettings.ParTone);
+                var player = App.AudioPlayer;
+                player.LoadSounds(new List<LocalSound> { start, par });
+                player.PlayTestTone("testtone.wav");
+                Thread.Sleep(2000);
+                AssertPlays(phone, start.FileName, () => player.Play(start.FileName));
+                phone.Run(() => App.ViewModelLocator.GeneralSettings.AudioDevice = AudioDevice.JustHeadphones);
+                AssertPlays(phone, "testtone", () => player.PlayTestTone("testtone.wav"));
+                ((CalroMex.Droid.AudioPlayer)player).LoadSound(start);
+                ((CalroMex.Droid.AudioPlayer)player).LoadSound(start);
+                AssertPlays(phone, par.FileName, () => player.Play(par.FileName));
+            }
+        }
+
+        // The sound starts playing within a second.
+        private static void AssertPlays(Phone phone, string name, Action play)
+        {
+            SoundPool.ClearPlayed();
+            Task.Run(play);
+            Assert.True(phone.WaitFor(() => SoundPool.Played.Any(p => p.Name.StartsWith(name, StringComparison.Ordinal)), 1000), name + " not played");
         }
 
         // Up to the point where START is enabled: timer chosen, attachment plugged in, microphone check passed on the

@@ -100,7 +100,7 @@ namespace CalroMex.Models
 
                         for (int i = 0; i < frame.SampleCount; i++)
                         {
-                            short fullAmplitude = Math.Abs(frame.Samples[i]);
+                            short fullAmplitude = (short)Math.Min(Math.Abs((int)frame.Samples[i]), short.MaxValue);
 
                             if (fullAmplitude > threshold)
                             {
