@@ -263,6 +263,30 @@ namespace CalroMex.Tests
             }
         }
 
+        // A renderer handed a new element, as a recycled cell is, shows that element's value.
+        [Fact]
+        public void CheckBoxRendererShowsEachNewElementsValue()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(CheckBoxReused));
+            }
+        }
+
+        private static void CheckBoxReused()
+        {
+            using (var phone = Phone.Start())
+            {
+                phone.Run(() =>
+                {
+                    var renderer = new CalroMex.Droid.CheckBoxRenderer();
+                    renderer.SetElement(new CheckBox { IsChecked = true });
+                    renderer.SetElement(new CheckBox { IsChecked = false });
+                    Assert.False(renderer.Control.Checked);
+                });
+            }
+        }
+
         [Fact]
         public void MicrophoneCheckPassesOnTheTestToneBeeps()
         {

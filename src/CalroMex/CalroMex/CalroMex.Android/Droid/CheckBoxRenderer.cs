@@ -19,7 +19,10 @@ namespace CalroMex.Droid
                 ACheckBox checkbox = new ACheckBox(this.Context);
                 checkbox.CheckedChange += CheckBoxCheckedChanged;
                 SetNativeControl(checkbox);
+            }
 
+            if (e.NewElement != null)
+            {
                 Control.Checked = e.NewElement.IsChecked;
             }
         }
