@@ -23,7 +23,9 @@ namespace CalroMex.Droid
                 manager.CreateNotificationChannel(new NotificationChannel(ChannelId, "Shot Timer", NotificationImportance.Low));
             }
 
-            var notification = new Notification.Builder(this, ChannelId)
+            var builder = (Build.VERSION.SdkInt >= BuildVersionCodes.O) ?
+                new Notification.Builder(this, ChannelId) : new Notification.Builder(this);
+            var notification = builder
                 .SetContentTitle("CalteLio Shot Timer")
                 .SetContentText("The shot timer is running.")
                 .SetSmallIcon(Resource.Drawable.ic_stat_name)
