@@ -354,6 +354,8 @@ namespace CalroMex.Tests
                 AssertPlays(phone, start.FileName, () => player.Play(start.FileName));
                 phone.Run(() => App.ViewModelLocator.GeneralSettings.AudioDevice = AudioDevice.JustHeadphones);
                 AssertPlays(phone, "testtone", () => player.PlayTestTone("testtone.wav"));
+                player.LoadSounds(new List<LocalSound> { start, par });
+                AssertPlays(phone, "testtone", () => player.PlayTestTone("testtone.wav"));
                 ((CalroMex.Droid.AudioPlayer)player).LoadSound(start);
                 ((CalroMex.Droid.AudioPlayer)player).LoadSound(start);
                 AssertPlays(phone, par.FileName, () => player.Play(par.FileName));

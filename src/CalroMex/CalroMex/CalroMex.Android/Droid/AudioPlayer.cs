@@ -203,6 +203,11 @@ namespace CalroMex.Droid
                 App.Logger.Debug("Switching sound device to just headphones.");
                 Device = Models.AudioDevice.JustHeadphones; 
             }
+            else if (!_SoundIds.ContainsKey(resourceFileName))
+            {
+                // Selected sounds were loaded in its place: load the test tone beside them.
+                LoadTestTone();
+            }
 
             if (_SoundIds.ContainsKey(resourceFileName))
             {
