@@ -230,6 +230,52 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void CallTargetsAvoidingRepeatsKeepCallingWhenTheNamesShrinkToTwoAndToOne()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ControllerTests), nameof(ShrinkCallTargets));
+            }
+        }
+
+        private static void ShrinkCallTargets()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.LookAround(phone);
+                var vm = phone.Run(() => App.ViewModelLocator.CallTargets);
+                SetCallTargets(phone, LocalSound.Alpha, LocalSound.Bravo, LocalSound.Charlie, LocalSound.Delta);
+                Assert.True(phone.Run(() => Enumerable.Range(0, 200).Any(_ => vm.SelectedTargetNames.IndexOf(vm.GetCallTargetSound()) >= 2)));
+                SetCallTargets(phone, LocalSound.Alpha, LocalSound.Bravo);
+                var two = phone.Run(() => new[] { vm.GetCallTargetSound(), vm.GetCallTargetSound() });
+                Assert.Equal(new[] { LocalSound.Alpha, LocalSound.Bravo }, two.OrderBy(s => s.Name));
+                SetCallTargets(phone, LocalSound.Alpha);
+                Assert.Equal(new[] { LocalSound.Alpha, LocalSound.Alpha }, phone.Run(() => new[] { vm.GetCallTargetSound(), vm.GetCallTargetSound() }));
+            }
+        }
+
+        private static void SetCallTargets(Phone phone, params LocalSound[] names)
+        {
+            var page = Ui.OpenFromMenu<CallTargetsPage>(phone, "CallTargetsNavigationItem");
+            phone.Run(() =>
+            {
+                Ui.Named<Switch>(page, "CallTargetsSwitch").IsToggled = true;
+                Ui.Named<Switch>(page, "AvoidRepeatCallsSwitch").IsToggled = true;
+                var count = Ui.Named<Entry>(page, "NumberOfTargetsEntry");
+                count.Focus();
+                count.Text = names.Length.ToString();
+                count.Unfocus();
+                var pickers = Ui.Named<Grid>(page, "MainStackGrid").Children.OfType<Picker>().ToList();
+                for (var i = 0; i < names.Length; i++)
+                {
+                    pickers[i].SelectedItem = names[i];
+                }
+            });
+            phone.Back();
+            Ui.WaitForPage<ShotTimerPage>(phone);
+        }
+
+        [Fact]
         public void DemoModeLoopsThroughTheSavedCombosAfterARestartWithTheDemoDelayAndStopsWithTheLightOffAndCentred()
         {
             using (new DataFolder())

@@ -160,7 +160,7 @@ namespace CalroMex.ViewModels
 
             if (_AvoidRepeatCalls)
             {
-                if (_LastSoundIndex == 999)
+                if (_LastSoundIndex == 999 || SelectedTargetNames.Count < 2)
                 {
                     call = rand.Next(0, SelectedTargetNames.Count);
                     callTarget = SelectedTargetNames[call];
@@ -227,6 +227,7 @@ namespace CalroMex.ViewModels
                     return;
 
                 SelectedTargetNames = new ObservableCollection<LocalSound>();
+                _LastSoundIndex = 999;
 
                 foreach (var t in temp)
                 {
@@ -246,6 +247,7 @@ namespace CalroMex.ViewModels
                 return;
 
             SelectedTargetNames = new ObservableCollection<LocalSound>();
+            _LastSoundIndex = 999;
 
             foreach (var t in targets)
                 SelectedTargetNames.Add(t);
