@@ -323,7 +323,42 @@ namespace CalroMex.Tests
         }
 
         [Fact]
-        public void EditorDeletesABlockAndChangesALoopCountAndTheComboRunsTheEditedScript()
+        public void DemoModeGoesOnWithTheCombosLeftWhenSomeAreDeletedWhileItRuns()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ControllerTests), nameof(DeleteCombosDuringDemo));
+            }
+        }
+
+        private static void DeleteCombosDuringDemo()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.LookAround(phone);
+                var advanced = Ui.OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
+                phone.Run(() => Ui.Named<Switch>(advanced, "TargetDemoModeSwitch").IsToggled = true);
+                phone.Back();
+                var page = OpenController(phone);
+                var items = phone.Run(() => App.ViewModelLocator.ShotTimer.Items);
+                phone.Run(() =>
+                {
+                    Ui.Descendants(page).OfType<Entry>().ElementAt(1).Text = "0.1";
+                    Ui.Tap(Ui.Named<View>(page, "StartDemoButton"));
+                    var list = Ui.Named<ListView>(page, "ScriptButtonsListView");
+                    for (var i = 0; i < 3; i++)
+                    {
+                        list.TemplatedItems[1].ContextActions.Single(m => m.Text == "Delete").Activate();
+                    }
+                });
+                var shown = phone.Run(() => items.Count);
+                Assert.True(phone.WaitFor(() => items.Count >= shown + 3), "rows: " + phone.Run(() => items.Count));
+                phone.Run(() => Ui.Tap(Ui.Named<View>(page, "StartDemoButton")));
+            }
+        }
+
+        [Fact]
+        public void EditorDeletesABlockAndABlockInsideALoopAndChangesALoopCountAndTheComboRunsTheEditedScript()
         {
             using (var data = new DataFolder())
             {

@@ -152,9 +152,11 @@ namespace CalroMex.ViewModels
 			{
 				int count = 0;
 				int max = Scripts.Count - 1;
+				int run = ++_DemoRun;
 				Running = true;
-				while (Running)
+				while (Running && run == _DemoRun && Scripts.Count > 0)
 				{
+					max = Scripts.Count - 1;
 					if (count > max)
 					{
 						count = 0;
@@ -189,7 +191,10 @@ namespace CalroMex.ViewModels
 				await App.ViewModelLocator.ShotTimer.ExecuteTimerScript(script);
 				App.ViewModelLocator.ShotTimer.Items.Add(new ScriptActionTimerItem(script));
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				App.Logger.Debug("Error running the script: " + ex.ToString(), null);
+			}
 		}
 
 		private void LoadLists()
@@ -270,6 +275,7 @@ namespace CalroMex.ViewModels
 
 		private double _InitialDelaySeconds = 0;
 		private double _DemoModeDelay;
+		private int _DemoRun;
 
 		public void RemoveControlScriptFromList(ScriptViewModel scriptVM)
 		{
