@@ -365,7 +365,7 @@ namespace CalroMex.Tests
                 const string combo = "[{\"$type\":\"CalroMex.ViewModels.ScriptViewModel, CalroMex\",\"Script\":{\"Blocks\":["
                     + "{\"$type\":\"CalroMex.Scripting.ShowColor, CalroMex\",\"Color\":{\"Name\":\"Red\",\"R\":255,\"G\":0,\"B\":0}},"
                     + "{\"$type\":\"CalroMex.Scripting.ShowCenter, CalroMex\"},"
-                    + "{\"$type\":\"CalroMex.Scripting.LoopBlock, CalroMex\",\"LoopCount\":3,\"Blocks\":[{\"$type\":\"CalroMex.Scripting.MessageBlock, CalroMex\"}]}]}}]";
+                    + "{\"$type\":\"CalroMex.Scripting.LoopBlock, CalroMex\",\"LoopCount\":3,\"Blocks\":[{\"$type\":\"CalroMex.Scripting.MessageBlock, CalroMex\"},{\"$type\":\"CalroMex.Scripting.ShowLeft, CalroMex\"}]}]}}]";
                 var store = new Dictionary<string, object> { ["Scripts"] = new Dictionary<string, string> { ["type"] = "String", ["value"] = combo } };
                 File.WriteAllText(Path.Combine(data.Path, "PropertyStore.forms"), System.Text.Json.JsonSerializer.Serialize(store));
                 Environment.SetEnvironmentVariable("CALROMEX_BLE_DEVICES", TargetName);
@@ -396,6 +396,12 @@ namespace CalroMex.Tests
                     blocks.SendItemTapped(loop);
                     Assert.True(loopPopup.IsVisible);
                     Ui.Descendants(loopPopup).OfType<Editor>().Single().Text = "2";
+                    var nested = Ui.Named<ListView>(editor, "LoopBlockBlocksListView");
+                    nested.SendItemTapped(nested.ItemsSource.Cast<object>().Last());
+                    Assert.True(popup.IsVisible);
+                    Ui.Tap(Ui.Named<View>(editor, "DeleteLabel"));
+                    Assert.True(loopPopup.IsVisible);
+                    Assert.Equal("MessageBlock", nested.ItemsSource.Cast<object>().Single().GetType().Name);
                     Ui.Tap(Ui.Named<View>(editor, "CloseLabel2"));
                     Assert.False(loopPopup.IsVisible);
                 });

@@ -59,6 +59,9 @@ namespace CalroMex.ViewModels
         {
             if (ScriptSequence.Contains(block))
                 ScriptSequence.Remove(block);
+            else
+                foreach (var loop in ScriptSequence.OfType<LoopBlock>())
+                    loop.Blocks.Remove(block);
         }
 
         private Script _Script;

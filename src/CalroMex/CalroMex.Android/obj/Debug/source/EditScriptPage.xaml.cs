@@ -23,7 +23,7 @@ namespace CalroMex
         private void DeleteLabelGestures_Tapped(object sender, EventArgs e)
         {
             // Remove the selected block from the list
-            Scripting.ScriptBlock block = ScriptBlocksListView.SelectedItem as Scripting.ScriptBlock;
+            Scripting.ScriptBlock block = BasicScriptBlockEditorPopup.BindingContext as Scripting.ScriptBlock;
 
             BasicScriptBlockEditorPopup.HideDialog();
 
@@ -35,6 +35,7 @@ namespace CalroMex
             if (_PopupThatWasOpen != null)
             {
                 _PopupThatWasOpen.ShowDialog();
+                _PopupThatWasOpen = null;
             }
         }
 
@@ -45,6 +46,7 @@ namespace CalroMex
             if (_PopupThatWasOpen != null)
             {
                 _PopupThatWasOpen.ShowDialog();
+                _PopupThatWasOpen = null;
             }
         }
 
@@ -85,7 +87,7 @@ namespace CalroMex
         private void DeleteLabelGestures2_Tapped(object sender, EventArgs e)
         {
             // Remove the selected block from the list
-            Scripting.ScriptBlock block = ScriptBlocksListView.SelectedItem as Scripting.ScriptBlock;
+            Scripting.ScriptBlock block = LoopBlockEditorPopup.BindingContext as Scripting.ScriptBlock;
 
             LoopBlockEditorPopup.HideDialog();
 
@@ -97,6 +99,7 @@ namespace CalroMex
             if (_PopupThatWasOpen != null)
             {
                 _PopupThatWasOpen.ShowDialog();
+                _PopupThatWasOpen = null;
             }
         }
 
@@ -107,6 +110,7 @@ namespace CalroMex
             if (_PopupThatWasOpen != null)
             {
                 _PopupThatWasOpen.ShowDialog();
+                _PopupThatWasOpen = null;
             }
         }
     }
