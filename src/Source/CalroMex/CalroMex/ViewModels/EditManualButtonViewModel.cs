@@ -91,6 +91,12 @@ namespace CalroMex.ViewModels
                     LocalSound = soundBlock.Sound.Name;
                 }
 
+                var deviceParameter = _Script.Parameters.FirstOrDefault(p => p is DeviceIdScriptParameter);
+                if (deviceParameter != null)
+                {
+                    ConnectedTarget = ConnectedTargets.FirstOrDefault(t => t.DeviceId == (Guid)deviceParameter.Value) ?? ConnectedTarget;
+                }
+
             }
 
         }
