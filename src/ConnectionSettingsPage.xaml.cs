@@ -34,6 +34,7 @@ namespace CalroMex
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            Orientation.ForcePortrait();
             App.ViewModelLocator.ConnectionSettings.IsViewVisible = true;
 
             if (deviceListView.RefreshCommand.CanExecute(null))

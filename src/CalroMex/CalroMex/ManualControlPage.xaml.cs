@@ -55,6 +55,12 @@ namespace CalroMex
 
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Orientation.ForcePortrait();
+        }
+
         protected override void OnDisappearing()
         {
             this.Orientation.UnlockOrientation();
