@@ -161,8 +161,10 @@ namespace CalroMex.Models
         {
             lock (_Lock)
             {
-                if (_ConnectedDevices.Any(d => d.DeviceId == deviceId) || !_Connecting.Add(deviceId))
+                if (_ConnectedDevices.Any(d => d.DeviceId == deviceId))
                     return true;
+                if (!_Connecting.Add(deviceId))
+                    return false;
             }
             try
             {

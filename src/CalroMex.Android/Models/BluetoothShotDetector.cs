@@ -55,6 +55,7 @@ namespace CalroMex.Models
             catch (Exception ex)
             {
                 App.Logger?.Debug("Shot timer updates not started: " + ex.Message);
+                throw;
             }
         }
 

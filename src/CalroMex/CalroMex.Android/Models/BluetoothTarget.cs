@@ -40,7 +40,7 @@ namespace CalroMex.Models
             }
             catch
             {
-
+                throw;
             }
         }
 
@@ -81,7 +81,7 @@ namespace CalroMex.Models
 
         public void SendMessage()
         {
-            Task.Delay(26);
+            Task.Delay(26).Wait();
             var data = Settings.CompleteMessage;
             App.Logger.Debug($"Messages sent:\n{Settings.ToString()}");
             SendData(data);
