@@ -230,6 +230,52 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void CallTargetsAvoidingRepeatsKeepCallingWhenTheNamesShrinkToTwoAndToOne()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ControllerTests), nameof(ShrinkCallTargets));
+            }
+        }
+
+        private static void ShrinkCallTargets()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.LookAround(phone);
+                var vm = phone.Run(() => App.ViewModelLocator.CallTargets);
+                SetCallTargets(phone, LocalSound.Alpha, LocalSound.Bravo, LocalSound.Charlie, LocalSound.Delta);
+                Assert.True(phone.Run(() => Enumerable.Range(0, 200).Any(_ => vm.SelectedTargetNames.IndexOf(vm.GetCallTargetSound()) >= 2)));
+                SetCallTargets(phone, LocalSound.Alpha, LocalSound.Bravo);
+                var two = phone.Run(() => new[] { vm.GetCallTargetSound(), vm.GetCallTargetSound() });
+                Assert.Equal(new[] { LocalSound.Alpha, LocalSound.Bravo }, two.OrderBy(s => s.Name));
+                SetCallTargets(phone, LocalSound.Alpha);
+                Assert.Equal(new[] { LocalSound.Alpha, LocalSound.Alpha }, phone.Run(() => new[] { vm.GetCallTargetSound(), vm.GetCallTargetSound() }));
+            }
+        }
+
+        private static void SetCallTargets(Phone phone, params LocalSound[] names)
+        {
+            var page = Ui.OpenFromMenu<CallTargetsPage>(phone, "CallTargetsNavigationItem");
+            phone.Run(() =>
+            {
+                Ui.Named<Switch>(page, "CallTargetsSwitch").IsToggled = true;
+                Ui.Named<Switch>(page, "AvoidRepeatCallsSwitch").IsToggled = true;
+                var count = Ui.Named<Entry>(page, "NumberOfTargetsEntry");
+                count.Focus();
+                count.Text = names.Length.ToString();
+                count.Unfocus();
+                var pickers = Ui.Named<Grid>(page, "MainStackGrid").Children.OfType<Picker>().ToList();
+                for (var i = 0; i < names.Length; i++)
+                {
+                    pickers[i].SelectedItem = names[i];
+                }
+            });
+            phone.Back();
+            Ui.WaitForPage<ShotTimerPage>(phone);
+        }
+
+        [Fact]
         public void DemoModeLoopsThroughTheSavedCombosAfterARestartWithTheDemoDelayAndStopsWithTheLightOffAndCentred()
         {
             using (new DataFolder())
@@ -277,14 +323,49 @@ namespace CalroMex.Tests
         }
 
         [Fact]
-        public void EditorDeletesABlockAndChangesALoopCountAndTheComboRunsTheEditedScript()
+        public void DemoModeGoesOnWithTheCombosLeftWhenSomeAreDeletedWhileItRuns()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ControllerTests), nameof(DeleteCombosDuringDemo));
+            }
+        }
+
+        private static void DeleteCombosDuringDemo()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.LookAround(phone);
+                var advanced = Ui.OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
+                phone.Run(() => Ui.Named<Switch>(advanced, "TargetDemoModeSwitch").IsToggled = true);
+                phone.Back();
+                var page = OpenController(phone);
+                var items = phone.Run(() => App.ViewModelLocator.ShotTimer.Items);
+                phone.Run(() =>
+                {
+                    Ui.Descendants(page).OfType<Entry>().ElementAt(1).Text = "0.1";
+                    Ui.Tap(Ui.Named<View>(page, "StartDemoButton"));
+                    var list = Ui.Named<ListView>(page, "ScriptButtonsListView");
+                    for (var i = 0; i < 3; i++)
+                    {
+                        list.TemplatedItems[1].ContextActions.Single(m => m.Text == "Delete").Activate();
+                    }
+                });
+                var shown = phone.Run(() => items.Count);
+                Assert.True(phone.WaitFor(() => items.Count >= shown + 3), "rows: " + phone.Run(() => items.Count));
+                phone.Run(() => Ui.Tap(Ui.Named<View>(page, "StartDemoButton")));
+            }
+        }
+
+        [Fact]
+        public void EditorDeletesABlockAndABlockInsideALoopAndChangesALoopCountAndTheComboRunsTheEditedScript()
         {
             using (var data = new DataFolder())
             {
                 const string combo = "[{\"$type\":\"CalroMex.ViewModels.ScriptViewModel, CalroMex\",\"Script\":{\"Blocks\":["
                     + "{\"$type\":\"CalroMex.Scripting.ShowColor, CalroMex\",\"Color\":{\"Name\":\"Red\",\"R\":255,\"G\":0,\"B\":0}},"
                     + "{\"$type\":\"CalroMex.Scripting.ShowCenter, CalroMex\"},"
-                    + "{\"$type\":\"CalroMex.Scripting.LoopBlock, CalroMex\",\"LoopCount\":3,\"Blocks\":[{\"$type\":\"CalroMex.Scripting.MessageBlock, CalroMex\"}]}]}}]";
+                    + "{\"$type\":\"CalroMex.Scripting.LoopBlock, CalroMex\",\"LoopCount\":3,\"Blocks\":[{\"$type\":\"CalroMex.Scripting.MessageBlock, CalroMex\"},{\"$type\":\"CalroMex.Scripting.ShowLeft, CalroMex\"}]}]}}]";
                 var store = new Dictionary<string, object> { ["Scripts"] = new Dictionary<string, string> { ["type"] = "String", ["value"] = combo } };
                 File.WriteAllText(Path.Combine(data.Path, "PropertyStore.forms"), System.Text.Json.JsonSerializer.Serialize(store));
                 Environment.SetEnvironmentVariable("CALROMEX_BLE_DEVICES", TargetName);
@@ -315,6 +396,12 @@ namespace CalroMex.Tests
                     blocks.SendItemTapped(loop);
                     Assert.True(loopPopup.IsVisible);
                     Ui.Descendants(loopPopup).OfType<Editor>().Single().Text = "2";
+                    var nested = Ui.Named<ListView>(editor, "LoopBlockBlocksListView");
+                    nested.SendItemTapped(nested.ItemsSource.Cast<object>().Last());
+                    Assert.True(popup.IsVisible);
+                    Ui.Tap(Ui.Named<View>(editor, "DeleteLabel"));
+                    Assert.True(loopPopup.IsVisible);
+                    Assert.Equal("MessageBlock", nested.ItemsSource.Cast<object>().Single().GetType().Name);
                     Ui.Tap(Ui.Named<View>(editor, "CloseLabel2"));
                     Assert.False(loopPopup.IsVisible);
                 });
