@@ -33,7 +33,6 @@ namespace CalroMex
         {
             InitializeComponent();
             ToolbarItems.Add(new ToolbarItem("", "help.png", () => OpenHelpPage(), ToolbarItemOrder.Default, 0));
-            Orientation.ForcePortrait();
         }
 
         private void OpenHelpPage()
@@ -47,6 +46,12 @@ namespace CalroMex
             {
                 Device.OpenUri(new Uri("http://www.shot-timer-maker.example/manual-audio-jack-shot-timer/#timer-settings"));
             }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Orientation.ForcePortrait();
         }
 
         protected override async void OnDisappearing()
@@ -350,12 +355,10 @@ namespace CalroMex
         public void CheckLowShot(object sender, FocusEventArgs e)
         {
             var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            if ((entry != null) && double.TryParse(entry.Text, out var newValue))
             {
-                var newValue = Double.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(ShotHigh.Text))
+                if (double.TryParse(ShotHigh.Text, out var highValue))
                 {
-                    var highValue = Double.Parse(ShotHigh.Text);
                     if (newValue > highValue)
                     {
                         DisplayAlert("Error", "Minimum shots must be less than or equal to highest number.", "OK");
@@ -366,7 +369,7 @@ namespace CalroMex
 
             double high;
             double low;
-            if (double.TryParse(ShotLow.Text, out low) && double.TryParse(ShotHigh.Text, out high))
+            if (double.TryParse(ShotLow.Text, out low) && (double.TryParse(ShotHigh.Text, out high) || double.TryParse(ShotLow.Text, out high)))
             {
                 int highShots = Convert.ToInt32(Math.Round(high));
                 int lowShots = Convert.ToInt32(Math.Round(low));
@@ -386,12 +389,10 @@ namespace CalroMex
         public void CheckHighShot(object sender, FocusEventArgs e)
         {
             var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            if ((entry != null) && double.TryParse(entry.Text, out var newValue))
             {
-                var newValue = Double.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(ShotLow.Text))
+                if (double.TryParse(ShotLow.Text, out var lowValue))
                 {
-                    var lowValue = Double.Parse(ShotLow.Text);
                     if (newValue < lowValue)
                     {
                         DisplayAlert("Error", "Maximum shots must be greater than or equal to lowest number.", "OK");
@@ -402,7 +403,7 @@ namespace CalroMex
 
             double high;
             double low;
-            if (double.TryParse(ShotHigh.Text, out high) && double.TryParse(ShotLow.Text, out low))
+            if (double.TryParse(ShotHigh.Text, out high) && (double.TryParse(ShotLow.Text, out low) || double.TryParse(ShotHigh.Text, out low)))
             {
                 int highShots = Convert.ToInt32(Math.Round(high));
                 int lowShots = Convert.ToInt32(Math.Round(low));
@@ -422,12 +423,10 @@ namespace CalroMex
         public void CheckParLowValue(object sender, FocusEventArgs e)
         {
             var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            if ((entry != null) && double.TryParse(entry.Text, out var newValue))
             {
-                var newValue = Double.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(ParHigh.Text))
+                if (double.TryParse(ParHigh.Text, out var highValue))
                 {
-                    var highValue = Double.Parse(ParHigh.Text);
                     if (newValue > highValue)
                     {
                         DisplayAlert("Error", "Minimum par time must be less than or equal to maximum time.", "OK");
@@ -438,9 +437,9 @@ namespace CalroMex
 
             double high;
             double low;
-            if (double.TryParse(ParLow.Text, out low) && double.TryParse(ParHigh.Text, out high))
+            if (double.TryParse(ParLow.Text, out low))
             {
-                if (low > high)
+                if (!double.TryParse(ParHigh.Text, out high) || low > high)
                 {
                     ParHigh.Text = ParLow.Text;
                     App.ViewModelLocator.TimerSettings.ParHigh = low;
@@ -456,12 +455,10 @@ namespace CalroMex
         public void CheckParHighValue(object sender, FocusEventArgs e)
         {
             var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            if ((entry != null) && double.TryParse(entry.Text, out var newValue))
             {
-                var newValue = Double.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(ParLow.Text))
+                if (double.TryParse(ParLow.Text, out var lowValue))
                 {
-                    var lowValue = Double.Parse(ParLow.Text);
                     if (newValue < lowValue)
                     {
                         DisplayAlert("Error", "Maximum par time must be greater than or equal to minimum time.", "OK");
@@ -472,9 +469,9 @@ namespace CalroMex
 
             double high;
             double low;
-            if (double.TryParse(ParHigh.Text, out high) && double.TryParse(ParLow.Text, out low))
+            if (double.TryParse(ParHigh.Text, out high))
             {
-                if (high < low)
+                if (!double.TryParse(ParLow.Text, out low) || high < low)
                 {
                     ParLow.Text = ParHigh.Text;
                     App.ViewModelLocator.TimerSettings.ParLow = high;
@@ -490,12 +487,10 @@ namespace CalroMex
         public void StartDelayLow_Unfocused(object sender, FocusEventArgs e)
         {
             var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            if ((entry != null) && double.TryParse(entry.Text, out var newValue))
             {
-                var newValue = Double.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(StartDelayHigh.Text))
+                if (double.TryParse(StartDelayHigh.Text, out var highValue))
                 {
-                    var highValue = Double.Parse(StartDelayHigh.Text);
                     if (newValue > highValue)
                     {
                         DisplayAlert("Error", "Cannot have minimum start signal delay be greater than the maximum start signal delay.", "OK");
@@ -506,9 +501,9 @@ namespace CalroMex
 
             double high;
             double low;
-            if (double.TryParse(StartDelayLow.Text, out low) && double.TryParse(StartDelayHigh.Text, out high))
+            if (double.TryParse(StartDelayLow.Text, out low))
             {
-                if (low > high)
+                if (!double.TryParse(StartDelayHigh.Text, out high) || low > high)
                 {
                     StartDelayHigh.Text = StartDelayLow.Text;
                     App.ViewModelLocator.TimerSettings.StartDelayHigh = low;
@@ -524,12 +519,10 @@ namespace CalroMex
         public void StartDelayHigh_Unfocused(object sender, FocusEventArgs e)
         {
             var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            if ((entry != null) && double.TryParse(entry.Text, out var newValue))
             {
-                var newValue = Double.Parse(entry.Text);
-                if (!string.IsNullOrEmpty(StartDelayLow.Text))
+                if (double.TryParse(StartDelayLow.Text, out var lowValue))
                 {
-                    var lowValue = Double.Parse(StartDelayLow.Text);
                     if (newValue < lowValue)
                     {
                         DisplayAlert("Error", "Cannot have maximum start signal delay be less than the minimum start signal delay.", "OK");
@@ -540,9 +533,9 @@ namespace CalroMex
 
             double high;
             double low;
-            if (double.TryParse(StartDelayLow.Text, out low) && double.TryParse(StartDelayHigh.Text, out high))
+            if (double.TryParse(StartDelayHigh.Text, out high))
             {
-                if (high < low)
+                if (!double.TryParse(StartDelayLow.Text, out low) || high < low)
                 {
                     StartDelayLow.Text = StartDelayHigh.Text;
                     App.ViewModelLocator.TimerSettings.StartDelayLow = high;
@@ -558,9 +551,8 @@ namespace CalroMex
         public void RepetitionEntry_Unfocused(object sender, FocusEventArgs e)
         {
             var entry = sender as Entry;
-            if ((entry != null) && (entry.Text != null) && (entry.Text.Length > 0))
+            if ((entry != null) && double.TryParse(entry.Text, out var numValue))
             {
-                var numValue = Double.Parse(entry.Text);
                 if (numValue < 1)
                 {
                     entry.Text = "1";
@@ -568,7 +560,10 @@ namespace CalroMex
             }
 
             double repetitions;
-            double.TryParse(RepetitionEntry.Text, out repetitions);
+            if (!double.TryParse(RepetitionEntry.Text, out repetitions))
+            {
+                repetitions = 1;
+            }
             RepetitionEntry.Text = Math.Round(repetitions).ToString();
         }
 

@@ -148,6 +148,12 @@ namespace CalroMex.Tests
                 Ui.Answer(phone, "Cannot have maximum start signal delay be less than the minimum start signal delay.", "OK");
                 Assert.True(phone.Run(() => settings.StartDelayLow <= settings.StartDelayHigh));
 
+                // A sign or a point alone is put back, not parsed.
+                phone.Run(() => Type(low, "."));
+                phone.Run(() => Type(high, "-"));
+                Assert.True(double.TryParse(phone.Run(() => low.Text), out _));
+                Assert.Equal(phone.Run(() => high.Text), phone.Run(() => low.Text));
+
                 phone.Run(() => Choose(Field<Picker>(page, "ParModePicker"), "Time And Shots"));
                 Assert.Equal(TimerParMode.TimeAndShots, phone.Run(() => settings.ParMode));
                 phone.Run(() => Type(Field<Entry>(page, "ParHigh"), "3.5"));

@@ -35,9 +35,9 @@ namespace CalroMex
         {
             double parHigh, parLow; 
 
-            if(double.TryParse(ParLow.Text, out parLow) && double.TryParse(ParHigh.Text, out parHigh))
+            if(double.TryParse(ParLow.Text, out parLow))
             {
-                if (parLow > parHigh)
+                if (!double.TryParse(ParHigh.Text, out parHigh) || parLow > parHigh)
                 {
                     ParHigh.Text = ParLow.Text;
                 }
@@ -52,9 +52,9 @@ namespace CalroMex
         {
             double parHigh, parLow;
 
-            if (double.TryParse(ParHigh.Text, out parHigh) && double.TryParse(ParLow.Text, out parLow))
+            if (double.TryParse(ParHigh.Text, out parHigh))
             {
-                if (parHigh < parLow)
+                if (!double.TryParse(ParLow.Text, out parLow) || parHigh < parLow)
                 {
                     ParLow.Text = ParHigh.Text;
                 }
@@ -69,7 +69,7 @@ namespace CalroMex
         {
             double shotLow, shotHigh;
 
-            if(double.TryParse(ShotLow.Text, out shotLow) && double.TryParse(ShotHigh.Text, out shotHigh))
+            if(double.TryParse(ShotLow.Text, out shotLow) && (double.TryParse(ShotHigh.Text, out shotHigh) || double.TryParse(ShotLow.Text, out shotHigh)))
             {
                 shotHigh = Math.Round(shotHigh);
                 shotLow = Math.Round(shotLow);
@@ -94,7 +94,7 @@ namespace CalroMex
         {
             double shotLow, shotHigh;
 
-            if (double.TryParse(ShotHigh.Text, out shotHigh) && double.TryParse(ShotLow.Text, out shotLow))
+            if (double.TryParse(ShotHigh.Text, out shotHigh) && (double.TryParse(ShotLow.Text, out shotLow) || double.TryParse(ShotHigh.Text, out shotLow)))
             {
                 shotHigh = Math.Round(shotHigh);
                 shotLow = Math.Round(shotLow);
@@ -118,7 +118,10 @@ namespace CalroMex
         {
             double result;
 
-            double.TryParse(RepetitionEntry.Text, out result);
+            if (!double.TryParse(RepetitionEntry.Text, out result))
+            {
+                result = 1;
+            }
             result = Math.Round(result);
             RepetitionEntry.Text = result.ToString();
         }
