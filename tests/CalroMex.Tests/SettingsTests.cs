@@ -268,6 +268,33 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void SensitivityRefreshLeavesNoReadingHandlerBehind()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(SettingsTests), nameof(RefreshStartToneSensitivityTwice));
+            }
+        }
+
+        private static void RefreshStartToneSensitivityTwice()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.Answer(phone, Ui.Question, "CalteLio 3.5mm Jack Attachment");
+                Ui.WaitForPage<ShotTimerPage>(phone);
+                var settings = phone.Run(() => App.ViewModelLocator.TimerSettings);
+                var detector = phone.Run(() => App.ViewModelLocator.ShotDetector);
+                Assert.True(phone.WaitFor(() => detector.IsStarted));
+                for (var i = 0; i < 2; i++)
+                {
+                    phone.Run(() => settings.SetStartToneSensitivity()).Wait();
+                }
+                var handlers = (Delegate)typeof(ShotDetector).GetField("NewDecibelReading", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(detector);
+                Assert.DoesNotContain(handlers?.GetInvocationList() ?? new Delegate[0], d => d.Target == settings);
+            }
+        }
+
+        [Fact]
         public void VolumeKeysStartAndStopTheTimerAndTheStopIsAnnounced()
         {
             using (new DataFolder())

@@ -282,7 +282,7 @@ namespace CalroMex.ViewModels
             }
         }
 
-        public bool ParTimeEnabled => ParMode == TimerParMode.Time;
+        public bool ParTimeEnabled => ParMode == TimerParMode.Time || ParMode == TimerParMode.TimeAndShots || ParMode == TimerParMode.TimeOrShots;
 
         double _ParLow;
         const double DefaultParTime = 3;
@@ -705,6 +705,7 @@ namespace CalroMex.ViewModels
         double _MaxDecibelReading;
         public double MaxDecibelReading => _MaxDecibelReading;
         Timer _StartToneSensitivityRefreshTimer;
+        bool _Suspended;
 
         List<double> _Readings = new List<double>();
 
@@ -726,6 +727,7 @@ namespace CalroMex.ViewModels
         /// </summary>
         public void Suspend()
         {
+            _Suspended = true;
             _StartToneSensitivityRefreshTimer.Stop();
         }
 
@@ -734,6 +736,7 @@ namespace CalroMex.ViewModels
         /// </summary>
         public void Resume()
         {
+            _Suspended = false;
             _StartToneSensitivityRefreshTimer.Start();
         }
 
@@ -746,7 +749,7 @@ namespace CalroMex.ViewModels
         {
             _StartToneSensitivityRefreshTimer.Enabled = false;
             await SetStartToneSensitivity();
-            _StartToneSensitivityRefreshTimer.Enabled = true;
+            _StartToneSensitivityRefreshTimer.Enabled = !_Suspended;
         }
 
         #endregion
@@ -818,11 +821,9 @@ namespace CalroMex.ViewModels
                 return;
 
             // Record the sensitivity
-            bool wasStarted = App.ViewModelLocator.ShotDetector.IsStarted;
             OnViewIsShown();
             await Task.Delay(200);
-            if (!wasStarted)
-                OnViewIsHidden();
+            OnViewIsHidden();
             double avgReading = App.ViewModelLocator.TimerSettings.AverageReading;
             double autoStartLevel = -(avgReading + 
                 App.ViewModelLocator.AdvancedSettings.DeviceDetectionBuffer);
@@ -858,7 +859,7 @@ namespace CalroMex.ViewModels
             var db = e.DecibelsDetected;
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
-                _PercentLoud = (db < AbsoluteQuiet) ? AbsoluteQuiet : Math.Abs(db / AbsoluteQuiet - 1);
+                _PercentLoud = (db < AbsoluteQuiet) ? 0 : Math.Abs(db / AbsoluteQuiet - 1);
                 if (_Readings.Count >= 50)
                 {
                     _Readings.Clear();
