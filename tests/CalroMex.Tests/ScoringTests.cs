@@ -229,6 +229,42 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void EditingTheSelectedCustomSchemaFromAScoreKeepsItSelected()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ScoringTests), nameof(EditSelectedCustomSchemaFromAScore));
+            }
+        }
+
+        private static void EditSelectedCustomSchemaFromAScore()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Begin(phone);
+                var settings = OpenScoringSettings(phone);
+                phone.Run(() =>
+                {
+                    var picker = Ui.Named<Picker>(settings, "ScoreTypePicker");
+                    picker.SelectedItem = ((IEnumerable<ScoringSchema>)picker.ItemsSource).Last();
+                });
+                LeaveTo<ShotTimerPage>(phone);
+                var score = OpenScore(phone, page, RunString(phone, page, 0.5));
+                phone.Run(() => Ui.Tap(Ui.Named<Grid>(score, "FactorsStack").Children.OfType<Button>().Single()));
+                var edit = Ui.WaitForPage<EditCustomScorePage>(phone);
+                phone.Run(() => Ui.Tap(Ui.Descendants(edit).OfType<RoundedButtonView>().First()));
+                phone.Run(() => Ui.Descendants(Ui.Descendants(edit).OfType<ListView>().Single().TemplatedItems.Single()).OfType<Entry>().First().Text = "Alpha");
+                phone.Run(() => Ui.Named<Controls.EnumBindablePicker<ScoringType>>(edit, "ScoreTypePicker").SelectedItem = ScoringType.PointsWithHitFactor);
+                LeaveTo<ScoreTotalPage>(phone);
+                LeaveTo<ShotTimerPage>(phone);
+                var vm = phone.Run(() => App.ViewModelLocator.ScoreSettings);
+                Assert.Same(phone.Run(() => vm.ScoringSchemas.Last()), phone.Run(() => vm.SelectedScoringSchema));
+                Assert.Equal(ScoringType.PointsWithHitFactor, phone.Run(() => vm.SelectedScoringSchema.ScoreType));
+                Assert.Contains("Alpha", (string)phone.Run(() => Application.Current.Properties["SelectedScoringSchema"]));
+            }
+        }
+
+        [Fact]
         public void TimerSummaryTotalsAndAveragesWithAndWithoutTheHighest()
         {
             using (new DataFolder())

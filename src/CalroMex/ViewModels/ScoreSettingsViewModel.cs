@@ -113,6 +113,7 @@ namespace CalroMex.ViewModels
                 if (_ExpectedScoredHits == value) return;
                 _ExpectedScoredHits = value;
                 this.OnPropertyChanged("ScoredHitsDisplayColor");
+                OnPropertyChanged("ScoredHitsDisplayText");
                 OnPropertyChanged("ExpectedScoredHits");
                 Xamarin.Forms.Application.Current.Properties["ExpectedScoredHits"] = _ExpectedScoredHits;
 
@@ -251,7 +252,6 @@ namespace CalroMex.ViewModels
 
         void CreateCustomSchema()
         {
-            ScoringSchemas.RemoveAt(ScoringSchemas.Count - 1); // Remove Custom scoring schema
             CustomScoringSchema = new ScoringSchema() { Name = "Custom", ScoreType = ScoreType, Factors = new ObservableCollection<ScoringFactor>() };
             foreach (var f in CustomFactors)
             {
@@ -259,7 +259,8 @@ namespace CalroMex.ViewModels
                 else if (CustomScoringSchema.ScoreType == ScoringType.TimePlusPenalties) f.ApplyTo = ScoreApplication.Seconds;
                 CustomScoringSchema.Factors.Add(f);
             }
-            ScoringSchemas.Add(CustomScoringSchema);
+            ScoringSchemas[ScoringSchemas.Count - 1] = CustomScoringSchema; // Replace Custom scoring schema
+            if (_SelectedScoringSchema?.Name == "Custom") SelectedScoringSchema = CustomScoringSchema;
 
             string json = JsonConvert.SerializeObject(CustomScoringSchema);
             Xamarin.Forms.Application.Current.Properties["CustomScoringSchema"] = json;
