@@ -148,6 +148,12 @@ namespace CalroMex.Tests
                 Ui.Answer(phone, "Cannot have maximum start signal delay be less than the minimum start signal delay.", "OK");
                 Assert.True(phone.Run(() => settings.StartDelayLow <= settings.StartDelayHigh));
 
+                // A sign or a point alone is put back, not parsed.
+                phone.Run(() => Type(low, "."));
+                phone.Run(() => Type(high, "-"));
+                Assert.True(double.TryParse(phone.Run(() => low.Text), out _));
+                Assert.Equal(phone.Run(() => high.Text), phone.Run(() => low.Text));
+
                 phone.Run(() => Choose(Field<Picker>(page, "ParModePicker"), "Time And Shots"));
                 Assert.Equal(TimerParMode.TimeAndShots, phone.Run(() => settings.ParMode));
                 phone.Run(() => Type(Field<Entry>(page, "ParHigh"), "3.5"));
@@ -258,6 +264,33 @@ namespace CalroMex.Tests
                 Assert.Equal(0.3, phone.Run(() => Ui.Descendants(page).OfType<Slider>().Last().Value));
                 Assert.Equal(BluetoothSensitivityLevel.Sensitivity520, phone.Run(() => App.ViewModelLocator.TimerSettings.BluetoothSensitivity));
                 Assert.Equal(10.0, phone.Run(() => Ui.Named<Slider>(page, "BluetoothSlider").Value));
+            }
+        }
+
+        [Fact]
+        public void SensitivityRefreshLeavesNoReadingHandlerBehind()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(SettingsTests), nameof(RefreshStartToneSensitivityTwice));
+            }
+        }
+
+        private static void RefreshStartToneSensitivityTwice()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.Answer(phone, Ui.Question, "CalteLio 3.5mm Jack Attachment");
+                Ui.WaitForPage<ShotTimerPage>(phone);
+                var settings = phone.Run(() => App.ViewModelLocator.TimerSettings);
+                var detector = phone.Run(() => App.ViewModelLocator.ShotDetector);
+                Assert.True(phone.WaitFor(() => detector.IsStarted));
+                for (var i = 0; i < 2; i++)
+                {
+                    phone.Run(() => settings.SetStartToneSensitivity()).Wait();
+                }
+                var handlers = (Delegate)typeof(ShotDetector).GetField("NewDecibelReading", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(detector);
+                Assert.DoesNotContain(handlers?.GetInvocationList() ?? new Delegate[0], d => d.Target == settings);
             }
         }
 
