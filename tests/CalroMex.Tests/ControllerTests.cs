@@ -54,6 +54,50 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void StoppingTheTimerDuringAComboBeepStopsTheTargetsBeep()
+        {
+            using (new DataFolder())
+            {
+                Environment.SetEnvironmentVariable("CALROMEX_BLE_DEVICES", TargetName);
+                AppProcess.Run(typeof(ControllerTests), nameof(SaveStartAndBeepCombo));
+                AppProcess.Run(typeof(ControllerTests), nameof(StopDuringBeep));
+            }
+        }
+
+        private static void SaveStartAndBeepCombo()
+        {
+            using (var phone = Phone.Start())
+            {
+                KeepTargetConnected(phone);
+                var advanced = Ui.OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
+                phone.Run(() => Ui.Named<Switch>(advanced, "TestMicSwitch").IsToggled = false);
+                phone.Back();
+                var page = OpenController(phone);
+                AddCombo(phone, page, "None", "None", "2", timer: "Start the Timer");
+                phone.Run(() => Ui.Tap(Ui.Named<View>(page, "SaveScriptButton")));
+            }
+        }
+
+        private static void StopDuringBeep()
+        {
+            using (var phone = Phone.Start())
+            {
+                var target = ReconnectedTarget(phone);
+                var page = OpenController(phone);
+                target.ClearWritten();
+                phone.Run(() => Ui.Named<ListView>(page, "ScriptButtonsListView").SendItemTapped(App.ViewModelLocator.ManualControl.Scripts.Last()));
+                Assert.True(phone.WaitFor(() => target.Written(SimulatedPeripheral.UartTxId).Count == 1));
+                phone.Back();
+                Ui.WaitForPage<ConnectionSettingsPage>(phone);
+                phone.Back();
+                var timer = Ui.WaitForPage<ShotTimerPage>(phone);
+                phone.Run(() => Ui.Tap(Ui.Named<View>(timer, "StopTimerButton")));
+                Assert.True(phone.WaitFor(() => target.Written(SimulatedPeripheral.UartTxId).Count == 2, 1500), "the target was left beeping");
+                Assert.Equal(Frame("!B00"), target.Written(SimulatedPeripheral.UartTxId)[1].Take(5));
+            }
+        }
+
+        [Fact]
         public void AComboWithALocalSoundPlaysItWithoutATimerStringFirst()
         {
             using (new DataFolder())
@@ -143,12 +187,7 @@ namespace CalroMex.Tests
         {
             using (var phone = Phone.Start())
             {
-                ConnectTarget(phone);
-                var connection = Ui.OpenFromMenu<ConnectionSettingsPage>(phone, "ConnectionNavigationItem");
-                phone.Run(() => Ui.Tap(Ui.Descendants(Ui.Named<ListView>(connection, "deviceListView")).OfType<Image>().First(i => i.IsVisible)));
-                var settings = Ui.WaitForPage<TargetSettingsPage>(phone);
-                phone.Run(() => Ui.Descendants(settings).OfType<Switch>().Single().IsToggled = true);
-                phone.Back();
+                KeepTargetConnected(phone);
                 var page = OpenController(phone);
                 AddCombo(phone, page, "Show Center", "Aqua", "0", TargetName);
                 phone.Run(() => Ui.Tap(Ui.Named<View>(page, "SaveScriptButton")));
@@ -344,6 +383,16 @@ namespace CalroMex.Tests
             return SimulatedPeripheral.Find(TargetName);
         }
 
+        private static void KeepTargetConnected(Phone phone)
+        {
+            ConnectTarget(phone);
+            var connection = Ui.OpenFromMenu<ConnectionSettingsPage>(phone, "ConnectionNavigationItem");
+            phone.Run(() => Ui.Tap(Ui.Descendants(Ui.Named<ListView>(connection, "deviceListView")).OfType<Image>().First(i => i.IsVisible)));
+            var settings = Ui.WaitForPage<TargetSettingsPage>(phone);
+            phone.Run(() => Ui.Descendants(settings).OfType<Switch>().Single().IsToggled = true);
+            phone.Back();
+        }
+
         private static SimulatedPeripheral ReconnectedTarget(Phone phone)
         {
             Assert.True(phone.WaitFor(() => BluetoothRepository.Instance.ConnectedDevices.OfType<BluetoothTarget>().Any()));
@@ -359,7 +408,7 @@ namespace CalroMex.Tests
             return page;
         }
 
-        private static void AddCombo(Phone phone, ManualControlPage page, string direction, string color, string beepSeconds, string target = "All", string sound = "None")
+        private static void AddCombo(Phone phone, ManualControlPage page, string direction, string color, string beepSeconds, string target = "All", string sound = "None", string timer = "None")
         {
             phone.Run(() => Ui.Tap(Ui.Named<View>(page, "AddComboButtonLabel")));
             var edit = Ui.WaitForPage<EditManualButtonPage>(phone);
@@ -371,6 +420,7 @@ namespace CalroMex.Tests
                 var targets = Ui.Named<Picker>(edit, "SelectedTargetPicker");
                 targets.SelectedItem = targets.ItemsSource.OfType<DeviceConnectionViewModel>().Single(t => t.Name == target);
                 Ui.Named<Picker>(edit, "LocalSoundPicker").SelectedItem = sound;
+                Ui.Named<Picker>(edit, "TimerActionsPicker").SelectedItem = timer;
                 Ui.Tap(Ui.Named<View>(edit, "DoneButtonLabel"));
             });
             Ui.WaitForPage<ManualControlPage>(phone);

@@ -60,18 +60,24 @@ namespace CalroMex.Scripting
                 }
             }, cancellationToken);
             var targetDuration = TimeSpan.FromSeconds(TimeInSeconds);
-            if (targetDuration > TimeSpan.FromMilliseconds(25))
-                await Task.Delay(targetDuration, cancellationToken);
-            else
-                await Task.Delay(25, cancellationToken);
-            await Task.Run(() =>
+            try
             {
-                foreach (var targetRaw in allTargets.Cast<BluetoothTarget>())
+                if (targetDuration > TimeSpan.FromMilliseconds(25))
+                    await Task.Delay(targetDuration, cancellationToken);
+                else
+                    await Task.Delay(25, cancellationToken);
+            }
+            finally
+            {
+                await Task.Run(() =>
                 {
-                    targetRaw.SetSound("!B00");
-                    targetRaw.SendMessage();
-                }
-            }, cancellationToken);
+                    foreach (var targetRaw in allTargets.Cast<BluetoothTarget>())
+                    {
+                        targetRaw.SetSound("!B00");
+                        targetRaw.SendMessage();
+                    }
+                });
+            }
 
         }
     }
