@@ -255,6 +255,7 @@ namespace CalroMex.Tests
                 Ready(phone);
                 Assert.True(phone.Run(() => (DateTime.Now - App.ViewModelLocator.GeneralSettings.LastMicCheckSuccess).TotalMinutes < 1));
                 Assert.Null(phone.WaitForAlert(a => a.Title == PlugIn, 500));
+                Assert.DoesNotContain(SoundPool.Played, p => p.Name.StartsWith("testtone", StringComparison.Ordinal) && p.RightVolume == 0);
             }
         }
 

@@ -32,7 +32,7 @@ namespace CalroMex.Scripting
             try
             {
                 if (null == Sound || String.IsNullOrWhiteSpace(Sound.FileName))
-                    if (Sound.Name != "Random" && Sound.Name != "CallTarget")
+                    if (Sound?.Name != "Random" && Sound?.Name != "CallTarget")
                         return;
 
 
@@ -40,13 +40,12 @@ namespace CalroMex.Scripting
 
                 await Task.Run(() =>
                 {
-                    var r = new Random(DateTime.Now.Second);
+                    var r = new Random();
                     try
                     {
                         if (IsTestTone)
                             audio.PlayTestTone(Sound.FileName);
-
-                        if (IsTimeSensitive)
+                        else if (IsTimeSensitive)
                             if (Label == "Random")
                                 audio.PlayTimeSensitive(App.ViewModelLocator.TimerSettings.GetRandomStartTone().FileName);
                             else if (Label == "CallTarget")
