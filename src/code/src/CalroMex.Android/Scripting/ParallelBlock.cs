@@ -25,7 +25,7 @@ namespace CalroMex.Scripting
             var task1 = Task1.Execute(deviceId, parallelCancelToken);
             var task2 = Task2.Execute(deviceId, parallelCancelToken);
 
-            cancellationToken.Register(() =>
+            using var registration = cancellationToken.Register(() =>
             {
                 if (cancellationToken.IsCancellationRequested)
                     parallelCancelSource.Cancel();
@@ -33,8 +33,9 @@ namespace CalroMex.Scripting
 
             if (this.TasksToWaitFor == 1)
             {
-                await Task.WhenAny(task1, task2);
+                var first = await Task.WhenAny(task1, task2);
                 parallelCancelSource.Cancel();
+                await first;
             }
             else
             {
