@@ -66,7 +66,7 @@ namespace CalroMex.Scripting
             {
                 scriptBlocks.Add(new PlayLocalSound() { Sound = _StartTone, IsTimeSensitive = true });
             }
-            else if (_CallTargets.SelectedTargetNames != null && _CallTargets.SelectedTargetNames.Count > 0)
+            else if (_CallTargets.CallTargetsEnabled && _CallTargets.SelectedTargetNames != null && _CallTargets.SelectedTargetNames.Count > 0)
             {
                 scriptBlocks.Add(new PlayLocalSound() { Sound = LocalSound.CallTarget, IsTimeSensitive = true });
             }
