@@ -16,8 +16,11 @@ namespace CalroMex.Scripting
 
         public override async Task Execute(Guid? deviceId, System.Threading.CancellationToken cancellationToken)
         {
+            await Task.Delay(TimeSpan.FromMilliseconds(DelayMilliseconds), cancellationToken);
             await Task.Run(() =>
             {
+                if (ParMilliseconds > 0 && App.ViewModelLocator.ShotTimer.BluetoothDetector != null)
+                    App.ViewModelLocator.ShotTimer.BluetoothDetector.ParTimeMilliseconds = ParMilliseconds;
                 App.ViewModelLocator.ShotTimer.Start();
             }, cancellationToken);
         }
