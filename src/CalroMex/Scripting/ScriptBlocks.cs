@@ -65,7 +65,7 @@ namespace CalroMex.Scripting
         public override async Task Execute(Guid? deviceId, CancellationToken cancellationToken)
         {
             await Observable.FromEventPattern<EventArgs>(App.ViewModelLocator.ShotTimer, "ShotConfirmed")
-                .Take(ShotCount).RunAsync(cancellationToken);
+                .Take(ShotCount).DefaultIfEmpty().RunAsync(cancellationToken);
         }
     }
 

@@ -58,10 +58,12 @@ namespace CalroMex.Scripting
 
         public void DisposeCountdownTimer()
         {
-            timer.Elapsed -= (sender, e) => UpdateTimer();
-            timer.Stop();
-            timer.Dispose();
-            timer = null;
+            var countdownTimer = Interlocked.Exchange(ref timer, null);
+            if (countdownTimer == null)
+                return;
+            countdownTimer.Elapsed -= (sender, e) => UpdateTimer();
+            countdownTimer.Stop();
+            countdownTimer.Dispose();
             this._TimeElapsed = 0;
 
             Xamarin.Forms.Device.BeginInvokeOnMainThread(new Action(() =>

@@ -22,7 +22,7 @@ namespace CalroMex.Scripting
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return System.HashCode.Combine(Name, FileName);
         }
 
         public static LocalSound None = new LocalSound() { Name = "None", DurationSeconds = 0 };
