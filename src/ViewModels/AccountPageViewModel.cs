@@ -239,6 +239,8 @@ namespace CalroMex.ViewModels
             AccessToken = null;
             SignedInuser = null;
             TokenExpirationDate = DateTime.UtcNow.AddDays(-3651);
+            Application.Current.Properties["Password"] = _Password;
+            Application.Current.Properties["Username"] = _Username;
         }
 
         public async void SignUpForAccount()

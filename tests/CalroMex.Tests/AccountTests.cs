@@ -41,6 +41,7 @@ namespace CalroMex.Tests
                 Assert.Equal("Secret1", server.Users[Email]);
                 Assert.Equal(Email, server.ClaimedDevices[device]);
                 Assert.Equal(Email, AppProcess.Run(typeof(AccountTests), nameof(SignedInAfterRestart)));
+                Assert.False((bool)AppProcess.Run(typeof(AccountTests), nameof(SignsInAtStart)));
             });
         }
 
@@ -326,6 +327,15 @@ namespace CalroMex.Tests
                 phone.Run(() => Ui.Tap(Ui.Named<View>(advanced, "LogoutButton")));
                 Assert.True(phone.WaitFor(() => !App.ViewModelLocator.Account.LoggedIn && Ui.Descendants(menu).OfType<Label>().Any(l => l.Text == "Not logged in")));
                 return signedIn;
+            }
+        }
+
+        private static bool SignsInAtStart()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.LookAround(phone);
+                return phone.WaitFor(() => App.ViewModelLocator.Account.LoggedIn, 3000);
             }
         }
 
