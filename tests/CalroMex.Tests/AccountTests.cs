@@ -112,6 +112,23 @@ namespace CalroMex.Tests
             });
         }
 
+        [Theory]
+        [InlineData(false, false)]
+        [InlineData(false, true)]
+        [InlineData(true, false)]
+        [InlineData(true, true)]
+        public void AStringTheServerDidNotTakeIsSentAgainByTheNextSave(bool asAGroup, bool errorStatus)
+        {
+            WithServer(server =>
+            {
+                var down = CalteLioServer.Server.Start();
+                down.Stop();
+                AppProcess.Run(typeof(AccountTests), nameof(SaveFailingThenWorking), errorStatus ? server.Address + "missing/" : down.Address, server.Address, asAGroup);
+                Assert.Equal(1, server.Totals.Values.Sum(t => t.GetProperty("items").GetArrayLength()));
+                Assert.Equal(2, server.Shots.Count);
+            });
+        }
+
         [Fact]
         public void ShareLinkCarriesTheIdTheServerGaveAndAnEmptyListIsTold()
         {
@@ -208,6 +225,32 @@ namespace CalroMex.Tests
                 Assert.NotNull(alert);
                 phone.Run(() => alert.Answer("OK"));
                 return alert.Message;
+            }
+        }
+
+        private static void SaveFailingThenWorking(string failing, string working, bool asAGroup)
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.LookAround(phone);
+                AddStrings(phone, 1, 2);
+                var timerPage = Ui.WaitForPage<ShotTimerPage>(phone);
+                foreach (var address in new[] { failing, working })
+                {
+                    Environment.SetEnvironmentVariable("CALROMEX_API", address);
+                    if (!asAGroup)
+                    {
+                        phone.Run(() => Ui.Tap(Ui.Named<View>(timerPage, "saveButtonLabel")));
+                        Ui.Answer(phone, address == failing ? "Upload failed" : "Upload complete", "OK");
+                        continue;
+                    }
+                    phone.Run(() => timerPage.ToolbarItems.First(t => t.Text == "Share Link").Activate());
+                    if (address == failing)
+                    {
+                        Ui.Answer(phone, "Error Uploading", "OK");
+                    }
+                }
+                Assert.True(!asAGroup || phone.WaitFor(() => Android.Content.Context.StartedActivities.Any(i => i.Action == Android.Content.Intent.ActionSend)));
             }
         }
 

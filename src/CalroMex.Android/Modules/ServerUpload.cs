@@ -63,7 +63,7 @@ namespace CalroMex.Models
                     result = await UploadTotalsAsGroup(device, theUnUploadedTotals, theGuids);
                     foreach (var i in Items)
                     {
-                        if (i.GetType() == typeof(TotalsTimerItem))
+                        if (result && i.GetType() == typeof(TotalsTimerItem))
                         {
                             i.Uploaded = true;
                         }
@@ -81,7 +81,7 @@ namespace CalroMex.Models
                         result = await UploadShots(theShots);
                         foreach (var i in Items)
                         {
-                            if (i.GetType() != typeof(TotalsTimerItem))
+                            if (result && i.GetType() != typeof(TotalsTimerItem))
                             {
                                 i.Uploaded = true;
                             }
@@ -124,13 +124,15 @@ namespace CalroMex.Models
                 var theShots = Items.Where(i => i.GetType() != typeof(TotalsTimerItem) && i.Uploaded == false).ToList();
                 if (theUnUploadedTotals.Count > 0)
                 {
+                    result = true;
                     foreach (var t in theUnUploadedTotals)
                     {
-                        result = await UploadATotal(device, t);
+                        t.Uploaded = await UploadATotal(device, t);
+                        result = result && t.Uploaded;
                     }
                     foreach (var i in Items)
                     {
-                        if (i.GetType() == typeof(TotalsTimerItem))
+                        if (result && i.GetType() == typeof(TotalsTimerItem))
                         {
                             i.Uploaded = true;
                         }
@@ -148,7 +150,7 @@ namespace CalroMex.Models
                         result = await UploadShots(theShots);
                         foreach (var i in Items)
                         {
-                            if (i.GetType() != typeof(TotalsTimerItem))
+                            if (result && i.GetType() != typeof(TotalsTimerItem))
                             {
                                 i.Uploaded = true;
                             }
@@ -182,6 +184,7 @@ namespace CalroMex.Models
             try
             {
                 var response = await client.PostAsync(absoluteUri, payload);
+                response.EnsureSuccessStatusCode();
                 currentTotalId = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
@@ -230,6 +233,7 @@ namespace CalroMex.Models
             try
             {
                 var response = await client.PostAsync(absoluteUri, payload);
+                response.EnsureSuccessStatusCode();
                 currentTotalId = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
