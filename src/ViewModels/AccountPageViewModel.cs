@@ -299,7 +299,14 @@ namespace CalroMex.ViewModels
 
             IsBusy = true;
             ApiServices apiServices = new ApiServices();
-            bool res = await apiServices.RegisterUserAsync(Username, Password, ConfirmPassword);
+            bool res = false;
+            try
+            {
+                res = await apiServices.RegisterUserAsync(Username, Password, ConfirmPassword);
+            }
+            catch
+            {
+            }
             if (!res)
             {
                 //Display error on account screen
@@ -365,7 +372,13 @@ namespace CalroMex.ViewModels
             }
             if (false == res)
             {
-                await apiServices.ClaimDeviceAsync(App.ViewModelLocator.GeneralSettings.DeviceIdentifier.ToString());
+                try
+                {
+                    await apiServices.ClaimDeviceAsync(App.ViewModelLocator.GeneralSettings.DeviceIdentifier.ToString());
+                }
+                catch
+                {
+                }
             }
             SignedInuser = Username;
             Application.Current.Properties["Password"] = _Password;

@@ -57,6 +57,17 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void SigningUpOrAskingForANewPasswordWhileTheServerIsDownIsTold()
+        {
+            WithServer(server =>
+            {
+                server.Stop();
+                Assert.StartsWith("Error signing up.", (string)AppProcess.Run(typeof(AccountTests), nameof(Register), Email, "Secret1", "Secret1"));
+                Assert.Equal("Email or Password is incorrect", AppProcess.Run(typeof(AccountTests), nameof(LogIn), Email, "Secret1"));
+            });
+        }
+
+        [Fact]
         public void WrongPasswordIsToldAndForgotPasswordSendsTheRequest()
         {
             WithServer(server =>
@@ -336,6 +347,7 @@ namespace CalroMex.Tests
                 });
                 if (!phone.WaitFor(() => phone.CurrentPage is CommunityWebViewPage, 3000))
                 {
+                    Assert.Empty(phone.Errors);
                     return phone.Run(() => Ui.Named<Label>(page, "ErrorMessage").Text);
                 }
                 var portal = phone.Run(() => Ui.Named<WebView>(phone.CurrentPage, "CommunityWebView").Source as UrlWebViewSource);
@@ -408,6 +420,8 @@ namespace CalroMex.Tests
                     Ui.Tap(Ui.Named<View>(page, "ForgotButton"));
                 });
                 Assert.True(phone.WaitFor(() => Ui.Named<StackLayout>(page, "ConfirmationStack").IsVisible));
+                Thread.Sleep(500);
+                Assert.Empty(phone.Errors);
                 return message;
             }
         }

@@ -127,7 +127,13 @@ namespace CalroMex
                 ConfirmationStack.IsVisible = true;
                 ConfirmationStack.HeightRequest = 400;
                 ApiServices _apiServices = new ApiServices();
-                await _apiServices.ForgotPasswordAsync(ForgotEmailEntry.Text);
+                try
+                {
+                    await _apiServices.ForgotPasswordAsync(ForgotEmailEntry.Text);
+                }
+                catch
+                {
+                }
             }
         }
         private void ReturnToLoginButton_Clicked(object sender, EventArgs e)
