@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Xamarin.Forms;
@@ -291,7 +292,7 @@ namespace CalroMex.ViewModels
                     tempcount++;
                 }
             }
-            if (tempcount < 1 || tempcount >= Password.Length || Password.Length < 6)
+            if (tempcount < 1 || !Password.Any(char.IsLower) || Password.Length < 6)
             {
                 ErrorMessage = "Passwords must have at least one uppercase and one lowercase letter and be at least 6 characters long.";
                 return;
@@ -348,7 +349,7 @@ namespace CalroMex.ViewModels
             }
             catch
             {
-
+                AccessToken = null;
             }
             if (AccessToken == null)
             {

@@ -411,7 +411,7 @@ namespace CalroMex.Models
                     ms.Close();
                     s.Write(tempBuffer, 0, tempBuffer.Length);
                 }
-                using (WebResponse response = req.GetResponse())
+                using (WebResponse response = await req.GetResponseAsync())
                 {
                     return await new System.IO.StreamReader(response.GetResponseStream()).ReadToEndAsync();
                 }
