@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Xamarin.Forms;
@@ -239,6 +240,8 @@ namespace CalroMex.ViewModels
             AccessToken = null;
             SignedInuser = null;
             TokenExpirationDate = DateTime.UtcNow.AddDays(-3651);
+            Application.Current.Properties["Password"] = _Password;
+            Application.Current.Properties["Username"] = _Username;
         }
 
         public async void SignUpForAccount()
@@ -289,7 +292,7 @@ namespace CalroMex.ViewModels
                     tempcount++;
                 }
             }
-            if (tempcount < 1 || tempcount >= Password.Length || Password.Length < 6)
+            if (tempcount < 1 || !Password.Any(char.IsLower) || Password.Length < 6)
             {
                 ErrorMessage = "Passwords must have at least one uppercase and one lowercase letter and be at least 6 characters long.";
                 return;
@@ -297,7 +300,14 @@ namespace CalroMex.ViewModels
 
             IsBusy = true;
             ApiServices apiServices = new ApiServices();
-            bool res = await apiServices.RegisterUserAsync(Username, Password, ConfirmPassword);
+            bool res = false;
+            try
+            {
+                res = await apiServices.RegisterUserAsync(Username, Password, ConfirmPassword);
+            }
+            catch
+            {
+            }
             if (!res)
             {
                 //Display error on account screen
@@ -339,7 +349,7 @@ namespace CalroMex.ViewModels
             }
             catch
             {
-
+                AccessToken = null;
             }
             if (AccessToken == null)
             {
@@ -363,7 +373,13 @@ namespace CalroMex.ViewModels
             }
             if (false == res)
             {
-                await apiServices.ClaimDeviceAsync(App.ViewModelLocator.GeneralSettings.DeviceIdentifier.ToString());
+                try
+                {
+                    await apiServices.ClaimDeviceAsync(App.ViewModelLocator.GeneralSettings.DeviceIdentifier.ToString());
+                }
+                catch
+                {
+                }
             }
             SignedInuser = Username;
             Application.Current.Properties["Password"] = _Password;

@@ -41,6 +41,7 @@ namespace CalroMex.Tests
                 Assert.Equal("Secret1", server.Users[Email]);
                 Assert.Equal(Email, server.ClaimedDevices[device]);
                 Assert.Equal(Email, AppProcess.Run(typeof(AccountTests), nameof(SignedInAfterRestart)));
+                Assert.False((bool)AppProcess.Run(typeof(AccountTests), nameof(SignsInAtStart)));
             });
         }
 
@@ -52,6 +53,17 @@ namespace CalroMex.Tests
                 Assert.Equal("Passwords must have at least one uppercase and one lowercase letter and be at least 6 characters long.",
                     AppProcess.Run(typeof(AccountTests), nameof(Register), Email, "secret1", "secret1"));
                 Assert.Empty(server.Users);
+            });
+        }
+
+        [Fact]
+        public void SigningUpOrAskingForANewPasswordWhileTheServerIsDownIsTold()
+        {
+            WithServer(server =>
+            {
+                server.Stop();
+                Assert.StartsWith("Error signing up.", (string)AppProcess.Run(typeof(AccountTests), nameof(Register), Email, "Secret1", "Secret1"));
+                Assert.Equal("Email or Password is incorrect", AppProcess.Run(typeof(AccountTests), nameof(LogIn), Email, "Secret1"));
             });
         }
 
@@ -108,6 +120,23 @@ namespace CalroMex.Tests
             {
                 server.Stop();
                 Assert.Equal("Save failed.", AppProcess.Run(typeof(AccountTests), nameof(SaveOneString)));
+            });
+        }
+
+        [Theory]
+        [InlineData(false, false)]
+        [InlineData(false, true)]
+        [InlineData(true, false)]
+        [InlineData(true, true)]
+        public void AStringTheServerDidNotTakeIsSentAgainByTheNextSave(bool asAGroup, bool errorStatus)
+        {
+            WithServer(server =>
+            {
+                var down = CalteLioServer.Server.Start();
+                down.Stop();
+                AppProcess.Run(typeof(AccountTests), nameof(SaveFailingThenWorking), errorStatus ? server.Address + "missing/" : down.Address, server.Address, asAGroup);
+                Assert.Equal(1, server.Totals.Values.Sum(t => t.GetProperty("items").GetArrayLength()));
+                Assert.Equal(2, server.Shots.Count);
             });
         }
 
@@ -210,6 +239,32 @@ namespace CalroMex.Tests
             }
         }
 
+        private static void SaveFailingThenWorking(string failing, string working, bool asAGroup)
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.LookAround(phone);
+                AddStrings(phone, 1, 2);
+                var timerPage = Ui.WaitForPage<ShotTimerPage>(phone);
+                foreach (var address in new[] { failing, working })
+                {
+                    Environment.SetEnvironmentVariable("CALROMEX_API", address);
+                    if (!asAGroup)
+                    {
+                        phone.Run(() => Ui.Tap(Ui.Named<View>(timerPage, "saveButtonLabel")));
+                        Ui.Answer(phone, address == failing ? "Upload failed" : "Upload complete", "OK");
+                        continue;
+                    }
+                    phone.Run(() => timerPage.ToolbarItems.First(t => t.Text == "Share Link").Activate());
+                    if (address == failing)
+                    {
+                        Ui.Answer(phone, "Error Uploading", "OK");
+                    }
+                }
+                Assert.True(!asAGroup || phone.WaitFor(() => Android.Content.Context.StartedActivities.Any(i => i.Action == Android.Content.Intent.ActionSend)));
+            }
+        }
+
         private static string ShareLink()
         {
             using (var phone = Phone.Start())
@@ -292,6 +347,7 @@ namespace CalroMex.Tests
                 });
                 if (!phone.WaitFor(() => phone.CurrentPage is CommunityWebViewPage, 3000))
                 {
+                    Assert.Empty(phone.Errors);
                     return phone.Run(() => Ui.Named<Label>(page, "ErrorMessage").Text);
                 }
                 var portal = phone.Run(() => Ui.Named<WebView>(phone.CurrentPage, "CommunityWebView").Source as UrlWebViewSource);
@@ -329,6 +385,15 @@ namespace CalroMex.Tests
             }
         }
 
+        private static bool SignsInAtStart()
+        {
+            using (var phone = Phone.Start())
+            {
+                Ui.LookAround(phone);
+                return phone.WaitFor(() => App.ViewModelLocator.Account.LoggedIn, 3000);
+            }
+        }
+
         private static string LogIn(string email, string password)
         {
             using (var phone = Phone.Start())
@@ -355,6 +420,8 @@ namespace CalroMex.Tests
                     Ui.Tap(Ui.Named<View>(page, "ForgotButton"));
                 });
                 Assert.True(phone.WaitFor(() => Ui.Named<StackLayout>(page, "ConfirmationStack").IsVisible));
+                Thread.Sleep(500);
+                Assert.Empty(phone.Errors);
                 return message;
             }
         }
