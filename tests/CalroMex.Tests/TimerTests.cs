@@ -126,6 +126,36 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void RemovingTheFirstShotBeforeTheParRowMakesTheNextShotTheFirst()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(RemoveFirstShotBeforePar));
+            }
+        }
+
+        private static void RemoveFirstShotBeforePar()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone);
+                phone.Run(() =>
+                {
+                    App.ViewModelLocator.TimerSettings.ParMode = TimerParMode.Time;
+                    App.ViewModelLocator.TimerSettings.ParLow = 1;
+                    App.ViewModelLocator.TimerSettings.ParHigh = 1;
+                });
+                Press(phone, page, "StartTimerButton");
+                Shots(phone, 0.6, 1.5);
+                var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
+                phone.Run(() => App.ViewModelLocator.ShotTimer.RemoveShotCommand.Execute(rows[1]));
+                rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 1);
+                Assert.Equal(new[] { "TotalsTimerItem", "ParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
+                Assert.Equal(((ShotTimerItem)rows[2]).TimeSinceStart, ((TotalsTimerItem)rows[0]).FirstShotTime);
+            }
+        }
+
+        [Fact]
         public void TwoRepetitionsGiveTwoStrings()
         {
             using (new DataFolder())

@@ -490,9 +490,9 @@ namespace CalroMex.ViewModels
             && t.StringNumber == shot.StringNumber).FirstOrDefault());
             if (totalItem.FirstShotTime == shot.TimeSinceStart)
             {
-                if (Items.Count() > itemIndex + 1)
+                var newFirstShot = Items.Skip(itemIndex + 1).OfType<ShotTimerItem>().FirstOrDefault(i => i.StringNumber == shot.StringNumber);
+                if (newFirstShot != null)
                 {
-                    var newFirstShot = (ShotTimerItem)Items[itemIndex + 1];
                     totalItem.FirstShotTime = newFirstShot.TimeSinceStart;
                     var firstShotTime = shot.TimeSinceLastShot;
                 }
