@@ -188,6 +188,40 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void AnUnansweredRecoveryRowIsTakenAwayOnTheMainThreadAfterItsTimeout()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(BluetoothTests), nameof(RecoveryTimesOut));
+            }
+        }
+
+        private static void RecoveryTimesOut()
+        {
+            using (Server())
+            using (var phone = Phone.Start())
+            {
+                var timer = ConnectedTimer(phone);
+                var removedOn = new List<string>();
+                phone.Run(() => App.ViewModelLocator.ShotTimer.Items.CollectionChanged += (s, e) =>
+                {
+                    if (e.OldItems?.OfType<RecoverShotTimerItem>().Any() == true)
+                    {
+                        removedOn.Add(System.Threading.Thread.CurrentThread.Name);
+                    }
+                });
+                Notify(timer, Frame('u', 0x10, 0x27, 0, 0, 200, 0, 0, 0));
+                Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.IsTimerStarted && StringShown()));
+                timer.InRange = false;
+                Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.Items.OfType<RecoverShotTimerItem>().Any()));
+                timer.InRange = true;
+                Assert.True(phone.WaitFor(() => removedOn.Count == 1, 20000));
+                Assert.Equal("main", removedOn[0]);
+                Assert.True(phone.WaitFor(() => App.ViewModelLocator.ShotTimer.IsStartEnabled));
+            }
+        }
+
+        [Fact]
         public void ATargetSwitchedOffOrOutOfRangeLeavesTheShotTimerOnTheTimerPage()
         {
             using (new DataFolder())

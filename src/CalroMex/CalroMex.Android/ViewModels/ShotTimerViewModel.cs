@@ -758,24 +758,30 @@ namespace CalroMex.ViewModels
             worker.DoWork += async (s, e) =>
             {
                 await Task.Delay(12 * 1000);
-                if (Items.Any(i => i is RecoverShotTimerItem))
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    var recoverItems = Items.Where(i => i is RecoverShotTimerItem).ToList();
-                    var lastTotal = (TotalsTimerItem)Items.Where(i => i is TotalsTimerItem).LastOrDefault();
-                    foreach (var item in recoverItems)
+                    lock (ItemsLock)
                     {
-                        Items.Remove(item);
-                        DisplayItems.Remove(item);
+                        if (Items.Any(i => i is RecoverShotTimerItem))
+                        {
+                            var recoverItems = Items.Where(i => i is RecoverShotTimerItem).ToList();
+                            var lastTotal = (TotalsTimerItem)Items.Where(i => i is TotalsTimerItem).LastOrDefault();
+                            foreach (var item in recoverItems)
+                            {
+                                Items.Remove(item);
+                                DisplayItems.Remove(item);
+                            }
+                            //we created a totals item, so remove that too (unless it has shots in it)
+                            if (lastTotal?.ShotCount == 0)
+                            {
+                                Items.Remove(lastTotal);
+                                DisplayItems.Remove(lastTotal);
+                            }
+                        }
                     }
-                    //we created a totals item, so remove that too (unless it has shots in it)
-                    if (lastTotal.ShotCount == 0)
-                    {
-                        Items.Remove(lastTotal);
-                        DisplayItems.Remove(lastTotal);
-                    }
-                }
-                AwaitingShotRecovery = false;
-                IsStartEnabled = true;
+                    AwaitingShotRecovery = false;
+                    IsStartEnabled = true;
+                });
             };
             worker.RunWorkerAsync();
         }
