@@ -300,6 +300,44 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void AClosedBillboardIsLetGoAndTheNextTurnOpensANewOne()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ScoringTests), nameof(ReopenBillboard));
+            }
+        }
+
+        private static void ReopenBillboard()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Begin(phone);
+                // The start ends by locking portrait; the timer page unlocks it when it shows again.
+                phone.Run(() => page.ToolbarItems.First(t => t.Text == "Timer Summary").Command.Execute(null));
+                Ui.WaitForPage<TimerSummaryPage>(phone);
+                LeaveTo<ShotTimerPage>(phone);
+                var closed = new List<WeakReference>();
+                for (var i = 0; i < 2; i++)
+                {
+                    phone.Turn();
+                    closed.Add(Billboard(phone));
+                    phone.Turn();
+                    Ui.WaitForPage<ShotTimerPage>(phone);
+                }
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.DoesNotContain(closed, r => r.IsAlive);
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakReference Billboard(Phone phone)
+        {
+            return new WeakReference(Ui.WaitForPage<BillboardViewPage>(phone));
+        }
+
+        [Fact]
         public void PhotosAreTakenListedDeletedAndRemovedWithTheResults()
         {
             using (var data = new DataFolder())

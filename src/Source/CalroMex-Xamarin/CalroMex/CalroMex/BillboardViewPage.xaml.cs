@@ -15,7 +15,18 @@ namespace CalroMex
         public BillboardViewPage()
         {
             InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
             OrientationContentPage.OnOrientationChanged += HideBillboard;
+        }
+
+        protected override void OnDisappearing()
+        {
+            OrientationContentPage.OnOrientationChanged -= HideBillboard;
+            base.OnDisappearing();
         }
 
         void HideBillboard(object sender, EventArgs e)
