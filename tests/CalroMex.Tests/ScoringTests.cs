@@ -340,18 +340,51 @@ namespace CalroMex.Tests
         [Fact]
         public void PhotosAreTakenListedDeletedAndRemovedWithTheResults()
         {
+            RunWithHomeInDataFolder(nameof(TakeAndClearPhotos));
+        }
+
+        [Fact]
+        public void APhotoTakenAfterDeletingAnEarlierOneGetsAFileOfItsOwn()
+        {
+            RunWithHomeInDataFolder(nameof(DeleteFirstPhotoAndTakeAnother));
+        }
+
+        private static void RunWithHomeInDataFolder(string method)
+        {
             using (var data = new DataFolder())
             {
                 var home = Environment.GetEnvironmentVariable("HOME");
                 Environment.SetEnvironmentVariable("HOME", data.Path);
                 try
                 {
-                    AppProcess.Run(typeof(ScoringTests), nameof(TakeAndClearPhotos));
+                    AppProcess.Run(typeof(ScoringTests), method);
                 }
                 finally
                 {
                     Environment.SetEnvironmentVariable("HOME", home);
                 }
+            }
+        }
+
+        private static void DeleteFirstPhotoAndTakeAnother()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Begin(phone);
+                var total = RunString(phone, page, 0.5);
+                phone.Run(() => Ui.Tap(Ui.Named<View>(Cell(page, total), "PictureLabel")));
+                var gallery = Ui.WaitForPage<ImageGalleryView>(phone);
+                phone.Run(() => Ui.Tap(Ui.Named<View>(gallery, "TakePhotoButtonLabel")));
+                Assert.True(phone.WaitFor(() => total.Attachments.Count == 2));
+                var list = phone.Run(() => Ui.Named<DLToolkit.Forms.Controls.FlowListView>(gallery, "ImageListView"));
+                phone.Run(() => Ui.Tap(Ui.Named<View>(gallery, "DeletePhotoButtonLabel")));
+                phone.Run(() => list.SendFlowItemTapped(total.Attachments[0]));
+                phone.Run(() => Ui.Tap(Ui.Named<View>(gallery, "DeletePhotoButtonLabel")));
+                Ui.Answer(phone, "Confirm Delete", "OK");
+                Assert.True(phone.WaitFor(() => total.Attachments.Count == 1));
+                phone.Run(() => Ui.Tap(Ui.Named<View>(gallery, "TakePhotoButtonLabel")));
+                Assert.True(phone.WaitFor(() => total.Attachments.Count == 2));
+                Assert.Equal(2, total.Attachments.Select(a => a.Source).Distinct().Count());
             }
         }
 

@@ -75,11 +75,21 @@ namespace CalroMex
             {
                 using (var memoryStream = new MemoryStream())
                 {
-                    photo.GetStream().CopyTo(memoryStream);
+                    using (var stream = photo.GetStream())
+                    {
+                        stream.CopyTo(memoryStream);
+                    }
                     photo.Dispose();
 
-                    var date = string.Format("{0:yyyy-MM-dd}_" + total.StringNumber.ToString() + "-" + (total.Attachments.Count + 1).ToString(), total.Time) + ".jpg";
-                    var documentsDirectory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), date);
+                    var number = total.Attachments.Count;
+                    string date, documentsDirectory;
+                    do
+                    {
+                        number++;
+                        date = string.Format("{0:yyyy-MM-dd}_" + total.StringNumber.ToString() + "-" + number.ToString(), total.Time) + ".jpg";
+                        documentsDirectory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), date);
+                    }
+                    while (File.Exists(documentsDirectory));
                     File.WriteAllBytes(documentsDirectory, memoryStream.ToArray());
 
                     total.Attachments.Add(new Attachment
