@@ -11,7 +11,7 @@ namespace CalroMex.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            switch (value.ToString())
+            switch (value?.ToString() ?? "")
             {
                 case "":
                     return Color.Default;
