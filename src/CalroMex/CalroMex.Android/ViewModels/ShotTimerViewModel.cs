@@ -172,6 +172,7 @@ namespace CalroMex.ViewModels
             BluetoothDetector.DisconnectedLogReceived -= BluetoothDetector_DisconnectedLogReceived;
             BluetoothDetector.PropertyChanged -= BluetoothDetector_PropertyChanged;
             BluetoothDetector.DeviceDetectedShot -= BluetoothDetector_DeviceDetectedShot;
+            BluetoothDetector.BeepMessageRecieved -= BluetoothDetector_BeepRecieved;
             BluetoothDetector = null;
             _TimerSettings.BluetoothDetector = null;
             App.ViewModelLocator.ConnectionSettings.PropertyChanged -= BluetoothDetector_PropertyChanged;
@@ -859,9 +860,10 @@ namespace CalroMex.ViewModels
                     AddItem(newItem);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                App.Logger.Debug(ex.ToString());
+                return;
             }
             AddToTotals(newItem);
             AddToBillboardView(newItem);
@@ -984,9 +986,10 @@ namespace CalroMex.ViewModels
                     AddItem(newItem);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                App.Logger.Debug(ex.ToString());
+                return;
             }
 
             LastShotNumber++;
@@ -1526,7 +1529,7 @@ namespace CalroMex.ViewModels
                     Items.Insert(index, item);
                 }
             });
-            if (item.GetType() == typeof(ShotTimerItem))
+            if (item.GetType() == typeof(ShotTimerItem) && ShotConfirmed != null)
             {
                 ShotConfirmed(this, new EventArgs());
             }
