@@ -66,7 +66,10 @@ namespace CalroMex.Views
                         string path = string.Empty;
                         using (var ms = new MemoryStream())
                         {
-                            imagePath.GetStream().CopyTo(ms);
+                            using (var stream = imagePath.GetStream())
+                            {
+                                stream.CopyTo(ms);
+                            }
                             imagePath.Dispose();
 
                             string fileName = $"{context.Time:yyyy-MM-dd}_" + context.StringNumber + "-" + (context.Attachments.Count + 1) + ".jpg";
@@ -83,7 +86,10 @@ namespace CalroMex.Views
                         });
                     }
                 }
-                catch { }
+                catch
+                {
+                    await App.ViewModelLocator.DialogService.ShowError("There was a problem taking the picture. Please try again.", "Error", "OK");
+                }
             }
 
             try
