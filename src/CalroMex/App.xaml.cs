@@ -243,7 +243,7 @@ namespace CalroMex
                 _DeviceTypeDialogCancellation = new CancellationTokenSource();
                 await AskForDevicePreference();
             }
-            else if (ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth == true && ViewModelLocator.TimerSettings.IsBluetooth == false)
+            else if (ViewModelLocator.GeneralSettings.TimerDevicePreference.IsBluetooth == true && ViewModelLocator.TimerSettings.IsBluetooth == false && Navigation.NavigationStack.Count <= 1)
             {
                 // Permissions for basic android view, these are the only one now.
                 await AndroidCheckPermissions();
@@ -261,8 +261,9 @@ namespace CalroMex
                 AudioPlayer.StoreStreamVolumes();
                 AudioPlayer.SetVolumeLevelsToMax();
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Debug("Error in OnResume: " + ex.ToString());
             }
         }
 
