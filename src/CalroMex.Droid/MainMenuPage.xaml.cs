@@ -124,13 +124,11 @@ namespace CalroMex
 
         private void ParTimeDownButton_Clicked(object sender, EventArgs e)
         {
-            ChangedParTime -= 0.1;
             ChangeParTime(-0.1);
         }
 
         private void ParTimeUpButton_Clicked(object sender, EventArgs e)
         {
-            ChangedParTime += 0.1;
             ChangeParTime(0.1);
         }
 
@@ -141,6 +139,7 @@ namespace CalroMex
                 return;
             }
             App.ViewModelLocator.Settings.ParTime += change;
+            ChangedParTime += change;
 
         }
 
