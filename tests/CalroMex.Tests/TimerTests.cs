@@ -126,15 +126,15 @@ namespace CalroMex.Tests
         }
 
         [Fact]
-        public void RemovingTheFirstShotBeforeTheParRowMakesTheNextShotTheFirst()
+        public void RemovingAShotNextToTheParRowTakesTheStringsNeighbouringShot()
         {
             using (new DataFolder())
             {
-                AppProcess.Run(typeof(TimerTests), nameof(RemoveFirstShotBeforePar));
+                AppProcess.Run(typeof(TimerTests), nameof(RemoveShotsNextToPar));
             }
         }
 
-        private static void RemoveFirstShotBeforePar()
+        private static void RemoveShotsNextToPar()
         {
             using (var phone = Phone.Start())
             {
@@ -152,6 +152,14 @@ namespace CalroMex.Tests
                 rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 1);
                 Assert.Equal(new[] { "TotalsTimerItem", "ParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
                 Assert.Equal(((ShotTimerItem)rows[2]).TimeSinceStart, ((TotalsTimerItem)rows[0]).FirstShotTime);
+                // The second string's last shot comes after the par row: its total falls back to the shot before the par.
+                Press(phone, page, "StopTimerButton");
+                Press(phone, page, "StartTimerButton");
+                Shots(phone, 0.6, 1.5);
+                rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 3);
+                phone.Run(() => App.ViewModelLocator.ShotTimer.RemoveShotCommand.Execute(rows.Last()));
+                rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
+                Assert.Equal(((ShotTimerItem)rows[rows.Count - 2]).TimeSinceStart, rows.OfType<TotalsTimerItem>().Last().TotalTime);
             }
         }
 

@@ -504,9 +504,9 @@ namespace CalroMex.ViewModels
             }
             if (totalItem.TotalTime == shot.TimeSinceStart)
             {
-                if (itemIndex - 1 >= -1 && Items[itemIndex - 1].GetType() == typeof(ShotTimerItem))
+                var greatestShot = Items.Take(itemIndex).OfType<ShotTimerItem>().LastOrDefault(i => i.StringNumber == shot.StringNumber);
+                if (greatestShot != null)
                 {
-                    var greatestShot = (ShotTimerItem)Items[itemIndex - 1];
                     totalItem.TotalTime = greatestShot.TimeSinceStart;
                 }
                 else
