@@ -336,7 +336,56 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void AClosedBillboardIsLetGoAndTheNextTurnOpensANewOne()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(ScoringTests), nameof(ReopenBillboard));
+            }
+        }
+
+        private static void ReopenBillboard()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Begin(phone);
+                // The start ends by locking portrait; the timer page unlocks it when it shows again.
+                phone.Run(() => page.ToolbarItems.First(t => t.Text == "Timer Summary").Command.Execute(null));
+                Ui.WaitForPage<TimerSummaryPage>(phone);
+                LeaveTo<ShotTimerPage>(phone);
+                var closed = new List<WeakReference>();
+                for (var i = 0; i < 2; i++)
+                {
+                    phone.Turn();
+                    closed.Add(Billboard(phone));
+                    phone.Turn();
+                    Ui.WaitForPage<ShotTimerPage>(phone);
+                }
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.DoesNotContain(closed, r => r.IsAlive);
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakReference Billboard(Phone phone)
+        {
+            return new WeakReference(Ui.WaitForPage<BillboardViewPage>(phone));
+        }
+
+        [Fact]
         public void PhotosAreTakenListedDeletedAndRemovedWithTheResults()
+        {
+            RunWithHomeInDataFolder(nameof(TakeAndClearPhotos));
+        }
+
+        [Fact]
+        public void APhotoTakenAfterDeletingAnEarlierOneGetsAFileOfItsOwn()
+        {
+            RunWithHomeInDataFolder(nameof(DeleteFirstPhotoAndTakeAnother));
+        }
+
+        private static void RunWithHomeInDataFolder(string method)
         {
             using (var data = new DataFolder())
             {
@@ -344,12 +393,34 @@ namespace CalroMex.Tests
                 Environment.SetEnvironmentVariable("HOME", data.Path);
                 try
                 {
-                    AppProcess.Run(typeof(ScoringTests), nameof(TakeAndClearPhotos));
+                    AppProcess.Run(typeof(ScoringTests), method);
                 }
                 finally
                 {
                     Environment.SetEnvironmentVariable("HOME", home);
                 }
+            }
+        }
+
+        private static void DeleteFirstPhotoAndTakeAnother()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Begin(phone);
+                var total = RunString(phone, page, 0.5);
+                phone.Run(() => Ui.Tap(Ui.Named<View>(Cell(page, total), "PictureLabel")));
+                var gallery = Ui.WaitForPage<ImageGalleryView>(phone);
+                phone.Run(() => Ui.Tap(Ui.Named<View>(gallery, "TakePhotoButtonLabel")));
+                Assert.True(phone.WaitFor(() => total.Attachments.Count == 2));
+                var list = phone.Run(() => Ui.Named<DLToolkit.Forms.Controls.FlowListView>(gallery, "ImageListView"));
+                phone.Run(() => Ui.Tap(Ui.Named<View>(gallery, "DeletePhotoButtonLabel")));
+                phone.Run(() => list.SendFlowItemTapped(total.Attachments[0]));
+                phone.Run(() => Ui.Tap(Ui.Named<View>(gallery, "DeletePhotoButtonLabel")));
+                Ui.Answer(phone, "Confirm Delete", "OK");
+                Assert.True(phone.WaitFor(() => total.Attachments.Count == 1));
+                phone.Run(() => Ui.Tap(Ui.Named<View>(gallery, "TakePhotoButtonLabel")));
+                Assert.True(phone.WaitFor(() => total.Attachments.Count == 2));
+                Assert.Equal(2, total.Attachments.Select(a => a.Source).Distinct().Count());
             }
         }
 

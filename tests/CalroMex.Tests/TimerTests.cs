@@ -151,6 +151,44 @@ namespace CalroMex.Tests
         }
 
         [Fact]
+        public void RemovingAShotNextToTheParRowTakesTheStringsNeighbouringShot()
+        {
+            using (new DataFolder())
+            {
+                AppProcess.Run(typeof(TimerTests), nameof(RemoveShotsNextToPar));
+            }
+        }
+
+        private static void RemoveShotsNextToPar()
+        {
+            using (var phone = Phone.Start())
+            {
+                var page = Ready(phone);
+                phone.Run(() =>
+                {
+                    App.ViewModelLocator.TimerSettings.ParMode = TimerParMode.Time;
+                    App.ViewModelLocator.TimerSettings.ParLow = 1;
+                    App.ViewModelLocator.TimerSettings.ParHigh = 1;
+                });
+                Press(phone, page, "StartTimerButton");
+                Shots(phone, 0.6, 1.5);
+                var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
+                phone.Run(() => App.ViewModelLocator.ShotTimer.RemoveShotCommand.Execute(rows[1]));
+                rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 1);
+                Assert.Equal(new[] { "TotalsTimerItem", "ParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
+                Assert.Equal(((ShotTimerItem)rows[2]).TimeSinceStart, ((TotalsTimerItem)rows[0]).FirstShotTime);
+                // The second string's last shot comes after the par row: its total falls back to the shot before the par.
+                Press(phone, page, "StopTimerButton");
+                Press(phone, page, "StartTimerButton");
+                Shots(phone, 0.6, 1.5);
+                rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 3);
+                phone.Run(() => App.ViewModelLocator.ShotTimer.RemoveShotCommand.Execute(rows.Last()));
+                rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
+                Assert.Equal(((ShotTimerItem)rows[rows.Count - 2]).TimeSinceStart, rows.OfType<TotalsTimerItem>().Last().TotalTime);
+            }
+        }
+
+        [Fact]
         public void TwoRepetitionsGiveTwoStrings()
         {
             using (new DataFolder())

@@ -172,6 +172,7 @@ namespace CalroMex.ViewModels
             BluetoothDetector.DisconnectedLogReceived -= BluetoothDetector_DisconnectedLogReceived;
             BluetoothDetector.PropertyChanged -= BluetoothDetector_PropertyChanged;
             BluetoothDetector.DeviceDetectedShot -= BluetoothDetector_DeviceDetectedShot;
+            BluetoothDetector.BeepMessageRecieved -= BluetoothDetector_BeepRecieved;
             BluetoothDetector = null;
             _TimerSettings.BluetoothDetector = null;
             App.ViewModelLocator.ConnectionSettings.PropertyChanged -= BluetoothDetector_PropertyChanged;
@@ -490,9 +491,9 @@ namespace CalroMex.ViewModels
             && t.StringNumber == shot.StringNumber).FirstOrDefault());
             if (totalItem.FirstShotTime == shot.TimeSinceStart)
             {
-                if (Items.Count() > itemIndex + 1)
+                var newFirstShot = Items.Skip(itemIndex + 1).OfType<ShotTimerItem>().FirstOrDefault(i => i.StringNumber == shot.StringNumber);
+                if (newFirstShot != null)
                 {
-                    var newFirstShot = (ShotTimerItem)Items[itemIndex + 1];
                     totalItem.FirstShotTime = newFirstShot.TimeSinceStart;
                     var firstShotTime = shot.TimeSinceLastShot;
                 }
@@ -503,9 +504,9 @@ namespace CalroMex.ViewModels
             }
             if (totalItem.TotalTime == shot.TimeSinceStart)
             {
-                if (itemIndex - 1 >= -1 && Items[itemIndex - 1].GetType() == typeof(ShotTimerItem))
+                var greatestShot = Items.Take(itemIndex).OfType<ShotTimerItem>().LastOrDefault(i => i.StringNumber == shot.StringNumber);
+                if (greatestShot != null)
                 {
-                    var greatestShot = (ShotTimerItem)Items[itemIndex - 1];
                     totalItem.TotalTime = greatestShot.TimeSinceStart;
                 }
                 else
@@ -758,24 +759,30 @@ namespace CalroMex.ViewModels
             worker.DoWork += async (s, e) =>
             {
                 await Task.Delay(12 * 1000);
-                if (Items.Any(i => i is RecoverShotTimerItem))
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    var recoverItems = Items.Where(i => i is RecoverShotTimerItem).ToList();
-                    var lastTotal = (TotalsTimerItem)Items.Where(i => i is TotalsTimerItem).LastOrDefault();
-                    foreach (var item in recoverItems)
+                    lock (ItemsLock)
                     {
-                        Items.Remove(item);
-                        DisplayItems.Remove(item);
+                        if (Items.Any(i => i is RecoverShotTimerItem))
+                        {
+                            var recoverItems = Items.Where(i => i is RecoverShotTimerItem).ToList();
+                            var lastTotal = (TotalsTimerItem)Items.Where(i => i is TotalsTimerItem).LastOrDefault();
+                            foreach (var item in recoverItems)
+                            {
+                                Items.Remove(item);
+                                DisplayItems.Remove(item);
+                            }
+                            //we created a totals item, so remove that too (unless it has shots in it)
+                            if (lastTotal?.ShotCount == 0)
+                            {
+                                Items.Remove(lastTotal);
+                                DisplayItems.Remove(lastTotal);
+                            }
+                        }
                     }
-                    //we created a totals item, so remove that too (unless it has shots in it)
-                    if (lastTotal.ShotCount == 0)
-                    {
-                        Items.Remove(lastTotal);
-                        DisplayItems.Remove(lastTotal);
-                    }
-                }
-                AwaitingShotRecovery = false;
-                IsStartEnabled = true;
+                    AwaitingShotRecovery = false;
+                    IsStartEnabled = true;
+                });
             };
             worker.RunWorkerAsync();
         }
@@ -853,9 +860,10 @@ namespace CalroMex.ViewModels
                     AddItem(newItem);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                App.Logger.Debug(ex.ToString());
+                return;
             }
             AddToTotals(newItem);
             AddToBillboardView(newItem);
@@ -978,9 +986,10 @@ namespace CalroMex.ViewModels
                     AddItem(newItem);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                App.Logger.Debug(ex.ToString());
+                return;
             }
 
             LastShotNumber++;
@@ -1520,7 +1529,7 @@ namespace CalroMex.ViewModels
                     Items.Insert(index, item);
                 }
             });
-            if (item.GetType() == typeof(ShotTimerItem))
+            if (item.GetType() == typeof(ShotTimerItem) && ShotConfirmed != null)
             {
                 ShotConfirmed(this, new EventArgs());
             }
