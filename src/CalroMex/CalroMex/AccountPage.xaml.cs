@@ -23,8 +23,6 @@ namespace CalroMex
             BindingContext = App.ViewModelLocator.Account;
             _vm = App.ViewModelLocator.Account;
 
-            MessagingCenter.Subscribe<Object>(this, "ACCOUNT_LOGGED_IN", (o) => OpenWebView(o));
-
             ToolbarItems.Add(
             new ToolbarItem(
                 string.Empty,
@@ -53,8 +51,15 @@ namespace CalroMex
                 Device.OpenUri(new Uri("http://www.timer.example/manual-audio-jack-shot-timer/#reviewing-saved-data"));
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            MessagingCenter.Subscribe<Object>(this, "ACCOUNT_LOGGED_IN", (o) => OpenWebView(o));
+        }
+
         protected override void OnDisappearing()
         {
+            MessagingCenter.Unsubscribe<Object>(this, "ACCOUNT_LOGGED_IN");
             Orientation.UnlockOrientation();
             base.OnDisappearing();
         }
