@@ -123,7 +123,7 @@ namespace CalroMex.Tests
         }
 
         [Fact]
-        public void TimeParExpiresAndIsListed()
+        public void TimeParExpiresAndIsListedAndARemovedShotNextToItTakesTheStringsNeighbouringShot()
         {
             using (new DataFolder())
             {
@@ -147,32 +147,7 @@ namespace CalroMex.Tests
                 var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
                 Assert.Equal(new[] { "TotalsTimerItem", "ShotTimerItem", "ParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
                 Assert.Equal(1.0, ((ParExpiredTimerItem)rows[2]).TimeSinceStart.TotalSeconds, 3);
-            }
-        }
-
-        [Fact]
-        public void RemovingAShotNextToTheParRowTakesTheStringsNeighbouringShot()
-        {
-            using (new DataFolder())
-            {
-                AppProcess.Run(typeof(TimerTests), nameof(RemoveShotsNextToPar));
-            }
-        }
-
-        private static void RemoveShotsNextToPar()
-        {
-            using (var phone = Phone.Start())
-            {
-                var page = Ready(phone);
-                phone.Run(() =>
-                {
-                    App.ViewModelLocator.TimerSettings.ParMode = TimerParMode.Time;
-                    App.ViewModelLocator.TimerSettings.ParLow = 1;
-                    App.ViewModelLocator.TimerSettings.ParHigh = 1;
-                });
-                Press(phone, page, "StartTimerButton");
-                Shots(phone, 0.6, 1.5);
-                var rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 2);
+                // Removing the first shot, next to the par row, takes the string's next shot as its first.
                 phone.Run(() => App.ViewModelLocator.ShotTimer.RemoveShotCommand.Execute(rows[1]));
                 rows = WaitForRows(phone, page, r => r.OfType<ShotTimerItem>().Count() == 1);
                 Assert.Equal(new[] { "TotalsTimerItem", "ParExpiredTimerItem", "ShotTimerItem" }, rows.Select(r => r.GetType().Name));
