@@ -16,6 +16,13 @@ namespace CalroMex.Tests
     {
         private static readonly string[] Fresh = { "CalroMex", "AndroidHost", "Xamarin.", "Mono.Android", "Plugin.", "Acr.", "Microsoft.AppCenter", "FFImageLoading", "DLToolkit", "Newtonsoft.Json" };
 
+        // The runs share this one process's thread pool, and the app blocks pool threads (sound threads, waits);
+        // without room to start more at once, a timed tone can wait for the pool instead of its script.
+        static AppProcess()
+        {
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
+        }
+
         public static object Run(Type type, string method, params object[] args)
         {
             var context = new AppLoadContext();
