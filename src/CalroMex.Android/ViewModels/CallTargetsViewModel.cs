@@ -154,7 +154,7 @@ namespace CalroMex.ViewModels
 
         public LocalSound GetCallTargetSound()
         {
-            Random rand = new Random(DateTime.Now.Millisecond);
+            Random rand = new Random();
             int call = 0;
             LocalSound callTarget;
 
