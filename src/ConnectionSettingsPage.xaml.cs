@@ -58,7 +58,7 @@ namespace CalroMex
             }
         }
 
-        public async void MenuItem_Clicked(object sender, System.EventArgs e)
+        public async void DeviceSettingsImage_Tapped(object sender, System.EventArgs e)
         {
             var device = (DeviceConnectionViewModel)((Image)sender).BindingContext;
             if (device != null && device.Settings != null && device.Settings.DeviceType == Models.BluetoothDeviceType.Target)

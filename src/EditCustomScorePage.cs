@@ -43,12 +43,12 @@ namespace CalroMex
             base.OnDisappearing();
         }
 
-        private void RoundedButtonView_Clicked(object sender, EventArgs e)
+        private void AddFactorButton_Clicked(object sender, EventArgs e)
         {
             _vm.AddFactorCommand.Execute(this);
         }
 
-        private void RoundedButtonView_Clicked_1(object sender, EventArgs e)
+        private void RemoveFactorButton_Clicked(object sender, EventArgs e)
         {
             _vm.RemoveFactorCommand.Execute(this);
         }

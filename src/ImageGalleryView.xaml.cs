@@ -82,19 +82,19 @@ namespace CalroMex
                     photo.Dispose();
 
                     var number = total.Attachments.Count;
-                    string date, documentsDirectory;
+                    string fileName, filePath;
                     do
                     {
                         number++;
-                        date = string.Format("{0:yyyy-MM-dd}_" + total.StringNumber.ToString() + "-" + number.ToString(), total.Time) + ".jpg";
-                        documentsDirectory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), date);
+                        fileName = string.Format("{0:yyyy-MM-dd}_" + total.StringNumber.ToString() + "-" + number.ToString(), total.Time) + ".jpg";
+                        filePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), fileName);
                     }
-                    while (File.Exists(documentsDirectory));
-                    File.WriteAllBytes(documentsDirectory, memoryStream.ToArray());
+                    while (File.Exists(filePath));
+                    File.WriteAllBytes(filePath, memoryStream.ToArray());
 
                     total.Attachments.Add(new Attachment
                     {
-                        Source = documentsDirectory,
+                        Source = filePath,
                         Name = "Picture",
                         StringNumber = total.StringNumber
                     });

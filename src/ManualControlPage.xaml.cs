@@ -116,18 +116,18 @@ namespace CalroMex
         {
 
 
-            SingleScriptBlock Tapee = (SingleScriptBlock)e.Item;
+            SingleScriptBlock tappedBlock = (SingleScriptBlock)e.Item;
 
-            if (Tapee.Script.GetType() == typeof(ShowColor) && Tapee.Icon == "LightOff.png")
+            if (tappedBlock.Script.GetType() == typeof(ShowColor) && tappedBlock.Icon == "LightOff.png")
             {
 
-                var colorchange = (ShowColor)Tapee.Script;
+                var colorchange = (ShowColor)tappedBlock.Script;
                 colorchange.Color.R = 0;
                 colorchange.Color.G = 0;
                 colorchange.Color.B = 0;                
             }
 
-            _VM.RunSingleScriptCommand.Execute (Tapee);
+            _VM.RunSingleScriptCommand.Execute (tappedBlock);
         }
 
         void StartDemoModeButton_Clicked (System.Object sender, System.EventArgs e)
@@ -144,7 +144,7 @@ namespace CalroMex
         }
 
 
-        void MenuItem_Clicked(System.Object sender, System.EventArgs e)
+        void DeleteMenuItem_Clicked(System.Object sender, System.EventArgs e)
         {
             var menuitem = (MenuItem)sender;
             _VM.RemoveControlScript.Execute((ScriptViewModel)menuitem.CommandParameter);

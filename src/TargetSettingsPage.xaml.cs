@@ -11,7 +11,7 @@ namespace CalroMex
     public partial class TargetSettingsPage : ContentPage
     {
         DeviceConnectionViewModel _VM;
-        BluetoothRepository _TR;
+        BluetoothRepository _Repository;
         Guid _Id;
         BluetoothTarget _Target;
 
@@ -21,10 +21,10 @@ namespace CalroMex
             this.BindingContext = vm;
             _VM = vm;
 
-            _TR = BluetoothRepository.Instance;
+            _Repository = BluetoothRepository.Instance;
             _Id = _VM.DeviceId;
 
-            _Target = _TR.ConnectedDevices.Where(d => d.DeviceId == _VM.DeviceId).FirstOrDefault() as BluetoothTarget;
+            _Target = _Repository.ConnectedDevices.Where(d => d.DeviceId == _VM.DeviceId).FirstOrDefault() as BluetoothTarget;
 
             //================  Setting Default values of degrees
             RightDegrees.Text = _Target.Settings.Right.ToString();
