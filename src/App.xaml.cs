@@ -172,8 +172,7 @@ namespace CalroMex
                     ViewModelLocator.GeneralSettings.TimerDevicePreference = ViewModelLocator.GeneralSettings.TimerDeviceTypes.FirstOrDefault(d => d.IsBluetooth == true);
 
                     //Launch the Bluetooth Connection Settings Page
-                    var connectionSettingsPage = new ConnectionSettingsPage();
-                    await Navigation.PushAsync(connectionSettingsPage);
+                    await Navigation.PushAsync(new ConnectionSettingsPage());
                 }
                 else
                 {
@@ -387,9 +386,7 @@ namespace CalroMex
 
                 if (isPluggedIn)
                 {
-					bool OK = await TestMicrophone();
-
-					if (!OK)
+                    if (!await TestMicrophone())
                     {
                         try
                         {
@@ -466,14 +463,12 @@ namespace CalroMex
                 }
                 else
                 {
-                    var connectionSettingsPage = new ConnectionSettingsPage();
-                    await Navigation.PushAsync(connectionSettingsPage);
+                    await Navigation.PushAsync(new ConnectionSettingsPage());
                 }
             }
             else
             {
-                var connectionSettingsPage = new ConnectionSettingsPage();
-                await Navigation.PushAsync(connectionSettingsPage);
+                await Navigation.PushAsync(new ConnectionSettingsPage());
             }
         }
 
@@ -542,8 +537,7 @@ namespace CalroMex
 
                 if(diag)
                 {
-                    var bluetoothPage = new BluetoothShotDetectorUpdate();
-                    await Navigation.PushAsync(bluetoothPage);
+                    await Navigation.PushAsync(new BluetoothShotDetectorUpdate());
                 }
             });
         }

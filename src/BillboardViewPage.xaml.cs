@@ -1,4 +1,3 @@
-using CalroMex.BLE;
 using System;
 using System.Linq;
 using Xamarin.Essentials;

@@ -225,7 +225,7 @@ namespace CalroMex
             {
                 foreach (ScoringFactor sf in schema.Factors)
                 {
-                    total.ScoreValue += (double)sf.Value * sf.Count;
+                    total.ScoreValue += sf.Value * sf.Count;
                 }
             }
 

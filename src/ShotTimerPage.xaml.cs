@@ -10,7 +10,6 @@ using CalroMex.Controls;
 using CalroMex.Converters;
 using CalroMex.Models;
 using CalroMex.Services;
-using CalroMex.Styles;
 using CalroMex.Utilities;
 using CalroMex.ViewModels;
 using CalroMex.Views;
@@ -46,7 +45,7 @@ namespace CalroMex
             InitializeComponent();
 
             App.ViewModelLocator.ShotTimer.DisplayItems.CollectionChanged += Items_CollectionChanged;
-            OrientationContentPage.OnOrientationChanged += ChangeOrientation_Clicked;
+            OrientationContentPage.OnOrientationChanged += ShowBillboard;
 
             EventArgs EventArgsForTapped = new EventArgs();
 
@@ -268,13 +267,13 @@ namespace CalroMex
         {
             ToolbarItems.Clear();
 
-            ToolbarItem SaveStringsItem = new ToolbarItem()
+            ToolbarItem ShareScreenshotItem = new ToolbarItem()
             {
                 Text = "Share Screenshot",
                 Order = ToolbarItemOrder.Secondary,
                 Command = new Command(() => ShareScreenshot_Clicked(null, EventArgs.Empty))
             };
-            ToolbarItems.Add(SaveStringsItem);
+            ToolbarItems.Add(ShareScreenshotItem);
 
             ToolbarItem ShareLink = new ToolbarItem()
             {
@@ -297,7 +296,7 @@ namespace CalroMex
             ToolbarItems.Add(new ToolbarItem("", "help.png", () => OpenHelpPage(), ToolbarItemOrder.Default, 0));
         }
 
-        private async void ChangeOrientation_Clicked(object sender, PageOrientationEventArgs e)
+        private async void ShowBillboard(object sender, PageOrientationEventArgs e)
         {
             switch (e.Orientation)
             {
@@ -313,9 +312,7 @@ namespace CalroMex
                             }
 
 
-                            BillboardViewPage billboardPage = new BillboardViewPage();
-
-                            await Navigation.PushAsync(billboardPage, true);
+                            await Navigation.PushAsync(new BillboardViewPage(), true);
                         }
 
                         break;
@@ -392,7 +389,6 @@ namespace CalroMex
         private void UploadFinished()
         {
             IShareManager shareManager = DependencyService.Get<IShareManager>();
-            ServerUpload uploadObj = new ServerUpload();
 
             shareManager.ShareUrlAsync("CalteLio Shot Timer", App.ViewModelLocator.ShotTimer.UploadUrl);
         }

@@ -2,7 +2,6 @@ using System;
 
 using Xamarin.Forms;
 using CalroMex.Services;
-using CalroMex.Extensions;
 using CalroMex.Controls;
 using CalroMex.Converters;
 using CalroMex.Models;
