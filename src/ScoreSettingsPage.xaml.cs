@@ -54,7 +54,7 @@ namespace CalroMex {
             base.OnAppearing();
         }
         
-        private async void EditCutomScoreSchema_Clicked(object sender, EventArgs e)
+        private async void EditCustomScoreSchema_Clicked(object sender, EventArgs e)
         {
             unlock = false;
             await App.Navigation.PushAsync(new EditCustomScorePage(false), true);

@@ -197,7 +197,7 @@ namespace CalroMex.Tests
             {
                 var page = Begin(phone);
                 var settings = OpenScoringSettings(phone);
-                phone.Run(() => Ui.Tap(Ui.Named<View>(settings, "EditCutomScoreSchema")));
+                phone.Run(() => Ui.Tap(Ui.Named<View>(settings, "EditCustomScoreSchema")));
                 var edit = Ui.WaitForPage<EditCustomScorePage>(phone);
                 var buttons = phone.Run(() => Ui.Descendants(edit).OfType<RoundedButtonView>().ToList());
                 for (var i = 0; i < 3; i++)

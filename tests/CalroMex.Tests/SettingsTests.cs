@@ -354,7 +354,7 @@ namespace CalroMex.Tests
                 Assert.False(phone.Run(() => phone.Activity.PerformKeyDown(Android.Views.Keycode.VolumeUp, null)));
                 TapVersionEightTimes(phone, "Advanced Settings are now available.");
                 var page = Ui.OpenFromMenu<AdvancedSettingsPage>(phone, "AdvancedNavigationItem");
-                phone.Run(() => Ui.Named<Switch>(page, "ManulaShotSwitch").IsToggled = true);
+                phone.Run(() => Ui.Named<Switch>(page, "ManualShotSwitch").IsToggled = true);
                 LeavePage(phone);
                 phone.Run(() => App.ViewModelLocator.ShotTimer.IsStartEnabled = true);
                 TapStart(phone, 1);
