@@ -139,7 +139,7 @@ namespace CalroMex
             }
             else
             {
-                 _VM.SetupDemoModeScripts();
+                 _VM.RunDemoModeScripts();
             }
         }
 

@@ -284,15 +284,15 @@ namespace CalroMex.ViewModels
                 return;
             }
 
-            int tempcount = 0;
+            int upperCaseCount = 0;
             for (var i = 0; i < Password.Length; i++)
             {
                 if (char.IsUpper(Password[i]))
                 {
-                    tempcount++;
+                    upperCaseCount++;
                 }
             }
-            if (tempcount < 1 || !Password.Any(char.IsLower) || Password.Length < 6)
+            if (upperCaseCount < 1 || !Password.Any(char.IsLower) || Password.Length < 6)
             {
                 ErrorMessage = "Passwords must have at least one uppercase and one lowercase letter and be at least 6 characters long.";
                 return;

@@ -373,70 +373,70 @@ namespace CalroMex.ViewModels
 
         private LEDColor GetColorFromName(string colorName)
         {
-            LEDColor block = null;
+            LEDColor color = null;
 
             if (colorName == LEDColor.Red.Name)
             {
-                block = LEDColor.Red;
+                color = LEDColor.Red;
             }
             else if (colorName == LEDColor.Green.Name)
             {
-                block = LEDColor.Green;
+                color = LEDColor.Green;
             }
             else if (colorName == LEDColor.Blue.Name)
             {
-                block = LEDColor.Blue;
+                color = LEDColor.Blue;
             }
             else if (colorName == LEDColor.White.Name)
             {
-                block = LEDColor.White;
+                color = LEDColor.White;
             }
             else if (colorName == LEDColor.Aqua.Name)
             {
-                block = LEDColor.Aqua;
+                color = LEDColor.Aqua;
             }
             else if (colorName == LEDColor.Orange.Name)
             {
-                block = LEDColor.Orange;
+                color = LEDColor.Orange;
             }
             else if (colorName == LEDColor.Pink.Name)
             {
-                block = LEDColor.Pink;
+                color = LEDColor.Pink;
             }
             else if (colorName == LEDColor.Purple.Name)
             {
-                block = LEDColor.Purple;
+                color = LEDColor.Purple;
             }
             else if (colorName == LEDColor.Yellow.Name)
             {
-                block = LEDColor.Yellow;
+                color = LEDColor.Yellow;
             }
             else if (colorName == LEDColor.Random.Name)
             {
-                block = LEDColor.Random;
+                color = LEDColor.Random;
             }
 
-            return block;
+            return color;
 
         }
 
         private CalroMex.Scripting.LocalSound GetSoundFromName(string soundName)
         {
-            CalroMex.Scripting.LocalSound block = null;
+            CalroMex.Scripting.LocalSound sound = null;
 
             if (soundName == CalroMex.Scripting.LocalSound.Beep.Name)
             {
-                block = CalroMex.Scripting.LocalSound.Beep;
+                sound = CalroMex.Scripting.LocalSound.Beep;
             }
             else if (soundName == CalroMex.Scripting.LocalSound.Beep2.Name)
             {
-                block = CalroMex.Scripting.LocalSound.Beep2;
+                sound = CalroMex.Scripting.LocalSound.Beep2;
             }
             else if (soundName == CalroMex.Scripting.LocalSound.Buzzer.Name)
             {
-                block = CalroMex.Scripting.LocalSound.Buzzer;
+                sound = CalroMex.Scripting.LocalSound.Buzzer;
             }
-            return block;
+            return sound;
 
         }
 

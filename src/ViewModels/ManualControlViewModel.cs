@@ -21,7 +21,7 @@ namespace CalroMex.ViewModels
 			Scripts = new ObservableCollection<ScriptViewModel>();
 			RunSingleScriptCommand = new Command<SingleScriptBlock>(RunSingleScript);
 			RemoveControlScript = new Command<ScriptViewModel>(RemoveControlScriptFromList);
-			RunDemoModeScriptsCommand = new Command(SetupDemoModeScripts);
+			RunDemoModeScriptsCommand = new Command(RunDemoModeScripts);
 			StopDemoModeScripts();
 			LoadProperties();
 			LoadLists();
@@ -146,7 +146,7 @@ namespace CalroMex.ViewModels
 			}
 		}
 
-		public async void SetupDemoModeScripts()
+		public async void RunDemoModeScripts()
 		{
 			if (Scripts.Count > 0)
 			{

@@ -519,22 +519,22 @@ namespace CalroMex.ViewModels
                 ((ShotTimerItem)Items[itemIndex + 1]).TimeSinceLastShot += shot.TimeSinceLastShot;
             }
             DisplayItems.Remove(shot);
-            var searchString = 1;
+            var shotNumber = 1;
             foreach (var item in Items)
             {
                 if (item.StringNumber == shot.StringNumber && item.GetType() == typeof(ShotTimerItem))
                 {
-                    ((ShotTimerItem)item).ShotNumber = searchString;
-                    searchString++;
+                    ((ShotTimerItem)item).ShotNumber = shotNumber;
+                    shotNumber++;
                 }
             }
-            searchString = 1;
+            shotNumber = 1;
             foreach (var item in DisplayItems)
             {
                 if (item.StringNumber == shot.StringNumber && item.GetType() == typeof(ShotTimerItem))
                 {
-                    ((ShotTimerItem)item).ShotNumber = searchString;
-                    searchString++;
+                    ((ShotTimerItem)item).ShotNumber = shotNumber;
+                    shotNumber++;
                 }
             }
             OnPropertyChanged("DisplayItems");
@@ -881,11 +881,11 @@ namespace CalroMex.ViewModels
             {
                 var requiredDuration = App.ViewModelLocator.AdvancedSettings.RequiredShotDuration;
 
-                var isPhone = sender as ShotDetector;
+                var phoneDetector = sender as ShotDetector;
 
                 if (!_ProcessingDeviceLog)
                 {
-                    if (!IsTimerStarted || e.TimeOfShot < LastStartTime || (e.DurationOfShot.TotalSeconds <= requiredDuration && isPhone != null)) { return; }
+                    if (!IsTimerStarted || e.TimeOfShot < LastStartTime || (e.DurationOfShot.TotalSeconds <= requiredDuration && phoneDetector != null)) { return; }
                 }
                 var timeSinceReset = e.TimeOfShot - LastStartTime;
                 bool usedFallback = false;
@@ -905,7 +905,7 @@ namespace CalroMex.ViewModels
                 }
 
                 //if this is an audible sound match.. don't log is if it was picked up during our start tone
-                if (isPhone != null && !App.ViewModelLocator.AdvancedSettings.DetectShotsDuringStartTone)
+                if (phoneDetector != null && !App.ViewModelLocator.AdvancedSettings.DetectShotsDuringStartTone)
                 {
                     if ((e.TimeOfShot - LastStartTime).TotalSeconds <= _TimerSettings.StartTone.DurationSeconds)
                     {
@@ -913,7 +913,7 @@ namespace CalroMex.ViewModels
                         return;
                     }
                 }
-                else if (isPhone == null && !App.ViewModelLocator.AdvancedSettings.DetectShotsDuringStartTone)
+                else if (phoneDetector == null && !App.ViewModelLocator.AdvancedSettings.DetectShotsDuringStartTone)
                 {
                     if ((e.TimeOfShot - LastStartTime).TotalSeconds <= 0.3)
                     {

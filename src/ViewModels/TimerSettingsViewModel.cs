@@ -25,7 +25,7 @@ namespace CalroMex.ViewModels
             _StartToneSensitivityRefreshTimer.Start();
 
             _ShowConnectedMenu = true;
-            HideHints = new Xamarin.Forms.Command(HideAllHints);
+            ToggleHintsCommand = new Xamarin.Forms.Command(ToggleHints);
             _MinDecibelReading = 0;
             _MaxDecibelReading = AbsoluteQuiet;
         }
@@ -115,9 +115,9 @@ namespace CalroMex.ViewModels
         #endregion
 
         /// <summary>
-        /// The hide hints
+        /// Shows or hides the hints
         /// </summary>
-        public Xamarin.Forms.Command HideHints;
+        public Xamarin.Forms.Command ToggleHintsCommand;
 
         #region Start Delay Settings
         //******************************************************
@@ -715,7 +715,7 @@ namespace CalroMex.ViewModels
             -MicSensitivity <= AverageReading;
         #endregion
 
-        private void HideAllHints()
+        private void ToggleHints()
         {
             ShowHints = !ShowHints;
         }
