@@ -237,8 +237,7 @@ public string ImgSource
                 string version = pi.VersionName;
                 int versionNumber = pi.VersionCode;
 
-                string text = String.Format("v{0} b{1}", version, versionNumber);
-                return text;
+                return String.Format("v{0} b{1}", version, versionNumber);
             }
         }
         #endregion
@@ -377,7 +376,7 @@ public string ImgSource
         {
             AudioDevice = DefaultAudioDevice;
             HeadphoneVolume = DefaultHeadphoneVolume;
-            ConfirmDialogOn = true;
+            ConfirmDialogOn = DefaultConfirmDialogOn;
             TimerDevicePreference = TimerDeviceTypes.FirstOrDefault(d => !d.IsBluetooth.HasValue);
             LastMicCheckSuccess = DateTime.MinValue;
             SendTelemetry = DefaultSendTelemetry;

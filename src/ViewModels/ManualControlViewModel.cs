@@ -235,8 +235,7 @@ namespace CalroMex.ViewModels
 
 		public void AddToScripts(Script script)
 		{
-			ScriptViewModel scriptVM = new ScriptViewModel(script);
-			Scripts.Add(scriptVM);
+			Scripts.Add(new ScriptViewModel(script));
 		}
 
 		public void ClearScriptCombos()

@@ -246,8 +246,7 @@ namespace CalroMex.ViewModels
 
         void AddCustomFactor()
         {
-            ScoringFactor sf = new ScoringFactor() { ScoredHit = true };
-            CustomFactors.Add(sf);
+            CustomFactors.Add(new ScoringFactor() { ScoredHit = true });
         }
 
         void CreateCustomSchema()
@@ -371,8 +370,7 @@ namespace CalroMex.ViewModels
             if (properties.ContainsKey("CustomScoringSchema"))
             {
                 var json = properties["CustomScoringSchema"] as string;
-                var scheme = JsonConvert.DeserializeObject<ScoringSchema>(json);
-                CustomScoringSchema = scheme;
+                CustomScoringSchema = JsonConvert.DeserializeObject<ScoringSchema>(json);
                 FillCustomSchemaPage();
                 ScoringSchemas[ScoringSchemas.Count - 1] = CustomScoringSchema;
                 if (_SelectedScoringSchema?.Name == "Custom") SelectedScoringSchema = CustomScoringSchema;

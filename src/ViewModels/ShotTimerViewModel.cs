@@ -211,8 +211,7 @@ namespace CalroMex.ViewModels
             var worker = new BackgroundWorker();
             worker.DoWork += (s, e) =>
             {
-                var result = BluetoothDetector.PerformFirmwareUpdate(App.ViewModelLocator.ConnectionSettings.LatestBluetoothShotDetectorFirmwareUrl).Result;
-                e.Result = result;
+                e.Result = BluetoothDetector.PerformFirmwareUpdate(App.ViewModelLocator.ConnectionSettings.LatestBluetoothShotDetectorFirmwareUrl).Result;
             };
 
             worker.RunWorkerCompleted += (s, e) =>
@@ -424,7 +423,6 @@ namespace CalroMex.ViewModels
             var totalItem = (TotalsTimerItem)Items.Where(t => t.GetType() == typeof(TotalsTimerItem)
             && t.StringNumber == shot.StringNumber).FirstOrDefault();
             var shotItems = Items.Where(i => i is ShotTimerItem && i.StringNumber == shot.StringNumber).Cast<ShotTimerItem>().ToList();
-            var itemIndex = Items.IndexOf(shot);
             if (!shot.BadShot)
             {
                 shot.BadShot = true;
@@ -485,7 +483,6 @@ namespace CalroMex.ViewModels
         private void RemoveShotItem(ShotTimerItem shot)
         {
             RemoveItem(shot);
-            var shotItemTotalTime = TimeSpan.Zero;
             var itemIndex = Items.IndexOf(shot);
             var totalItem = (TotalsTimerItem)(Items.Where(t => t.GetType() == typeof(TotalsTimerItem)
             && t.StringNumber == shot.StringNumber).FirstOrDefault());
@@ -495,7 +492,6 @@ namespace CalroMex.ViewModels
                 if (newFirstShot != null)
                 {
                     totalItem.FirstShotTime = newFirstShot.TimeSinceStart;
-                    var firstShotTime = shot.TimeSinceLastShot;
                 }
                 else
                 {
@@ -594,7 +590,7 @@ namespace CalroMex.ViewModels
                 if (Items != null && Items.Count > 0 && args != null
                     && args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
                 {
-                    TotalsTimerItem _LastTotalsItem = (TotalsTimerItem)((TotalsTimerItem)Items.Where(i => i.GetType() == typeof(TotalsTimerItem)).LastOrDefault());
+                    TotalsTimerItem _LastTotalsItem = (TotalsTimerItem)Items.Where(i => i.GetType() == typeof(TotalsTimerItem)).LastOrDefault();
 
                     if (_LastTotalsItem != null && _LastTotalsItem.Expanded == true)
                     {
@@ -1319,7 +1315,7 @@ namespace CalroMex.ViewModels
             if (script.Blocks.Where(i => i.GetType() == typeof(CountDownBlock)).Any())
             {
                 var timer = script.Blocks.Where(i => i.GetType() == typeof(CountDownBlock)).FirstOrDefault() as CountDownBlock;
-                ((CountDownBlock)timer).DisposeCountdownTimer();
+                timer.DisposeCountdownTimer();
             }
         }
 

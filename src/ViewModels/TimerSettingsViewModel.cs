@@ -720,7 +720,7 @@ namespace CalroMex.ViewModels
             ShowHints = !ShowHints;
         }
 
-        #region AndroidNavibility
+        #region Suspend and Resume
 
         /// <summary>
         /// Suspends this instance.
@@ -825,9 +825,8 @@ namespace CalroMex.ViewModels
             await Task.Delay(200);
             OnViewIsHidden();
             double avgReading = App.ViewModelLocator.TimerSettings.AverageReading;
-            double autoStartLevel = -(avgReading + 
+            _StartToneSensitivity = -(avgReading + 
                 App.ViewModelLocator.AdvancedSettings.DeviceDetectionBuffer);
-            _StartToneSensitivity = autoStartLevel;
         }
 
 
@@ -837,8 +836,7 @@ namespace CalroMex.ViewModels
         /// <returns>Task.</returns>
         public async Task AutoCalibrateUserSensitivity()
         {
-            var testResult = await MicrophoneTester.GetAutoCalibrateLevel();
-            UserSetSensitivity = testResult;
+            UserSetSensitivity = await MicrophoneTester.GetAutoCalibrateLevel();
         }
         /// <summary>
         /// Restores the sensitivity.
@@ -855,7 +853,6 @@ namespace CalroMex.ViewModels
         /// <param name="e">The <see cref="NewDecibelReadingEventArgs"/> instance containing the event data.</param>
         public void ShotDetector_NewDecibelReading(object sender, NewDecibelReadingEventArgs e)
         {
-            var detector = (ShotDetector)sender;
             var db = e.DecibelsDetected;
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
