@@ -25,7 +25,7 @@ namespace CalroMex.ViewModels
             _StartToneSensitivityRefreshTimer.Start();
 
             _ShowConnectedMenu = true;
-            HideHints = new Xamarin.Forms.Command(HideAllHints);
+            ToggleHintsCommand = new Xamarin.Forms.Command(ToggleHints);
             _MinDecibelReading = 0;
             _MaxDecibelReading = AbsoluteQuiet;
         }
@@ -115,9 +115,9 @@ namespace CalroMex.ViewModels
         #endregion
 
         /// <summary>
-        /// The hide hints
+        /// Shows or hides the hints
         /// </summary>
-        public Xamarin.Forms.Command HideHints;
+        public Xamarin.Forms.Command ToggleHintsCommand;
 
         #region Start Delay Settings
         //******************************************************
@@ -715,12 +715,12 @@ namespace CalroMex.ViewModels
             -MicSensitivity <= AverageReading;
         #endregion
 
-        private void HideAllHints()
+        private void ToggleHints()
         {
             ShowHints = !ShowHints;
         }
 
-        #region AndroidNavibility
+        #region Suspend and Resume
 
         /// <summary>
         /// Suspends this instance.
@@ -825,9 +825,8 @@ namespace CalroMex.ViewModels
             await Task.Delay(200);
             OnViewIsHidden();
             double avgReading = App.ViewModelLocator.TimerSettings.AverageReading;
-            double autoStartLevel = -(avgReading + 
+            _StartToneSensitivity = -(avgReading + 
                 App.ViewModelLocator.AdvancedSettings.DeviceDetectionBuffer);
-            _StartToneSensitivity = autoStartLevel;
         }
 
 
@@ -837,8 +836,7 @@ namespace CalroMex.ViewModels
         /// <returns>Task.</returns>
         public async Task AutoCalibrateUserSensitivity()
         {
-            var testResult = await MicrophoneTester.GetAutoCalibrateLevel();
-            UserSetSensitivity = testResult;
+            UserSetSensitivity = await MicrophoneTester.GetAutoCalibrateLevel();
         }
         /// <summary>
         /// Restores the sensitivity.
@@ -855,7 +853,6 @@ namespace CalroMex.ViewModels
         /// <param name="e">The <see cref="NewDecibelReadingEventArgs"/> instance containing the event data.</param>
         public void ShotDetector_NewDecibelReading(object sender, NewDecibelReadingEventArgs e)
         {
-            var detector = (ShotDetector)sender;
             var db = e.DecibelsDetected;
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {

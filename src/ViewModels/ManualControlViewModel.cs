@@ -21,7 +21,7 @@ namespace CalroMex.ViewModels
 			Scripts = new ObservableCollection<ScriptViewModel>();
 			RunSingleScriptCommand = new Command<SingleScriptBlock>(RunSingleScript);
 			RemoveControlScript = new Command<ScriptViewModel>(RemoveControlScriptFromList);
-			RunDemoModeScriptsCommand = new Command(SetupDemoModeScripts);
+			RunDemoModeScriptsCommand = new Command(RunDemoModeScripts);
 			StopDemoModeScripts();
 			LoadProperties();
 			LoadLists();
@@ -146,7 +146,7 @@ namespace CalroMex.ViewModels
 			}
 		}
 
-		public async void SetupDemoModeScripts()
+		public async void RunDemoModeScripts()
 		{
 			if (Scripts.Count > 0)
 			{
@@ -235,8 +235,7 @@ namespace CalroMex.ViewModels
 
 		public void AddToScripts(Script script)
 		{
-			ScriptViewModel scriptVM = new ScriptViewModel(script);
-			Scripts.Add(scriptVM);
+			Scripts.Add(new ScriptViewModel(script));
 		}
 
 		public void ClearScriptCombos()

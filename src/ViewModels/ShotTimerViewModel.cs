@@ -211,8 +211,7 @@ namespace CalroMex.ViewModels
             var worker = new BackgroundWorker();
             worker.DoWork += (s, e) =>
             {
-                var result = BluetoothDetector.PerformFirmwareUpdate(App.ViewModelLocator.ConnectionSettings.LatestBluetoothShotDetectorFirmwareUrl).Result;
-                e.Result = result;
+                e.Result = BluetoothDetector.PerformFirmwareUpdate(App.ViewModelLocator.ConnectionSettings.LatestBluetoothShotDetectorFirmwareUrl).Result;
             };
 
             worker.RunWorkerCompleted += (s, e) =>
@@ -424,7 +423,6 @@ namespace CalroMex.ViewModels
             var totalItem = (TotalsTimerItem)Items.Where(t => t.GetType() == typeof(TotalsTimerItem)
             && t.StringNumber == shot.StringNumber).FirstOrDefault();
             var shotItems = Items.Where(i => i is ShotTimerItem && i.StringNumber == shot.StringNumber).Cast<ShotTimerItem>().ToList();
-            var itemIndex = Items.IndexOf(shot);
             if (!shot.BadShot)
             {
                 shot.BadShot = true;
@@ -485,7 +483,6 @@ namespace CalroMex.ViewModels
         private void RemoveShotItem(ShotTimerItem shot)
         {
             RemoveItem(shot);
-            var shotItemTotalTime = TimeSpan.Zero;
             var itemIndex = Items.IndexOf(shot);
             var totalItem = (TotalsTimerItem)(Items.Where(t => t.GetType() == typeof(TotalsTimerItem)
             && t.StringNumber == shot.StringNumber).FirstOrDefault());
@@ -495,7 +492,6 @@ namespace CalroMex.ViewModels
                 if (newFirstShot != null)
                 {
                     totalItem.FirstShotTime = newFirstShot.TimeSinceStart;
-                    var firstShotTime = shot.TimeSinceLastShot;
                 }
                 else
                 {
@@ -519,22 +515,22 @@ namespace CalroMex.ViewModels
                 ((ShotTimerItem)Items[itemIndex + 1]).TimeSinceLastShot += shot.TimeSinceLastShot;
             }
             DisplayItems.Remove(shot);
-            var searchString = 1;
+            var shotNumber = 1;
             foreach (var item in Items)
             {
                 if (item.StringNumber == shot.StringNumber && item.GetType() == typeof(ShotTimerItem))
                 {
-                    ((ShotTimerItem)item).ShotNumber = searchString;
-                    searchString++;
+                    ((ShotTimerItem)item).ShotNumber = shotNumber;
+                    shotNumber++;
                 }
             }
-            searchString = 1;
+            shotNumber = 1;
             foreach (var item in DisplayItems)
             {
                 if (item.StringNumber == shot.StringNumber && item.GetType() == typeof(ShotTimerItem))
                 {
-                    ((ShotTimerItem)item).ShotNumber = searchString;
-                    searchString++;
+                    ((ShotTimerItem)item).ShotNumber = shotNumber;
+                    shotNumber++;
                 }
             }
             OnPropertyChanged("DisplayItems");
@@ -594,7 +590,7 @@ namespace CalroMex.ViewModels
                 if (Items != null && Items.Count > 0 && args != null
                     && args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
                 {
-                    TotalsTimerItem _LastTotalsItem = (TotalsTimerItem)((TotalsTimerItem)Items.Where(i => i.GetType() == typeof(TotalsTimerItem)).LastOrDefault());
+                    TotalsTimerItem _LastTotalsItem = (TotalsTimerItem)Items.Where(i => i.GetType() == typeof(TotalsTimerItem)).LastOrDefault();
 
                     if (_LastTotalsItem != null && _LastTotalsItem.Expanded == true)
                     {
@@ -881,11 +877,11 @@ namespace CalroMex.ViewModels
             {
                 var requiredDuration = App.ViewModelLocator.AdvancedSettings.RequiredShotDuration;
 
-                var isPhone = sender as ShotDetector;
+                var phoneDetector = sender as ShotDetector;
 
                 if (!_ProcessingDeviceLog)
                 {
-                    if (!IsTimerStarted || e.TimeOfShot < LastStartTime || (e.DurationOfShot.TotalSeconds <= requiredDuration && isPhone != null)) { return; }
+                    if (!IsTimerStarted || e.TimeOfShot < LastStartTime || (e.DurationOfShot.TotalSeconds <= requiredDuration && phoneDetector != null)) { return; }
                 }
                 var timeSinceReset = e.TimeOfShot - LastStartTime;
                 bool usedFallback = false;
@@ -905,7 +901,7 @@ namespace CalroMex.ViewModels
                 }
 
                 //if this is an audible sound match.. don't log is if it was picked up during our start tone
-                if (isPhone != null && !App.ViewModelLocator.AdvancedSettings.DetectShotsDuringStartTone)
+                if (phoneDetector != null && !App.ViewModelLocator.AdvancedSettings.DetectShotsDuringStartTone)
                 {
                     if ((e.TimeOfShot - LastStartTime).TotalSeconds <= _TimerSettings.StartTone.DurationSeconds)
                     {
@@ -913,7 +909,7 @@ namespace CalroMex.ViewModels
                         return;
                     }
                 }
-                else if (isPhone == null && !App.ViewModelLocator.AdvancedSettings.DetectShotsDuringStartTone)
+                else if (phoneDetector == null && !App.ViewModelLocator.AdvancedSettings.DetectShotsDuringStartTone)
                 {
                     if ((e.TimeOfShot - LastStartTime).TotalSeconds <= 0.3)
                     {
@@ -1319,7 +1315,7 @@ namespace CalroMex.ViewModels
             if (script.Blocks.Where(i => i.GetType() == typeof(CountDownBlock)).Any())
             {
                 var timer = script.Blocks.Where(i => i.GetType() == typeof(CountDownBlock)).FirstOrDefault() as CountDownBlock;
-                ((CountDownBlock)timer).DisposeCountdownTimer();
+                timer.DisposeCountdownTimer();
             }
         }
 
