@@ -1,6 +1,6 @@
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
-using Plugin.BLE.Abstractions.Eventargs;
+using Plugin.BLE.Abstractions.EventArgs;
 using System;
 using System.Reactive.Linq;
 

@@ -144,14 +144,6 @@ namespace Plugin.BLE.Abstractions.EventArgs
     }
 }
 
-namespace Plugin.BLE.Abstractions.Eventargs
-{
-    // The app imports this misspelt namespace (BluetoothDevice.cs); the real package has no such namespace.
-    public static class EventargsNamespacePlaceholder
-    {
-    }
-}
-
 namespace Plugin.BLE.Abstractions.Exceptions
 {
     public class DeviceConnectionException : Exception
