@@ -8,7 +8,7 @@ namespace CalroMex.Models
     {
         #region INotifyPropertyChanged Helpers
 
-        public new event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
         {
@@ -17,15 +17,15 @@ namespace CalroMex.Models
 
         #endregion INotifyPropertyChanged Helpers
 
-        private string title;
+        private string name;
         public string Name
         {
-            get { return title; }
+            get { return name; }
             set
             {
-                if (string.Equals(title, value)) return;
+                if (string.Equals(name, value)) return;
 
-                title = value;
+                name = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Name)));
             }
         }

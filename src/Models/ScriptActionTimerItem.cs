@@ -151,11 +151,11 @@ namespace CalroMex.Models
                 this.Icon3 = beepBlock.IconFile;
                 this.Label3 = beepBlock.Label;
             }
-            var popupBlock = _Script.Blocks.FirstOrDefault(b => b is ShowColor);
-            if (popupBlock != null)
+            var colorBlock = _Script.Blocks.FirstOrDefault(b => b is ShowColor);
+            if (colorBlock != null)
             {
-                this.Icon4 = popupBlock.IconFile;
-                this.Label4 = popupBlock.Label;
+                this.Icon4 = colorBlock.IconFile;
+                this.Label4 = colorBlock.Label;
             }
             var soundBlock = _Script.Blocks.FirstOrDefault(b => b is PlayLocalSound);
             if (soundBlock != null)

@@ -50,9 +50,9 @@ namespace CalroMex.Models
             {
                 var theTotals = Items.Where(i => i.GetType() == typeof(TotalsTimerItem)).ToList();
                 var theGuids = new List<Guid>();
-                foreach (var id in theTotals)
+                foreach (var total in theTotals)
                 {
-                    theGuids.Add(id.StringID);
+                    theGuids.Add(total.StringID);
                 }
 
                 var theUnUploadedTotals = Items.Where(i => i.GetType() == typeof(TotalsTimerItem) && i.Uploaded == false).Cast<TotalsTimerItem>().ToList();
@@ -169,7 +169,7 @@ namespace CalroMex.Models
 
         private async Task<bool> UploadATotal(RTDevice device, TotalsTimerItem theTotal)
         {
-            bool failed = true;
+            bool succeeded = true;
             Uri absoluteUri = new Uri(apiAddress + "CalteLio/SaveTotals");
             RTInfo info = new RTInfo()
             {
@@ -190,7 +190,7 @@ namespace CalroMex.Models
             catch (Exception ex)
             {
                 log.Debug(ex.ToString());
-                failed = false;
+                succeeded = false;
             }
 
             foreach (Attachment a in theTotal.Attachments)
@@ -207,14 +207,14 @@ namespace CalroMex.Models
                         d);
                     App.Logger.Debug(response.ToString());
                 }
-                catch (Exception ecx)
+                catch (Exception ex)
                 {
-                    log.Debug(ecx.ToString());
-                    failed = false;
+                    log.Debug(ex.ToString());
+                    succeeded = false;
                 }
             }
 
-            return failed;
+            return succeeded;
         }
 
         private async Task<bool> UploadTotalsAsGroup(RTDevice device, List<TotalsTimerItem> theTotals, List<Guid> totalIds)
@@ -258,9 +258,9 @@ namespace CalroMex.Models
                             d);
                         App.Logger.Debug(response.ToString());
                     }
-                    catch (Exception ecx)
+                    catch (Exception ex)
                     {
-                        log.Debug(ecx.ToString());
+                        log.Debug(ex.ToString());
                         theResult = false;
                     }
                 }

@@ -47,8 +47,7 @@ namespace CalroMex.Models
         {
             IsStarted = true;
             _Microphone.NewMicrophoneFrame += Microphone_NewMicrophoneFrame;
-            ThreadStart threadStart = new ThreadStart(ProcessSamples);
-            _ProcessorThread = new Thread(threadStart);
+            _ProcessorThread = new Thread(ProcessSamples);
             _ProcessorThread.Start();
 
         }
@@ -93,7 +92,7 @@ namespace CalroMex.Models
                         short threshold = ConvertFromDecibels(DecibelThreshold);
                         double msPerSample = frame.MillisecondsPerSample;
                         DateTime frameStartTime = frame.StartTime;
-                        double requiredShotCounts = (double)10 / msPerSample;
+                        double requiredShotCounts = 10 / msPerSample;
 
                         short maxFrameAmplitude = short.MinValue;
                         DateTime timeOfMaxFrameAmplitude = frameStartTime;
@@ -169,7 +168,7 @@ namespace CalroMex.Models
             NewDecibelReading?.Invoke(this, new NewDecibelReadingEventArgs(decibles, timeOfReading));
         }
 
-        private void OnShotDetected(DateTime timeOfShot, TimeSpan durationOfShot, double thresholdAmplitude, double maxAmplitudeDuringShot)
+        private void OnShotDetected(DateTime timeOfShot, TimeSpan durationOfShot, double decibelThreshold, double maxAmplitudeDuringShot)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -177,7 +176,7 @@ namespace CalroMex.Models
                 {
                     TimeOfShot = timeOfShot,
                     DurationOfShot = durationOfShot,
-                    DecibelThreshold = thresholdAmplitude,
+                    DecibelThreshold = decibelThreshold,
                     DecibelReading = maxAmplitudeDuringShot
                 }); 
             });
