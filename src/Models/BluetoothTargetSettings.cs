@@ -201,14 +201,14 @@ namespace CalroMex.Models
 
             foreach(var value in message)
             {
-                sum += (byte)value;
+                sum += value;
             }
 
             sum = (byte)~sum;
 
             var results = new byte[message.Length + 1];
             Array.Copy(message, results, message.Length);
-            results[message.Length] = (byte)sum;
+            results[message.Length] = sum;
 
             return results;
         }

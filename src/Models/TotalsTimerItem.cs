@@ -21,8 +21,7 @@ namespace CalroMex.Models
                 if (Nullable.Equals(BluetoothDetectorStringNumber, value))
                     return;
 
-                var oldValue = _BluetoothDetectorStringNumber;
-                if(value == oldValue)
+                if(value == _BluetoothDetectorStringNumber)
                     return;
                 else
                     _BluetoothDetectorStringNumber = value;
@@ -310,9 +309,7 @@ namespace CalroMex.Models
             {
                 DateTime shotTime = StartDate;
                 shotTime = shotTime.ToLocalTime();
-                string shotTimeText = shotTime.ToString("HH:mm:ss.FF");
-
-                return shotTimeText;
+                return shotTime.ToString("HH:mm:ss.FF");
             }
         }
 
