@@ -9,12 +9,12 @@ namespace CalroMex.Scripting
         {
             await System.Threading.Tasks.Task.Run(() =>
             {
-                var allTargets = CalroMex.Models.BluetoothRepository.Instance.ConnectedDevices.Where(d => d is CalroMex.Models.BluetoothShotDetector);
-                if (allTargets == null || allTargets.Any() == false)
+                var shotDetectors = CalroMex.Models.BluetoothRepository.Instance.ConnectedDevices.Where(d => d is CalroMex.Models.BluetoothShotDetector);
+                if (shotDetectors == null || shotDetectors.Any() == false)
                     return;
-                foreach (var targetRaw in allTargets.Cast<CalroMex.Models.BluetoothShotDetector>())
+                foreach (var shotDetector in shotDetectors.Cast<CalroMex.Models.BluetoothShotDetector>())
                 {
-                    targetRaw.CancelPar();
+                    shotDetector.CancelPar();
                 }
             }, cancellationToken);
             await System.Threading.Tasks.Task.Delay(25, cancellationToken);

@@ -25,12 +25,12 @@ namespace CalroMex.Scripting
                 timer.Elapsed += (sender, e) => UpdateTimer();
                 timer.AutoReset = true;
 
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(new Action(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     App.ViewModelLocator.ShotTimer.CountDownTimerValue = this.CountdownTime.ToString("n2");
                     App.ViewModelLocator.ShotTimer.ShowingCountdownTimer = true;
                     App.ViewModelLocator.ShotTimer.IsTimerStarted = true;
-                }));
+                });
 
                 timer.Start();
             }, cancellationToken);
@@ -40,7 +40,7 @@ namespace CalroMex.Scripting
         {
             this._TimeElapsed += 10;
             this._DisplayTime -= 0.01;
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(new Action(() =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
                 App.ViewModelLocator.ShotTimer.ShowingCountdownTimer = true;
                 if (this._DisplayTime != this.CountdownTime)
@@ -49,7 +49,7 @@ namespace CalroMex.Scripting
                     if (!ParCountDown)
                         App.ViewModelLocator.ShotTimer.CountDownBillboard(this._DisplayTime * -1);
                 }
-            }));
+            });
 
             // if we have raised more events than we are due to, dispose the timer
             if (this._TimeElapsed >= this.CountdownTime * 1000)
@@ -66,12 +66,12 @@ namespace CalroMex.Scripting
             countdownTimer.Dispose();
             this._TimeElapsed = 0;
 
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(new Action(() =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
                 App.ViewModelLocator.ShotTimer.ShowingCountdownTimer = false;
                 if (!ParCountDown)
                     App.ViewModelLocator.ShotTimer.CountDownBillboard(0);
-            }));
+            });
 
             this._DisplayTime = this.CountdownTime;
         }

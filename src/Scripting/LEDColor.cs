@@ -30,15 +30,14 @@ namespace CalroMex.Scripting
 
         public override bool Equals(object obj)
         {
-            var other = this;
-            LEDColor setting = obj as LEDColor;
-            if (setting == null)
+            LEDColor other = obj as LEDColor;
+            if (other == null)
             {
                 return false;
             }
             else
             {
-                return other.Name == setting.Name && other.R == setting.R && other.G == setting.G && other.B == setting.B;
+                return Name == other.Name && R == other.R && G == other.G && B == other.B;
             }
         }
 

@@ -8,15 +8,14 @@ namespace CalroMex.Scripting
 
         public override bool Equals(object obj)
         {
-            var other = this;
-            LocalSound setting = obj as LocalSound;
-            if (setting == null)
+            LocalSound other = obj as LocalSound;
+            if (other == null)
             {
                 return false;
             }
             else
             {
-                return other.Name == setting.Name && other.FileName == setting.FileName;
+                return Name == other.Name && FileName == other.FileName;
             }
         }
 
@@ -118,7 +117,7 @@ namespace CalroMex.Scripting
         public static LocalSound South = new LocalSound() { Name = "South", FileName = "location-south-male.wav", DurationSeconds = 0.596 };
         public static LocalSound Spade = new LocalSound() { Name = "Spade", FileName = "shape-spade-male.wav", DurationSeconds = 0.679 };
         public static LocalSound Square = new LocalSound() { Name = "Square", FileName = "shape-square-male.wav", DurationSeconds = 0.731 };
-        public static LocalSound Starr = new LocalSound() { Name = "Star", FileName = "shape-star-male.wav", DurationSeconds = 0.700 };
+        public static LocalSound Star = new LocalSound() { Name = "Star", FileName = "shape-star-male.wav", DurationSeconds = 0.700 };
         public static LocalSound Tan = new LocalSound() { Name = "Tan", FileName = "color-tan-male.wav", DurationSeconds = 0.460 };
         public static LocalSound Tango = new LocalSound() { Name = "Tango", FileName = "alphabet-tango-male.wav", DurationSeconds = 0.507 };
         public static LocalSound Ten = new LocalSound() { Name = "Ten", FileName = "number-10-male.wav", DurationSeconds = 0.454 };

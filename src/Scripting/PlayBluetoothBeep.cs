@@ -20,10 +20,9 @@ namespace CalroMex.Scripting
                 var shotDetectors = BluetoothRepository.Instance.ConnectedDevices.Where(d => (d is BluetoothShotDetector));
                 if (null == shotDetectors || !shotDetectors.Any())
                     return;
-                var ids = shotDetectors.Cast<BluetoothDevice>();
-                foreach (var id in ids)
+                foreach (var device in shotDetectors)
                 {
-                    var bsd = id as BluetoothShotDetector;
+                    var bsd = device as BluetoothShotDetector;
                     if (null != bsd)
                         bsd.ExpireParNow(CancelExistingPar);
                 }

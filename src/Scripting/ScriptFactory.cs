@@ -203,11 +203,11 @@ namespace CalroMex.Scripting
                 if (usingBluetoothTimer)
                     shotsParScriptBlocks.Add(new PlayBluetoothBeep() { CancelExistingPar = false });
                 AddAnnouncementBlocksAfterPar(shotsParScriptBlocks);
-                CompositeBlock eitherOr = new CompositeBlock();
-                eitherOr.Blocks.AddRange(shotsParScriptBlocks);
+                CompositeBlock shotsPar = new CompositeBlock();
+                shotsPar.Blocks.AddRange(shotsParScriptBlocks);
 
                 // Parallel composite block
-                ParallelBlock parallelShotParBlock = new ParallelBlock() { Task1 = timedPar, Task2 = eitherOr, TasksToWaitFor = 2 };
+                ParallelBlock parallelShotParBlock = new ParallelBlock() { Task1 = timedPar, Task2 = shotsPar, TasksToWaitFor = 2 };
 
                 mainBlocks.Add(parallelShotParBlock);
             }
@@ -221,11 +221,11 @@ namespace CalroMex.Scripting
                 if (usingBluetoothTimer)
                     shotsParScriptBlocks.Add(new PlayBluetoothBeep() { CancelExistingPar = true });
                 AddAnnouncementBlocksAfterPar(shotsParScriptBlocks);
-                CompositeBlock eitherOr = new CompositeBlock();
-                eitherOr.Blocks.AddRange(shotsParScriptBlocks);
+                CompositeBlock shotsPar = new CompositeBlock();
+                shotsPar.Blocks.AddRange(shotsParScriptBlocks);
 
                 // Parallel composite block
-                ParallelBlock parallelShotParBlock = new ParallelBlock() { Task1 = timedPar, Task2 = eitherOr, TasksToWaitFor = 1 };
+                ParallelBlock parallelShotParBlock = new ParallelBlock() { Task1 = timedPar, Task2 = shotsPar, TasksToWaitFor = 1 };
 
                 mainBlocks.Add(parallelShotParBlock);
             }

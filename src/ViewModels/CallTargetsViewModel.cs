@@ -326,7 +326,7 @@ namespace CalroMex.ViewModels
                     LocalSound.South,
                     LocalSound.Spade,
                     LocalSound.Square,
-                    LocalSound.Starr,
+                    LocalSound.Star,
                     LocalSound.Tan,
                     LocalSound.Tango,
                     LocalSound.Ten,
