@@ -183,7 +183,7 @@ namespace CalroMex.Droid
                     App.Logger.Debug("Sound pool started at: " +
                         LastSoundStartedAt.ToString("MM/dd/yyyy hh:mm:ss.fff tt"));
 
-                    _AudiblePool.Play(id, HeadphoneVolume / 100.0f, 0f, 1, 0, 1f);
+                    _AudiblePool.Play(id, HeadphoneVolume / 100.0f, VolumeMute, 1, 0, 1f);
 
                 }).Start();                
             }
@@ -235,7 +235,7 @@ namespace CalroMex.Droid
                         LastSoundStartedAt.ToString("MM/dd/yyyy hh:mm:ss.fff tt") +
                         ", Sound streams loaded: " + _SoundsLoaded);
 
-                    _AudiblePool.Play(id, 0f, LoopbackVolume / 100.0f, 1, 0, 1f);
+                    _AudiblePool.Play(id, VolumeMute, LoopbackVolume / 100.0f, 1, 0, 1f);
 
                     Thread.Sleep(1500);
 
@@ -324,10 +324,10 @@ namespace CalroMex.Droid
             var fd = (sampleRate == SampleRate48k) ?
                 assets.OpenFd("testtone48.wav") : assets.OpenFd("testtone.wav");
 
-            int sound1 = _AudiblePool.Load(fd, 1);
+            int soundId = _AudiblePool.Load(fd, 1);
             fd.Close();
 
-            _SoundIds.Add("testtone.wav", sound1);
+            _SoundIds.Add("testtone.wav", soundId);
 
             foreach (string fileName in loadedFileNames)
             {
@@ -358,10 +358,10 @@ namespace CalroMex.Droid
                 var fd = (sampleRate == SampleRate48k) ?
                     assets.OpenFd(sound.FileName) : assets.OpenFd(sound.FileName);
 
-                int sound1 = _AudiblePool.Load(fd, 1);
+                int soundId = _AudiblePool.Load(fd, 1);
                 fd.Close();
 
-                _SoundIds.Add(sound.FileName, sound1);
+                _SoundIds.Add(sound.FileName, soundId);
 
                 _SoundCount++;
             }
@@ -433,10 +433,10 @@ namespace CalroMex.Droid
                             var fd = (sampleRate == SampleRate48k) ? 
                                 assets.OpenFd(sound.FileName) : assets.OpenFd(sound.FileName);
 
-                            int sound1 = _AudiblePool.Load(fd, 1);
+                            int soundId = _AudiblePool.Load(fd, 1);
                             fd.Close();
 
-                            _SoundIds.Add(sound.FileName, sound1);
+                            _SoundIds.Add(sound.FileName, soundId);
                         }
                     }
                     catch

@@ -53,7 +53,7 @@ namespace CalroMex.Droid.Views
                     info.IsGranted = await info.Permission.RequestAsync() == PermissionStatus.Granted;
                 }
 
-                Page next = _Permissions.All(p => p.IsGranted) ? new ConnectionSettingsPage() : (Page)new PermissionUngrantedPage();
+                Page next = _Permissions.All(p => p.IsGranted) ? new ConnectionSettingsPage() : new PermissionUngrantedPage();
                 Navigation.InsertPageBefore(next, this);
                 await Navigation.PopAsync();
             }
