@@ -399,7 +399,7 @@ namespace CalroMex
             IShareManager shareManager = DependencyService.Get<IShareManager>();
             IScreenshotManager screenShotter = DependencyService.Get<IScreenshotManager>();
 
-            byte[] bmpBytes = screenShotter.CaptureAsync();
+            byte[] bmpBytes = screenShotter.Capture();
             ImageSource imgsrc = ImageSource.FromStream(() => new System.IO.MemoryStream(bmpBytes));
 
             try

@@ -7,7 +7,7 @@ namespace CalroMex.Droid
 {
     public class ScreenshotManager : IScreenshotManager
     {
-        public byte[] CaptureAsync()
+        public byte[] Capture()
         {
             var view = ((Activity)MainActivity.MainContext).Window.DecorView;
             var bitmap = Bitmap.CreateBitmap(view.Width, view.Height, Bitmap.Config.Argb8888);

@@ -2,6 +2,6 @@ namespace CalroMex.Services
 {
     public interface IScreenshotManager
     {
-        byte[] CaptureAsync();
+        byte[] Capture();
     }
 }

@@ -152,7 +152,7 @@ namespace CalroMex.Views
             default(string),
             defaultBindingMode: BindingMode.OneWay);
 
-        public void Button1_Clicked(System.Object sender, System.EventArgs e)
+        public void MinusButton_Clicked(System.Object sender, System.EventArgs e)
         {
             PreviousValue = this.Value;
             this.Value -= Increment;
@@ -175,7 +175,7 @@ namespace CalroMex.Views
             
         }
 
-        public void Button2_Clicked(System.Object sender, System.EventArgs e)
+        public void PlusButton_Clicked(System.Object sender, System.EventArgs e)
         {
             PreviousValue = Value;
             Value = Value + Increment;

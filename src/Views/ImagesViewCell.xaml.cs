@@ -35,7 +35,7 @@ namespace CalroMex.Views
             {
 
                 var id = selectedItem.StringNumber;
-                var item = (TotalsTimerItem)App.ViewModelLocator.ShotTimer.Items.Cast<TimerItem>().Where(i => (i is TotalsTimerItem) && i.StringNumber == id).FirstOrDefault();
+                var item = (TotalsTimerItem)App.ViewModelLocator.ShotTimer.Items.Where(i => (i is TotalsTimerItem) && i.StringNumber == id).FirstOrDefault();
                 await App.Navigation.PushModalAsync(new CarouselImageView(item,selectedItem.LineItemNumber));
             }
         }
@@ -46,7 +46,7 @@ namespace CalroMex.Views
             if (selectedItem.img2 != null)
             {
                 var id = selectedItem.StringNumber;
-                var item = (TotalsTimerItem)App.ViewModelLocator.ShotTimer.Items.Cast<TimerItem>().Where(i => (i is TotalsTimerItem) && i.StringNumber == id).FirstOrDefault();
+                var item = (TotalsTimerItem)App.ViewModelLocator.ShotTimer.Items.Where(i => (i is TotalsTimerItem) && i.StringNumber == id).FirstOrDefault();
                 await App.Navigation.PushModalAsync(new CarouselImageView(item, selectedItem.LineItemNumber + 1));
             }
         }
@@ -57,7 +57,7 @@ namespace CalroMex.Views
             if (selectedItem.img3 != null)
             {
                 var id = selectedItem.StringNumber;
-                var item = (TotalsTimerItem)App.ViewModelLocator.ShotTimer.Items.Cast<TimerItem>().Where(i => (i is TotalsTimerItem) && i.StringNumber == id).FirstOrDefault();
+                var item = (TotalsTimerItem)App.ViewModelLocator.ShotTimer.Items.Where(i => (i is TotalsTimerItem) && i.StringNumber == id).FirstOrDefault();
                 await App.Navigation.PushModalAsync(new CarouselImageView(item, selectedItem.LineItemNumber + 2));
             }
         }

@@ -34,8 +34,7 @@ namespace CalroMex.Views
             App.ViewModelLocator.ShotTimer.CancelTimerScript();
             App.ViewModelLocator.ShotTimer.Stop(false);
 
-            var context = BindingContext;
-            MessagingCenter.Send<object, object>(this, "OPEN_SCORE_DIALOG", context);
+            MessagingCenter.Send<object, object>(this, "OPEN_SCORE_DIALOG", BindingContext);
         }
 
         void ScoreButtonClicked(object sender, EventArgs args) => OpenScoreDialog(sender, null);
@@ -49,28 +48,28 @@ namespace CalroMex.Views
                 App.ViewModelLocator.ShotTimer.Stop(false);
             }
 
-            MediaFile imagePath = null;
+            MediaFile photo = null;
             var context = (TotalsTimerItem)BindingContext;
             if (context.Attachments.Count < 1)
             {
                 try
                 {
-                    imagePath = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions()
+                    photo = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions()
                     {
                         PhotoSize = PhotoSize.Custom,
                         CustomPhotoSize = 10
                     });
 
-                    if (imagePath != null)
+                    if (photo != null)
                     {
                         string path = string.Empty;
                         using (var ms = new MemoryStream())
                         {
-                            using (var stream = imagePath.GetStream())
+                            using (var stream = photo.GetStream())
                             {
                                 stream.CopyTo(ms);
                             }
-                            imagePath.Dispose();
+                            photo.Dispose();
 
                             string fileName = $"{context.Time:yyyy-MM-dd}_" + context.StringNumber + "-" + (context.Attachments.Count + 1) + ".jpg";
                             path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), fileName);
